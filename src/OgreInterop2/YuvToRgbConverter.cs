@@ -7,8 +7,8 @@ namespace OgreInterop2
 	{
 		[DllImport( "OgreMain", EntryPoint = "YUVToRGBConverter_Convert", CallingConvention = CallingConvention.Cdecl )]
 		public static extern void Convert(
-			int yStrideBytes, int uStrideBytes, int vStrideBytes, int width, int height, int horizontalDataOffset,
-			IntPtr yPointer, IntPtr uPointer, IntPtr vPointer,
-			int rgbPitch, IntPtr rgb );
+			int yWidth, int yHeight, int yStride, int uvWidth, int uvHeight, int uvStride,
+			IntPtr ySrc, IntPtr uSrc, IntPtr vSrc,
+			int destBufferSizeX, IntPtr destBuffer );
 	}
 }
