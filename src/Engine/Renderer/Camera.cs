@@ -19,7 +19,7 @@ namespace Engine.Renderer
 		bool allowFrustumTestMode;
 		bool allowZonesAndPortalsSceneManagement = true;
 		internal RenderLight shadowMapLight;
-		internal NativeDebugGeometry debugGeometry;
+		internal DebugGeometryImpl debugGeometry;
 		internal bool isShadowMapCamera;
 		bool drawStaticGeometry = true;
 		bool drawModels = true;
@@ -51,7 +51,7 @@ namespace Engine.Renderer
 			this.ignoreAttached = ignoreAttached;
 			RendererWorld.Instance.camerasByOgre.Add( new IntPtr( ogreCamera ), this );
 
-			this.debugGeometry = new NativeDebugGeometry();
+			this.debugGeometry = new DebugGeometryImpl();
 		}
 
 		public unsafe string Name

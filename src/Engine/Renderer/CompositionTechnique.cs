@@ -81,7 +81,7 @@ public sealed class CompositionTechnique
 	{
 		List<TextureDefinition> l = this.TextureDefinitions;
 
-		TextureDefinition def = new TextureDefinition( (TextureDefinitionNative*)CompositionTechnique2.createTextureDefinition( nativeTechnique, name ) );
+		TextureDefinition def = new TextureDefinition( (CompositionTextureDefinitionNative*)CompositionTechnique2.createTextureDefinition( nativeTechnique, name ) );
 		l.Add( def );
 
 		return def;
@@ -114,7 +114,7 @@ public sealed class CompositionTechnique
 				for( int n = 0; n < numTextures; n++ )
 				{
 					textureDefinitions.Add(
-						new TextureDefinition( (TextureDefinitionNative*)CompositionTechnique2.getTextureDefinition( nativeTechnique, n ) ) );
+						new TextureDefinition( (CompositionTextureDefinitionNative*)CompositionTechnique2.getTextureDefinition( nativeTechnique, n ) ) );
 				}
 			}
 			return textureDefinitions;
@@ -179,11 +179,11 @@ public sealed class CompositionTechnique
 
 	public sealed class TextureDefinition
 	{
-		readonly unsafe TextureDefinitionNative* nativePtr;
+		readonly unsafe CompositionTextureDefinitionNative* nativePtr;
 
 		//
 
-		internal unsafe TextureDefinition( TextureDefinitionNative* textureDefinition )
+		internal unsafe TextureDefinition( CompositionTextureDefinitionNative* textureDefinition )
 		{
 			nativePtr = textureDefinition;
 		}
@@ -195,11 +195,11 @@ public sealed class CompositionTechnique
 		{
 			get
 			{
-				return NativeBridge.ReadOutString( TextureDefinitionNative.getName( nativePtr ) );
+				return NativeBridge.ReadOutString( CompositionTextureDefinitionNative.getName( nativePtr ) );
 			}
 			set
 			{
-				TextureDefinitionNative.setName( nativePtr, value );
+				CompositionTextureDefinitionNative.setName( nativePtr, value );
 			}
 		}
 
@@ -213,13 +213,13 @@ public sealed class CompositionTechnique
 			{
 				int w;
 				int h;
-				TextureDefinitionNative.getWidthAndHeight( nativePtr, out w, out h );
+				CompositionTextureDefinitionNative.getWidthAndHeight( nativePtr, out w, out h );
 				return new Vec2i( w, h );
 			}
 			//Sets the size of the texture.
 			set
 			{
-				TextureDefinitionNative.setWidthAndHeight( nativePtr, value.X, value.Y );
+				CompositionTextureDefinitionNative.setWidthAndHeight( nativePtr, value.X, value.Y );
 			}
 		}
 
@@ -230,12 +230,12 @@ public sealed class CompositionTechnique
 		{
 			get
 			{
-				int formatCount = TextureDefinitionNative.getFormatListCount( nativePtr );
+				int formatCount = CompositionTextureDefinitionNative.getFormatListCount( nativePtr );
 				PixelFormat[] ret = new PixelFormat[ formatCount ];
 
 				fixed( PixelFormat* formatList = ret )
 				{
-					TextureDefinitionNative.getFormatListData( nativePtr, formatList );
+					CompositionTextureDefinitionNative.getFormatListData( nativePtr, formatList );
 				}
 
 				return ret;
@@ -244,7 +244,7 @@ public sealed class CompositionTechnique
 			{
 				fixed( PixelFormat* formatList = value )
 				{
-					TextureDefinitionNative.setFormatList( nativePtr, formatList, value.Length );
+					CompositionTextureDefinitionNative.setFormatList( nativePtr, formatList, value.Length );
 				}
 			}
 		}

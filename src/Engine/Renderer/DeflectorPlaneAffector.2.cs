@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Engine.MathEx;
 using Engine.Utils;
 using System.Drawing.Design;
+using NativeExtraBindings = Interop;
 
 namespace Engine.Renderer
 {

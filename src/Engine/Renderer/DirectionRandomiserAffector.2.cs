@@ -5,6 +5,7 @@ namespace Engine.Renderer
 	using Engine.MathEx;
 	using Engine.Utils;
 	using System.Drawing.Design;
+	using NativeExtraBindings = Interop;
 
 	///<summary>
 	///Allows alteration of emitted directions in the same manner as would be achieved by a 

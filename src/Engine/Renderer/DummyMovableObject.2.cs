@@ -1,4 +1,6 @@
 using Engine.MathEx;
+using NativeRenderBindings = OgreInterop;
+using NativeExtraBindings = Interop;
 
 namespace Engine.Renderer
 {

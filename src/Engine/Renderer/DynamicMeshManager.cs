@@ -8,7 +8,6 @@
  * and null materials before calling the abstract members.
  */
 using System;
-using Internal;
 using Engine.MathEx;
 
 namespace Engine.Renderer

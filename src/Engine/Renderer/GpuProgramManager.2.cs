@@ -116,7 +116,7 @@ namespace Engine.Renderer
 		{
 			if( RendererWorld.ShaderCacheManager != null )
 			{
-				RendererWorld.ShaderCacheManager.GetCompiledShaderProgram( programName, language, profile,
+				RendererWorld.ShaderCacheManager.GetCompiledShaderProgramFromCache( programName, language, profile,
 					source, out data, out size );
 				return;
 			}
@@ -130,7 +130,7 @@ namespace Engine.Renderer
 		{
 			if( RendererWorld.ShaderCacheManager != null )
 			{
-				RendererWorld.ShaderCacheManager.AddCompiledShaderProgram( programName, language, profile,
+				RendererWorld.ShaderCacheManager.AddCompiledShaderProgramToCache( programName, language, profile,
 					source, data, size );
 			}
 		}

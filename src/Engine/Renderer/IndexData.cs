@@ -95,7 +95,7 @@ namespace Engine.Renderer
 			disposeIndexBuffer = shouldDispose;
 
 			if( indexBuffer != null )
-				OgreInterop.IndexDataInterop.setIndexBuffer( NativePtr, indexBuffer.nativePtr );
+				OgreInterop.IndexDataInterop.setIndexBuffer( NativePtr, indexBuffer.NativeIndexBuffer );
 			else
 				OgreInterop.IndexDataInterop.resetIndexBuffer( NativePtr );
 		}

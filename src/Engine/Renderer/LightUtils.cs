@@ -88,7 +88,7 @@ namespace Engine.Renderer
 			if( light.Type == RenderLightType.Directional )
 				return;
 
-			float range = light.AttenuationRange;
+			float range = light.AttenuationFar;
 
 			if( float.IsPositiveInfinity( range ) || range > 10000 )
 				range = 10000;

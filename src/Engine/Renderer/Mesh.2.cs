@@ -186,11 +186,11 @@ namespace Engine.Renderer
 			OgreInterop.MeshPtrNative.buildTangentVectors( NativeHandle, targetSemantic, sourceTexCoordSet, index,
 				false, false, storeParityInW );
 
-			//clear vertex declaration's sortedElementsByBufferCached
+			//clear vertex declaration's elementsCache
 			foreach( SubMesh subMesh in SubMeshes )
 			{
 				VertexData vertexData = subMesh.UseSharedVertices ? SharedVertexData : subMesh.VertexData;
-				vertexData.VertexDeclaration.sortedElementsByBufferCached = null;
+				vertexData.VertexDeclaration.elementsCache = null;
 			}
 		}
 

@@ -11,9 +11,9 @@ namespace Engine.Renderer
 	/// </summary>
 	public sealed class RenderQueueInvocation
 	{
-		unsafe RenderQueueInvocationInterop* ObjectPointer;
+		unsafe RenderQueueInvocationNative* ObjectPointer;
 
-		internal unsafe RenderQueueInvocation( RenderQueueInvocationInterop* ptr )
+		internal unsafe RenderQueueInvocation( RenderQueueInvocationNative* ptr )
 		{
 			ObjectPointer = ptr;
 		}
@@ -37,11 +37,11 @@ namespace Engine.Renderer
 		{
 			get
 			{
-				return RenderQueueInvocationInterop.getSuppressShadows( ObjectPointer );
+				return RenderQueueInvocationNative.getSuppressShadows( ObjectPointer );
 			}
 			set
 			{
-				RenderQueueInvocationInterop.setSuppressShadows( ObjectPointer, value );
+				RenderQueueInvocationNative.setSuppressShadows( ObjectPointer, value );
 			}
 		}
 	}

@@ -43,7 +43,7 @@ namespace Engine.Renderer
 		/// the behaviour of this invocation.</returns>
 		public unsafe RenderQueueInvocation Add( InternalRenderQueueGroupID renderQueueGroupID, string invocationName )
 		{
-			RenderQueueInvocationInterop* ptr = (RenderQueueInvocationInterop*)RenderQueueInvocationSequenceInterop.add( ObjectPointer, renderQueueGroupID, invocationName );
+			RenderQueueInvocationNative* ptr = (RenderQueueInvocationNative*)RenderQueueInvocationSequenceInterop.add( ObjectPointer, renderQueueGroupID, invocationName );
 			RenderQueueInvocation invocation = new RenderQueueInvocation( ptr );
 			invocations.Add( invocation );
 			return invocation;

@@ -560,7 +560,7 @@ namespace Engine.Renderer
 				pass.SetFogOverride( FogMode.None, new ColorValue( 0, 0, 0 ), 0, 0, 0 );
 
 				item.renderable = (DebugGeometryRenderable*)DebugGeometryRenderable.New( (void*)RendererWorld.realRoot,
-					(void*)item.vertexData.realObject, (void*)item.material.realObjectPtr );
+					(void*)item.vertexData.nativeHandle, (void*)item.material.nativeMaterial );
 				freeRenderables.Push( item );
 			}
 

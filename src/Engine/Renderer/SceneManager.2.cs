@@ -605,7 +605,7 @@ namespace Engine.Renderer
 			}
 
 			if( Instance.enableFor3DSceneRendering && !onlyShadowCasters )
-				camera.debugGeometry.AddToRenderQueue();
+				camera.debugGeometry.AddRenderablesToRenderQueue();
 
 			camera.isShadowMapCamera = true;
 
@@ -968,7 +968,7 @@ namespace Engine.Renderer
 			}
 
 			foreach( _ISceneObject sceneObject in objects )
-				sceneGraph.AddObject( sceneObject, sceneObject._SceneData.bounds );
+				sceneGraph.AddObject( sceneObject, sceneObject._SceneData.currentBounds );
 		}
 
 		#endregion

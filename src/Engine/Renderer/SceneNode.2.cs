@@ -223,7 +223,7 @@ namespace Engine.Renderer
 				var type = obj.MovableType;
 
 				//skip models unless they are sky geometry
-				if( ( !sceneManager.DrawModels || !camera.DrawModels ) && type == MovableObject.MovableTypes.Mesh )
+				if( ( !sceneManager.DrawModels || !camera.DrawModels ) && type == MovableObject.MovableTypes.MeshObject )
 				{
 					var mesh = (MeshObject)obj;
 					if( !mesh.ThisIsSkyGeometry )

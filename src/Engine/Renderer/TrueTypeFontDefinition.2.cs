@@ -36,9 +36,9 @@ namespace Engine.Renderer
 		{
 		}
 
-		internal override bool ReadFromBlock( TextBlock block, out string error )
+		internal override bool LoadFromBlock( TextBlock block, out string error )
 		{
-			if( !base.ReadFromBlock( block, out error ) )
+			if( !base.LoadFromBlock( block, out error ) )
 				return false;
 
 			charactersRanges = new List<CharacterRange>();
@@ -96,9 +96,9 @@ namespace Engine.Renderer
 			return true;
 		}
 
-		internal override void WriteToBlock( TextBlock block )
+		internal override void SaveToBlock( TextBlock block )
 		{
-			base.WriteToBlock( block );
+			base.SaveToBlock( block );
 
 			block.SetAttribute( "trueTypeFontName", trueTypeFontName );
 

@@ -47,7 +47,7 @@ namespace Engine.Renderer
 
 			if( buffer != null )
 			{
-				VertexBufferBindingNative.setBinding( binding, source, buffer.Ptr );
+				VertexBufferBindingNative.setBinding( binding, source, buffer.NativeVertexBuffer );
 
 				BufferItem newItem;
 				newItem.buffer = buffer;

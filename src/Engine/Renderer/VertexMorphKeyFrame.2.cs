@@ -21,7 +21,7 @@ namespace Engine.Renderer
 
 		public unsafe void SetVertexBuffer( HardwareVertexBuffer buffer )
 		{
-			VertexMorphKeyFrameNative.setVertexBuffer( keyFrame, buffer.Ptr );
+			VertexMorphKeyFrameNative.setVertexBuffer( keyFrame, buffer.NativeVertexBuffer );
 		}
 
 		public unsafe HardwareVertexBuffer GetVertexBuffer()
