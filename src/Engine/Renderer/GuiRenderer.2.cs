@@ -390,6 +390,217 @@ namespace Engine.Renderer
 			return result;
 		}
 
+		public void AddText( Font font, string text, Vec2 position, HorizontalAlign horizontalAlign, VerticalAlign verticalAlign, ColorValue color )
+		{
+			if( RenderSystem.Instance.IsDeviceLost() )
+				return;
+			if( string.IsNullOrEmpty( text ) )
+				return;
+
+			//viewport size in pixels for screen renderer
+			Vec2 viewportSize = Vec2.Zero;
+			if( viewportForScreenGuiRenderer != null )
+				viewportSize = viewportForScreenGuiRenderer.DimensionsInPixels.Size.ToVec2();
+			Vec2 viewportSizeInv = new Vec2( 1, 1 );
+			if( viewportSize.X != 0 && viewportSize.Y != 0 )
+				viewportSizeInv = new Vec2( 1, 1 ) / viewportSize;
+
+			Rect clipRectangle;
+			GetClipRectangle( out clipRectangle );
+
+			//correct rectangle for screen renderer
+			if( IsScreen && !RendererWorld.Instance.renderingForScreenShot && !clipRectangle.IsCleared() )
+			{
+				if( clipRectangle.Left == 0 )
+					clipRectangle.Left = -0.05f;
+				if( clipRectangle.Right == 1 )
+					clipRectangle.Right = 1.05f;
+				if( clipRectangle.Top == 0 )
+					clipRectangle.Top = -0.05f;
+				if( clipRectangle.Bottom == 1 )
+					clipRectangle.Bottom = 1.05f;
+			}
+
+			Font actualFont = font;
+			if( actualFont == null || actualFont.IsDisposed() )
+				actualFont = defaultFont;
+			if( actualFont == null || actualFont.IsDisposed() )
+				return;
+
+			//alignment
+			Vec2 startPosition = position;
+			if( horizontalAlign == HorizontalAlign.Center )
+				startPosition.X -= actualFont.GetTextLength( this, text ) * .5f;
+			else if( horizontalAlign == HorizontalAlign.Right )
+				startPosition.X -= actualFont.GetTextLength( this, text );
+			if( verticalAlign == VerticalAlign.Center )
+				startPosition.Y -= actualFont.Height * .5f * CalculateLineCount( text );
+			else if( verticalAlign == VerticalAlign.Bottom )
+				startPosition.Y -= actualFont.Height * CalculateLineCount( text );
+
+			//convert color
+			uint packedColor = RenderSystem.Instance.ConvertColorValue( ref color );
+
+			string sourceFileName = guiRenderingShaderFileName;
+			int textureCount = 1;
+			if( customShaderModeItem != null )
+			{
+				sourceFileName = customShaderModeItem.sourceFileName;
+				if( customShaderModeItem.additionalTextures != null )
+					textureCount += customShaderModeItem.additionalTextures.Length;
+			}
+			Item item = null;
+			TextItemKey key = new TextItemKey();
+			key.font = actualFont;
+			key.text = text;
+			key.startPosition = startPosition;
+			key.color = packedColor;
+			key.clipRectangle = clipRectangle;
+			key.sourceFileName = sourceFileName;
+			key.textureCount = textureCount;
+			if( customShaderModeItem != null )
+				key.customShaderModeTextures = customShaderModeItem.additionalTextures;
+			key.aspectRatio = aspectRatio;
+			key.outGeometryScalingEnabled = outGeometryScalingEnabled;
+			key.outGeometryScaling = outGeometryScaling;
+			key.CalculateHashCode();
+			if( enableCache )
+			{
+				if( textItems.TryGetValue( key, out item ) )
+				{
+					if( !textItems.Remove( key ) )
+						Log.Fatal( "GuiRenderer: AddText: Internal error." );
+				}
+			}
+			if( item == null )
+			{
+				//one run of renderables for each font texture, up to 50 characters in a renderable
+				const int bufferVertexCount = 300;
+				List<RenderableItem> renderableItems = new List<RenderableItem>();
+
+				Texture[] textures = actualFont.GetTextures( this );
+				if( textures == null )
+					return;
+
+				bool[] usedTextures = new bool[ textures.Length ];
+				if( textures.Length == 1 )
+					usedTextures[ 0 ] = true;
+				else
+				{
+					foreach( char c in text )
+					{
+						if( actualFont.IsCharacterInitialized( c ) )
+							usedTextures[ actualFont.GetTextureIndex( this, c ) ] = true;
+					}
+				}
+
+				BufferVertex* buffer = stackalloc BufferVertex[ bufferVertexCount ];
+
+				for( int n = 0; n < usedTextures.Length; n++ )
+				{
+					Texture texture = textures[ n ];
+					if( !usedTextures[ n ] || texture == null )
+						continue;
+
+					Vec2 pos = startPosition;
+					int vertexCount = 0;
+
+					foreach( char c in text )
+					{
+						if( c == '\n' )
+						{
+							pos.X = startPosition.X;
+							pos.Y += actualFont.Height;
+							continue;
+						}
+						if( c < ' ' )
+							continue;
+
+						float charWidth;
+						int textureIndex;
+						Vec2 charOffset;
+						Vec2 charSize;
+						Rect texCoord;
+						actualFont.GetCharacterInfo( this, c, out charWidth, out textureIndex, out charOffset, out charSize, out texCoord );
+
+						Rect charRect = new Rect( pos + charOffset, pos + charOffset + charSize );
+
+						if( textureIndex == n && ( clipRectangle.IsCleared() || clipRectangle.IsIntersectsRect( ref charRect ) ) )
+						{
+							if( vertexCount + 6 > bufferVertexCount )
+							{
+								renderableItems.Add( CreateTextRenderableItem( sourceFileName, textureCount, bufferVertexCount, texture, buffer, vertexCount ) );
+								vertexCount = 0;
+							}
+
+							//clip rectangle
+							Rect outRect = charRect;
+							Rect outTexCoord = texCoord;
+							if( !clipRectangle.IsCleared() && !clipRectangle.IsContainsRect( charRect ) )
+							{
+								Vec2 topLeft = charRect.LeftTop;
+								Vec2 rectSize = charRect.Size;
+								outRect = charRect.Intersect( clipRectangle );
+
+								if( rectSize != new Vec2( 0, 0 ) )
+								{
+									Vec2 rectSizeInv = new Vec2( 1, 1 ) / rectSize;
+									Vec2 t1 = ( outRect.LeftTop - topLeft ) * rectSizeInv;
+									Vec2 t2 = ( outRect.RightBottom - topLeft ) * rectSizeInv;
+
+									outTexCoord.Left = texCoord.Left + t1.X * texCoord.Size.X;
+									outTexCoord.Right = texCoord.Left + t2.X * texCoord.Size.X;
+									outTexCoord.Top = texCoord.Top + t1.Y * texCoord.Size.Y;
+									outTexCoord.Bottom = texCoord.Top + t2.Y * texCoord.Size.Y;
+								}
+							}
+
+							//align true type characters to pixels
+							if( IsScreen && !RendererWorld.Instance.renderingForScreenShot && !outGeometryScalingEnabled &&
+								actualFont.Definition.Type == FontDefinition.Types.TrueType )
+							{
+								Vec2 lt = outRect.LeftTop * viewportSize;
+								Vec2 rb = outRect.RightBottom * viewportSize;
+								lt = new Vec2( (float)(int)( lt.X + .9999f ), (float)(int)( lt.Y + .9999f ) );
+								rb = new Vec2( (float)(int)( rb.X + .9999f ), (float)(int)( rb.Y + .9999f ) );
+								if( RenderSystem.Instance.IsDirect3D() )
+								{
+									lt -= new Vec2( .5f, .5f );
+									rb -= new Vec2( .5f, .5f );
+								}
+								outRect = new Rect( lt * viewportSizeInv, rb * viewportSizeInv );
+							}
+
+							Rect outRectOffseted = new Rect( outRect.Minimum.X * 2 - 1, ( outRect.Minimum.Y * 2 - 1 ) * -1, outRect.Maximum.X * 2 - 1, ( outRect.Maximum.Y * 2 - 1 ) * -1 );
+							SetupQuadVertexBufferFillData( buffer + vertexCount, ref outRectOffseted, ref outTexCoord, texture, packedColor );
+							vertexCount += 6;
+						}
+
+						pos.X += actualFont.GetCharacterWidth( this, c );
+					}
+
+					if( vertexCount != 0 )
+						renderableItems.Add( CreateTextRenderableItem( sourceFileName, textureCount, bufferVertexCount, texture, buffer, vertexCount ) );
+				}
+
+				//create item
+				item = new Item();
+				item.itemKey = key;
+				item.renderableItems = renderableItems.ToArray();
+			}
+
+			PreareItemRenderableObjectsForRender( item );
+			drawListItems.Add( item );
+		}
+
+		RenderableItem CreateTextRenderableItem( string sourceFileName, int textureCount, int bufferVertexCount, Texture texture, BufferVertex* vertices, int vertexCount )
+		{
+			RenderableItem renderableItem = GetFreeRenderableItem( sourceFileName, textureCount, bufferVertexCount );
+			InitRenderableItem( renderableItem, RenderOperationType.TriangleList, texture, true );
+			UpdateQuadVertexBufferData( renderableItem, vertices, vertexCount );
+			return renderableItem;
+		}
+
 		public void AddText( string text, Vec2 position, HorizontalAlign horizontalAlign, VerticalAlign verticalAlign, ColorValue color )
 		{
 			AddText( null, text, position, horizontalAlign, verticalAlign, color );
