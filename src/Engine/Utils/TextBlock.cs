@@ -176,7 +176,8 @@ namespace Engine.Utils
 		////////////////////////////////////////////
 		//dump
 
-		static bool NeedQuotes( string text )
+		//a name ends at a space; a value or data runs to the end of the line
+		static bool NeedQuotes( string text, bool name )
 		{
 			if( text.Length == 0 )
 				return true;
@@ -185,6 +186,8 @@ namespace Engine.Utils
 			foreach( char c in text )
 			{
 				if( c == '"' || c == '\\' || c == '{' || c == '}' || c == '=' || c == '\n' || c == '\r' || c == '\t' )
+					return true;
+				if( name && char.IsWhiteSpace( c ) )
 					return true;
 			}
 			return text.Contains( "//" );
@@ -210,9 +213,9 @@ namespace Engine.Utils
 			return builder.ToString();
 		}
 
-		static string Word( string text )
+		static string Word( string text, bool name )
 		{
-			return NeedQuotes( text ) ? Quote( text ) : text;
+			return NeedQuotes( text, name ) ? Quote( text ) : text;
 		}
 
 		void DumpContent( StringBuilder builder, int level )
@@ -221,19 +224,19 @@ namespace Engine.Utils
 			foreach( Attribute attribute in attributes )
 			{
 				builder.Append( tabs );
-				builder.Append( Word( attribute.name ) );
+				builder.Append( Word( attribute.name, true ) );
 				builder.Append( " = " );
-				builder.Append( Word( attribute.value ) );
+				builder.Append( Word( attribute.value, false ) );
 				builder.Append( "\r\n" );
 			}
 			foreach( TextBlock child in children )
 			{
 				builder.Append( tabs );
-				builder.Append( Word( child.name ) );
+				builder.Append( Word( child.name, true ) );
 				if( child.data != "" )
 				{
 					builder.Append( ' ' );
-					builder.Append( Word( child.data ) );
+					builder.Append( Word( child.data, false ) );
 				}
 				builder.Append( "\r\n" );
 				builder.Append( tabs );
