@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using Engine.FileSystem;
 using Engine.Renderer;
 using Engine.Utils;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Renderer.Tests
@@ -33,7 +35,7 @@ namespace Renderer.Tests
 			Directory.Delete( directory, true );
 		}
 
-		static void Add( _ShaderCacheFile cache, object[] program )
+		internal static void Add( _ShaderCacheFile cache, object[] program )
 		{
 			byte[] bytes = (byte[])program[ 4 ];
 			IntPtr data = Marshal.AllocHGlobal( bytes.Length );
@@ -121,12 +123,74 @@ namespace Renderer.Tests
 		public void LoadFailsForFileThatIsNoShaderCache()
 		{
 			string fileName = Path.Combine( directory, "empty.shaderCache" );
-			using( var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream( File.Create( fileName ) ) )
+			using( var zip = new ZipOutputStream( File.Create( fileName ) ) )
 			{
-				zip.PutNextEntry( new ICSharpCode.SharpZipLib.Zip.ZipEntry( "index" ) );
+				zip.PutNextEntry( new ZipEntry( "index" ) );
 				zip.Write( new byte[] { 5, 1 }, 0, 2 );
 			}
 			Assert.Null( _ShaderCacheFile.Load( fileName, true ) );
+		}
+	}
+
+	//sources with #include lines: the included files of the data directory are stored in the cache
+	[Collection( "VirtualFileSystem" )]
+	public class ShaderCacheFileIncludeTests : IDisposable
+	{
+		string directory = Path.Combine( Path.GetTempPath(), "ShaderCacheFileIncludeTests_" + Guid.NewGuid().ToString( "N" ) );
+
+		public ShaderCacheFileIncludeTests()
+		{
+			Directory.CreateDirectory( Path.Combine( directory, "Materials", "Common" ) );
+			File.WriteAllText( Path.Combine( directory, "Materials", "Common", "Lighting.h" ), "#include \"Fog.h\"\nfloat3 light;" );
+			File.WriteAllText( Path.Combine( directory, "Fog.h" ), "float fog;" );
+			VirtualFileSystem.ResourceDirectoryPath = directory;
+		}
+
+		public void Dispose()
+		{
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			Directory.Delete( directory, true );
+		}
+
+		static DataBlock ReadSources( string fileName )
+		{
+			ZipFile zip = new ZipFile( fileName );
+			try
+			{
+				ZipEntry entry = zip.GetEntry( "index" );
+				byte[] data = new byte[ entry.Size ];
+				using( Stream stream = zip.GetInputStream( entry ) )
+					Assert.Equal( data.Length, stream.Read( data, 0, data.Length ) );
+				string error;
+				return DataBlock.Parse( data, true, out error ).FindChild( "includedSourceFiles" );
+			}
+			finally
+			{
+				zip.Close();
+			}
+		}
+
+		[Fact]
+		public void IncludedFilesAreKeptThroughLoadAndSave()
+		{
+			_ShaderCacheFile cache = _ShaderCacheFile.Create();
+			ShaderCacheFileTests.Add( cache, new object[] { "#include \"Materials/Common/Lighting.h\"\nfloat4 main() : COLOR { return 1; }",
+				"ps_2_0", "", "main", new byte[] { 1 } } );
+			string fileName = Path.Combine( directory, "first.shaderCache" );
+			cache.Save( fileName, true );
+
+			//a writable load keeps them for the next save
+			string fileName2 = Path.Combine( directory, "second.shaderCache" );
+			_ShaderCacheFile.Load( "first.shaderCache", false ).Save( fileName2, true );
+
+			DataBlock sources = ReadSources( fileName2 );
+			Assert.Equal( 2, sources.Attributes.Count );
+			foreach( string name in new[] { "materials\\common\\lighting.h", "fog.h" } )
+			{
+				ArraySegment<byte> value = sources.GetAttribute( name );
+				string text = System.Text.Encoding.UTF8.GetString( value.Array, value.Offset, value.Count );
+				Assert.Equal( name == "fog.h" ? "float fog;" : "#include \"Fog.h\"\nfloat3 light;", text );
+			}
 		}
 	}
 }

@@ -5,21 +5,21 @@ using System.Collections.Generic;
 namespace Engine.Utils
 {
 	/// <summary>
-	/// A collection of distinct items without order. Add expects an item that is not in the set
-	/// yet; AddWithCheckAlreadyContained adds only when the item is missing.
+	/// A collection of distinct items without order. Adding an item that the set holds already
+	/// leaves the set as it is.
 	/// </summary>
 	public class Set<T> : ICollection<T>
 	{
-		Dictionary<T, bool> items;
+		HashSet<T> items;
 
 		public Set()
 		{
-			items = new Dictionary<T, bool>();
+			items = new HashSet<T>();
 		}
 
 		public Set( int capacity )
 		{
-			items = new Dictionary<T, bool>( capacity );
+			items = new HashSet<T>( capacity );
 		}
 
 		public int Count
@@ -32,18 +32,14 @@ namespace Engine.Utils
 			get { return false; }
 		}
 
-		/// <summary>
-		/// Adds an item. Throws ArgumentException when the item is already in the set.
-		/// </summary>
 		public void Add( T item )
 		{
-			items.Add( item, true );
+			items.Add( item );
 		}
 
 		public void AddWithCheckAlreadyContained( T item )
 		{
-			if( !items.ContainsKey( item ) )
-				items.Add( item, true );
+			items.Add( item );
 		}
 
 		public bool Remove( T item )
@@ -53,7 +49,7 @@ namespace Engine.Utils
 
 		public bool Contains( T item )
 		{
-			return items.ContainsKey( item );
+			return items.Contains( item );
 		}
 
 		public void Clear()
@@ -63,7 +59,7 @@ namespace Engine.Utils
 
 		public void CopyTo( T[] array, int arrayIndex )
 		{
-			items.Keys.CopyTo( array, arrayIndex );
+			items.CopyTo( array, arrayIndex );
 		}
 
 		public ICollection<T> AsReadOnly()
@@ -71,19 +67,19 @@ namespace Engine.Utils
 			return new ReadOnlyICollection<T>( this );
 		}
 
-		public Dictionary<T, bool>.KeyCollection.Enumerator GetEnumerator()
+		public HashSet<T>.Enumerator GetEnumerator()
 		{
-			return items.Keys.GetEnumerator();
+			return items.GetEnumerator();
 		}
 
 		IEnumerator<T> IEnumerable<T>.GetEnumerator()
 		{
-			return items.Keys.GetEnumerator();
+			return items.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return items.Keys.GetEnumerator();
+			return items.GetEnumerator();
 		}
 	}
 }
