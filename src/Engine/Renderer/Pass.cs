@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Engine.MathEx;
-using Engine.Serialization;
 using OgreInterop;
 using OgreInterop2;
 

@@ -180,7 +180,7 @@ namespace Engine.Renderer.DDSFormat
 
 		public static void WriteFile( Stream output, DDSImage image )
 		{
-			OgreInterop.DT.A( output, image );
+			OgreInterop.DdsWriter.Save( output, image );
 		}
 	}
 }
