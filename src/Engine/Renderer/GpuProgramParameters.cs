@@ -22,6 +22,7 @@ namespace Engine.Renderer
 		/// object.
 		/// </summary>
 		unsafe OgreInterop.GpuProgramParametersHandle* realObject;
+		internal bool IsVertexProgramParameters;
 
 		/// <summary>
 		/// Internal, so only renderer code can wrap a handle; the wrapper takes over the pointer

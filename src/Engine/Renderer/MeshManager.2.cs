@@ -111,7 +111,7 @@ namespace Engine.Renderer
 				loadedMeshes.Add( name2, value );
 
 				value.IsDirty = true;
-				value.Init();
+				value.OnAfterEventPassed();
 
 				if( !VirtualFileSystem.Deployed )
 				{

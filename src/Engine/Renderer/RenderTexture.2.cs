@@ -40,5 +40,10 @@ namespace Engine.Renderer
 
 			base.Release();
 		}
+
+		internal void AssignNull()
+		{
+			Release();
+		}
 	}
 }

@@ -44,7 +44,7 @@ namespace Engine.Renderer
 				if( renderTarget != null )
 				{
 					OgreInterop.RenderTargetInterop.removeViewport( (void*)renderTarget.mTarget, nativeViewport );
-					renderTarget.mViewports.Remove( this );
+					renderTarget.viewports.Remove( this );
 					renderTarget = null;
 				}
 
