@@ -317,6 +317,9 @@ namespace OgreInterop
 		[DllImport( "OgreMain", EntryPoint = "OgreRenderSystem_unbindGpuPrograms", CallingConvention = CallingConvention.Cdecl )]
 		public static extern unsafe void unbindGpuPrograms( void* A );
 
+		[DllImport( "OgreMain", EntryPoint = "OgreRenderSystem_endProfileEvent", CallingConvention = CallingConvention.Cdecl )]
+		public static extern unsafe void endProfileEvent( void* A );
+
 		[DllImport( "OgreMain", EntryPoint = "OgreRenderSystem_getAllowHardwareInstancing", CallingConvention = CallingConvention.Cdecl )]
 		[return: MarshalAs( UnmanagedType.U1 )]
 		public static extern unsafe bool getAllowHardwareInstancing( void* A );

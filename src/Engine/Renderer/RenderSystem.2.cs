@@ -408,6 +408,15 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
+		/// Closes the GPU profile event (a marker for graphics debuggers) that native rendering opened.
+		/// </summary>
+		[EditorBrowsable( EditorBrowsableState.Never )]
+		public unsafe void EndProfileEvent()
+		{
+			RenderSystemNative.endProfileEvent( (void*)RendererWorld.NativeRoot );
+		}
+
+		/// <summary>
 		/// Native callback that maps the event name text to a RenderSystemEvents value. With no
 		/// subscribers nothing is parsed, so an unknown name reaches the log only when someone is
 		/// listening.
