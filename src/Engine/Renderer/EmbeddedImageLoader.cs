@@ -11,23 +11,25 @@ namespace Engine.Renderer
 	{
 		const string placeholderName = "_EmbeddedImagePlaceholder.png";
 		const int placeholderSize = 128;
+		static Texture placeholder;
 
 		/// <summary>
 		/// The name under which TextureManager finds the image.
 		/// </summary>
 		public static string GetFileName()
 		{
-			if( TextureManager.Instance.GetByName( placeholderName ) == null )
-				CreatePlaceholder();
+			//made again for a renderer started anew
+			if( placeholder == null || placeholder.IsDisposed() )
+				placeholder = CreatePlaceholder();
 			return placeholderName;
 		}
 
-		static unsafe void CreatePlaceholder()
+		static unsafe Texture CreatePlaceholder()
 		{
 			Texture texture = TextureManager.Instance.Create( placeholderName, Texture.Type.Type2D,
 				new Vec2i( placeholderSize, placeholderSize ), 1, 0, PixelFormat.A8R8G8B8, Texture.Usage.Static );
 			if( texture == null )
-				return;
+				return null;
 
 			HardwarePixelBuffer buffer = texture.GetBuffer();
 			byte* pixels = (byte*)buffer.Lock( HardwareBuffer.LockOptions.Discard );
@@ -35,6 +37,7 @@ namespace Engine.Renderer
 			for( int n = 0; n < size; n++ )
 				pixels[ n ] = 255;
 			buffer.Unlock();
+			return texture;
 		}
 	}
 }

@@ -140,7 +140,10 @@ namespace Engine
 			foreach( GlyphSet set in trueTypeSets.Values )
 			{
 				foreach( Texture texture in set.textures )
-					yield return texture;
+				{
+					if( texture != null )
+						yield return texture;
+				}
 			}
 		}
 
