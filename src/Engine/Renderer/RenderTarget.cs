@@ -36,10 +36,13 @@ namespace Engine.Renderer
 			if( mTarget != null )
 			{
 				//Viewport.Dispose takes each viewport out of the list
-				while( viewports.Count != 0 )
-					viewports[ viewports.Count - 1 ].Dispose();
+				foreach( Viewport viewport in viewports.ToArray() )
+					viewport.Dispose();
+				viewports.Clear();
 
-				RendererWorld.Instance.renderTargetByNativePointer.Remove( (IntPtr)mTarget );
+				//after Shutdown the map is gone with the world
+				if( RendererWorld.Instance != null )
+					RendererWorld.Instance.renderTargetByNativePointer.Remove( (IntPtr)mTarget );
 				mTarget = null;
 			}
 		}
