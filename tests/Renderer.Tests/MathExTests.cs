@@ -33,7 +33,8 @@ namespace Renderer.Tests
 			AssertVec( Vec3.XAxis, z90.GetInverse() * Vec3.YAxis );
 
 			//the matrix form turns the same way and converts back
-			Quat q = new Quat( .1f, -.5f, .3f, .8f ).GetNormalize();
+			Quat q = new Quat( .1f, -.5f, .3f, .8f );
+			q.Normalize();
 			Vec3 v = new Vec3( 1, 2, 3 );
 			AssertVec( q * v, q.ToMat3() * v );
 			Assert.True( Math.Abs( Quat.Dot( q, q.ToMat3().ToQuat() ) ) > 1 - epsilon );
@@ -65,9 +66,14 @@ namespace Renderer.Tests
 			AssertVec( Vec3.XAxis, transform.GetInverse() * new Vec3( 10, 2, 0 ) );
 
 			Mat4 product = transform.GetInverse() * transform;
-			for( int row = 0; row < 4; row++ )
-				for( int column = 0; column < 4; column++ )
-					Assert.Equal( row == column ? 1 : 0, product[ row, column ], 4 );
+			Vec4[] columns = { product.Item0, product.Item1, product.Item2, product.Item3 };
+			for( int n = 0; n < 4; n++ )
+			{
+				Assert.Equal( n == 0 ? 1 : 0, columns[ n ].X, 4 );
+				Assert.Equal( n == 1 ? 1 : 0, columns[ n ].Y, 4 );
+				Assert.Equal( n == 2 ? 1 : 0, columns[ n ].Z, 4 );
+				Assert.Equal( n == 3 ? 1 : 0, columns[ n ].W, 4 );
+			}
 
 			//the native renderer stores rows: after the transpose the translation ends each row
 			Mat4 native = transform;
@@ -85,7 +91,7 @@ namespace Renderer.Tests
 			Vec3 halfSize = new Vec3( 1, 1, 1 );
 			Vec3 above = new Vec3( 3, 3, 6.5f ), crossing = new Vec3( 0, 0, 5.5f ), below = new Vec3( 0, 0, 3.9f );
 			Assert.Equal( Plane.Side.Positive, plane.GetSide( ref above, ref halfSize ) );
-			Assert.Equal( Plane.Side.No, plane.GetSide( ref crossing, ref halfSize ) );
+			Assert.Equal( Plane.Side.Both, plane.GetSide( ref crossing, ref halfSize ) );
 			Assert.Equal( Plane.Side.Negative, plane.GetSide( ref below, ref halfSize ) );
 			Assert.Equal( Plane.Side.Negative, new Bounds( -1, -1, -1, 1, 1, 1 ).GetPlaneSide( plane ) );
 

@@ -91,21 +91,10 @@ namespace Engine.MathEx
 			result = Maximum - Minimum;
 		}
 
-		public bool IsContainsPoint( Vec3 point )
-		{
-			return point.X >= Minimum.X && point.Y >= Minimum.Y && point.Z >= Minimum.Z &&
-				point.X <= Maximum.X && point.Y <= Maximum.Y && point.Z <= Maximum.Z;
-		}
-
 		public bool IsContainsBounds( ref Bounds bounds )
 		{
 			return bounds.Minimum.X >= Minimum.X && bounds.Minimum.Y >= Minimum.Y && bounds.Minimum.Z >= Minimum.Z &&
 				bounds.Maximum.X <= Maximum.X && bounds.Maximum.Y <= Maximum.Y && bounds.Maximum.Z <= Maximum.Z;
-		}
-
-		public bool IsContainsBounds( Bounds bounds )
-		{
-			return IsContainsBounds( ref bounds );
 		}
 
 		/// <summary>
@@ -117,13 +106,8 @@ namespace Engine.MathEx
 				bounds.Minimum.X <= Maximum.X && bounds.Minimum.Y <= Maximum.Y && bounds.Minimum.Z <= Maximum.Z;
 		}
 
-		public bool IsIntersectsBounds( Bounds bounds )
-		{
-			return IsIntersectsBounds( ref bounds );
-		}
-
 		/// <summary>
-		/// The side of the plane the whole box lies on, or No when the plane crosses it.
+		/// The side of the plane the whole box lies on, or Both when the plane crosses it.
 		/// </summary>
 		public Plane.Side GetPlaneSide( Plane plane )
 		{
@@ -193,12 +177,6 @@ namespace Engine.MathEx
 			return RayIntersection( ref ray, out scale );
 		}
 
-		public bool RayIntersection( Ray ray )
-		{
-			float scale;
-			return RayIntersection( ref ray, out scale );
-		}
-
 		/// <summary>
 		/// The X, Y extent of the box.
 		/// </summary>
@@ -222,25 +200,9 @@ namespace Engine.MathEx
 			return string.Format( "{0} {1}", Minimum, Maximum );
 		}
 
-		public static Bounds Parse( string text )
-		{
-			float[] v = MathParse.Floats( text, 6, "Bounds" );
-			return new Bounds( v[ 0 ], v[ 1 ], v[ 2 ], v[ 3 ], v[ 4 ], v[ 5 ] );
-		}
-
-		public static Bounds operator +( Bounds bounds, Vec3 offset )
-		{
-			return new Bounds( bounds.Minimum + offset, bounds.Maximum + offset );
-		}
-
 		public static Bounds operator +( Vec3 offset, Bounds bounds )
 		{
 			return new Bounds( bounds.Minimum + offset, bounds.Maximum + offset );
-		}
-
-		public static Bounds operator -( Bounds bounds, Vec3 offset )
-		{
-			return new Bounds( bounds.Minimum - offset, bounds.Maximum - offset );
 		}
 
 		public static bool operator ==( Bounds b1, Bounds b2 )

@@ -27,11 +27,6 @@ namespace Engine.MathEx
 			Maximum = new Vec3i( maxX, maxY, maxZ );
 		}
 
-		public bool IsCleared()
-		{
-			return Minimum.X > Maximum.X;
-		}
-
 		public Vec3i GetSize()
 		{
 			return Maximum - Minimum;

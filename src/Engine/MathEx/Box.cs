@@ -21,13 +21,6 @@ namespace Engine.MathEx
 			Axis = axis;
 		}
 
-		public Box( Bounds bounds )
-		{
-			Center = bounds.GetCenter();
-			Extents = bounds.Maximum - Center;
-			Axis = Mat3.Identity;
-		}
-
 		/// <summary>
 		/// The eight corners: 0-3 go round the face at -Z (box space), 4-7 round the face at +Z
 		/// in the same order, so corner n and n + 4 share an edge.

@@ -47,13 +47,6 @@ namespace Engine.MathEx
 			return string.Format( CultureInfo.InvariantCulture, "{0} {1} {2} {3}", Red, Green, Blue, Alpha );
 		}
 
-		public static ColorValue Parse( string text )
-		{
-			string[] parts = text.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
-			float[] values = MathParse.Floats( text, parts.Length == 3 ? 3 : 4, "ColorValue" );
-			return new ColorValue( values[ 0 ], values[ 1 ], values[ 2 ], values.Length == 4 ? values[ 3 ] : 1 );
-		}
-
 		public static ColorValue operator +( ColorValue c1, ColorValue c2 )
 		{
 			return new ColorValue( c1.Red + c2.Red, c1.Green + c2.Green, c1.Blue + c2.Blue, c1.Alpha + c2.Alpha );
@@ -62,11 +55,6 @@ namespace Engine.MathEx
 		public static ColorValue operator -( ColorValue c1, ColorValue c2 )
 		{
 			return new ColorValue( c1.Red - c2.Red, c1.Green - c2.Green, c1.Blue - c2.Blue, c1.Alpha - c2.Alpha );
-		}
-
-		public static ColorValue operator *( ColorValue c1, ColorValue c2 )
-		{
-			return new ColorValue( c1.Red * c2.Red, c1.Green * c2.Green, c1.Blue * c2.Blue, c1.Alpha * c2.Alpha );
 		}
 
 		public static ColorValue operator *( ColorValue c, float s )

@@ -5,20 +5,12 @@ namespace Engine.MathEx
 {
 	/// <summary>
 	/// A view volume in world space built the way FrustumUtils.GetFrustumByCamera describes a
-	/// camera: it looks along the X axis of Rotation, with Y to the left and Z up. HalfWidth and
-	/// HalfHeight are measured at the far plane; a perspective frustum has its apex at Origin, an
-	/// orthographic one keeps the same extents from near to far.
+	/// camera: it looks along the X axis of the rotation, with Y to the left and Z up. The half
+	/// width and height are measured at the far plane; a perspective frustum has its apex at the
+	/// origin, an orthographic one keeps the same extents from near to far.
 	/// </summary>
 	public struct Frustum
 	{
-		ProjectionTypes projection;
-		Vec3 origin;
-		Quat rotation;
-		float nearDistance;
-		float farDistance;
-		float halfWidth;
-		float halfHeight;
-
 		//planes with normals pointing inside: near, far, then the four sides
 		Plane[] planes;
 		//near corners 0-3, far corners 4-7 (same order)
@@ -26,55 +18,6 @@ namespace Engine.MathEx
 
 		public Frustum( ProjectionTypes projection, Vec3 origin, Quat rotation, float nearDistance,
 			float farDistance, float halfWidth, float halfHeight )
-		{
-			this.projection = projection;
-			this.origin = origin;
-			this.rotation = rotation;
-			this.nearDistance = nearDistance;
-			this.farDistance = farDistance;
-			this.halfWidth = halfWidth;
-			this.halfHeight = halfHeight;
-			planes = null;
-			points = null;
-			Update();
-		}
-
-		public ProjectionTypes Projection
-		{
-			get { return projection; }
-		}
-
-		public Vec3 Origin
-		{
-			get { return origin; }
-		}
-
-		public Quat Rotation
-		{
-			get { return rotation; }
-		}
-
-		public float NearDistance
-		{
-			get { return nearDistance; }
-		}
-
-		public float FarDistance
-		{
-			get { return farDistance; }
-		}
-
-		public float HalfWidth
-		{
-			get { return halfWidth; }
-		}
-
-		public float HalfHeight
-		{
-			get { return halfHeight; }
-		}
-
-		void Update()
 		{
 			Mat3 axes = rotation.ToMat3();
 			Vec3 forward = axes.Item0;
@@ -116,22 +59,6 @@ namespace Engine.MathEx
 					plane = new Plane( -plane.Normal, -plane.Distance );
 				planes[ 2 + n ] = plane;
 			}
-		}
-
-		/// <summary>
-		/// The six planes (near, far, four sides) with normals pointing inside.
-		/// </summary>
-		public Plane[] Planes
-		{
-			get { return planes; }
-		}
-
-		/// <summary>
-		/// The eight corners: near 0-3, far 4-7.
-		/// </summary>
-		public Vec3[] Points
-		{
-			get { return points; }
 		}
 
 		/// <summary>

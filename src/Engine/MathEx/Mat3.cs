@@ -24,18 +24,6 @@ namespace Engine.MathEx
 			Item2 = item2;
 		}
 
-		/// <summary>
-		/// Element at <paramref name="row"/>, <paramref name="column"/>.
-		/// </summary>
-		public float this[ int row, int column ]
-		{
-			get
-			{
-				Vec3 c = column == 0 ? Item0 : ( column == 1 ? Item1 : Item2 );
-				return row == 0 ? c.X : ( row == 1 ? c.Y : c.Z );
-			}
-		}
-
 		public static Mat3 FromRotateByX( Radian angle )
 		{
 			Mat3 result;
@@ -57,13 +45,6 @@ namespace Engine.MathEx
 			return new Mat3( new Vec3( c, 0, -s ), new Vec3( 0, 1, 0 ), new Vec3( s, 0, c ) );
 		}
 
-		public static Mat3 FromRotateByZ( Radian angle )
-		{
-			float s = (float)Math.Sin( (float)angle );
-			float c = (float)Math.Cos( (float)angle );
-			return new Mat3( new Vec3( c, s, 0 ), new Vec3( -s, c, 0 ), new Vec3( 0, 0, 1 ) );
-		}
-
 		public static Mat3 FromScale( Vec3 scale )
 		{
 			return new Mat3( new Vec3( scale.X, 0, 0 ), new Vec3( 0, scale.Y, 0 ), new Vec3( 0, 0, scale.Z ) );
@@ -72,14 +53,6 @@ namespace Engine.MathEx
 		public static void Multiply( ref Mat3 m1, ref Mat3 m2, out Mat3 result )
 		{
 			result = new Mat3( m1 * m2.Item0, m1 * m2.Item1, m1 * m2.Item2 );
-		}
-
-		public Mat3 GetTranspose()
-		{
-			return new Mat3(
-				new Vec3( Item0.X, Item1.X, Item2.X ),
-				new Vec3( Item0.Y, Item1.Y, Item2.Y ),
-				new Vec3( Item0.Z, Item1.Z, Item2.Z ) );
 		}
 
 		public Mat4 ToMat4()

@@ -41,18 +41,6 @@ namespace Engine.MathEx
 			Item3 = new Vec4( translation, 1 );
 		}
 
-		/// <summary>
-		/// Element at <paramref name="row"/>, <paramref name="column"/>.
-		/// </summary>
-		public float this[ int row, int column ]
-		{
-			get
-			{
-				Vec4 c = column == 0 ? Item0 : ( column == 1 ? Item1 : ( column == 2 ? Item2 : Item3 ) );
-				return row == 0 ? c.X : ( row == 1 ? c.Y : ( row == 2 ? c.Z : c.W ) );
-			}
-		}
-
 		public static Mat4 FromTranslate( Vec3 translation )
 		{
 			return new Mat4( Mat3.Identity, translation );
@@ -61,11 +49,6 @@ namespace Engine.MathEx
 		public Mat3 ToMat3()
 		{
 			return new Mat3( Item0.ToVec3(), Item1.ToVec3(), Item2.ToVec3() );
-		}
-
-		public Vec3 GetTranslation()
-		{
-			return Item3.ToVec3();
 		}
 
 		/// <summary>
@@ -80,13 +63,6 @@ namespace Engine.MathEx
 			t = Item1.Z; Item1.Z = Item2.Y; Item2.Y = t;
 			t = Item1.W; Item1.W = Item3.Y; Item3.Y = t;
 			t = Item2.W; Item2.W = Item3.Z; Item3.Z = t;
-		}
-
-		public Mat4 GetTranspose()
-		{
-			Mat4 result = this;
-			result.Transpose();
-			return result;
 		}
 
 		/// <summary>

@@ -53,13 +53,6 @@ namespace Engine.MathEx
 			}
 		}
 
-		public Quat GetNormalize()
-		{
-			Quat q = this;
-			q.Normalize();
-			return q;
-		}
-
 		/// <summary>
 		/// Returns the inverse rotation (the conjugate divided by the squared length).
 		/// </summary>

@@ -6,14 +6,11 @@ namespace Engine.MathEx
 	/// <summary>
 	/// An angle in radians.
 	/// </summary>
-	public struct Radian : IComparable<Radian>
+	public struct Radian
 	{
 		float value;
 
-		public static readonly Radian Zero = new Radian( 0.0f );
 		public static readonly Radian Pi = new Radian( MathFunctions.PI );
-		public static readonly Radian TwoPi = new Radian( MathFunctions.TwoPI );
-		public static readonly Radian HalfPi = new Radian( MathFunctions.HalfPI );
 
 		public Radian( float value )
 		{
@@ -25,19 +22,9 @@ namespace Engine.MathEx
 			this.value = (float)value;
 		}
 
-		public Radian( Degree degree )
-		{
-			value = (float)degree * ( MathFunctions.PI / 180.0f );
-		}
-
 		public Degree InDegrees()
 		{
 			return new Degree( value * ( 180.0f / MathFunctions.PI ) );
-		}
-
-		public int CompareTo( Radian other )
-		{
-			return value.CompareTo( other.value );
 		}
 
 		public override bool Equals( object obj )
@@ -55,11 +42,6 @@ namespace Engine.MathEx
 			return value.ToString( CultureInfo.InvariantCulture );
 		}
 
-		public static Radian Parse( string text )
-		{
-			return new Radian( float.Parse( text, NumberStyles.Float, CultureInfo.InvariantCulture ) );
-		}
-
 		public static implicit operator Radian( float value )
 		{
 			return new Radian( value );
@@ -75,22 +57,7 @@ namespace Engine.MathEx
 			return new Radian( r1.value + r2.value );
 		}
 
-		public static Radian operator -( Radian r1, Radian r2 )
-		{
-			return new Radian( r1.value - r2.value );
-		}
-
-		public static Radian operator -( Radian r )
-		{
-			return new Radian( -r.value );
-		}
-
 		public static Radian operator *( Radian r, float s )
-		{
-			return new Radian( r.value * s );
-		}
-
-		public static Radian operator *( float s, Radian r )
 		{
 			return new Radian( r.value * s );
 		}
@@ -118,16 +85,6 @@ namespace Engine.MathEx
 		public static bool operator >( Radian r1, Radian r2 )
 		{
 			return r1.value > r2.value;
-		}
-
-		public static bool operator <=( Radian r1, Radian r2 )
-		{
-			return r1.value <= r2.value;
-		}
-
-		public static bool operator >=( Radian r1, Radian r2 )
-		{
-			return r1.value >= r2.value;
 		}
 	}
 }

@@ -36,12 +36,6 @@ namespace Engine.MathEx
 			return string.Format( CultureInfo.InvariantCulture, "{0} {1}", Minimum, Maximum );
 		}
 
-		public static Range Parse( string text )
-		{
-			float[] values = MathParse.Floats( text, 2, "Range" );
-			return new Range( values[ 0 ], values[ 1 ] );
-		}
-
 		public static bool operator ==( Range r1, Range r2 )
 		{
 			return r1.Minimum == r2.Minimum && r1.Maximum == r2.Maximum;

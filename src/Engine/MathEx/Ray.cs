@@ -19,11 +19,6 @@ namespace Engine.MathEx
 			Direction = direction;
 		}
 
-		public Vec3 GetPointOnRay( float t )
-		{
-			return Origin + Direction * t;
-		}
-
 		public override string ToString()
 		{
 			return string.Format( "{0}; {1}", Origin, Direction );

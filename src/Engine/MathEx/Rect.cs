@@ -115,11 +115,6 @@ namespace Engine.MathEx
 			return rect.Right >= Left && rect.Left <= Right && rect.Bottom >= Top && rect.Top <= Bottom;
 		}
 
-		public bool IsIntersectsRect( Rect rect )
-		{
-			return IsIntersectsRect( ref rect );
-		}
-
 		/// <summary>
 		/// The common part of the two rectangles. When they do not meet the result has no area
 		/// (it stays an empty, not a cleared, rectangle).
@@ -132,14 +127,6 @@ namespace Engine.MathEx
 			result.Right = Math.Max( result.Left, Math.Min( Right, rect.Right ) );
 			result.Bottom = Math.Max( result.Top, Math.Min( Bottom, rect.Bottom ) );
 			return result;
-		}
-
-		public void Add( Vec2 point )
-		{
-			if( point.X < Left ) Left = point.X;
-			if( point.Y < Top ) Top = point.Y;
-			if( point.X > Right ) Right = point.X;
-			if( point.Y > Bottom ) Bottom = point.Y;
 		}
 
 		public override bool Equals( object obj )
@@ -164,19 +151,9 @@ namespace Engine.MathEx
 			return new Rect( v[ 0 ], v[ 1 ], v[ 2 ], v[ 3 ] );
 		}
 
-		public static Rect operator +( Rect rect, Vec2 offset )
-		{
-			return new Rect( rect.Left + offset.X, rect.Top + offset.Y, rect.Right + offset.X, rect.Bottom + offset.Y );
-		}
-
 		public static Rect operator +( Vec2 offset, Rect rect )
 		{
 			return new Rect( rect.Left + offset.X, rect.Top + offset.Y, rect.Right + offset.X, rect.Bottom + offset.Y );
-		}
-
-		public static Rect operator -( Rect rect, Vec2 offset )
-		{
-			return new Rect( rect.Left - offset.X, rect.Top - offset.Y, rect.Right - offset.X, rect.Bottom - offset.Y );
 		}
 
 		public static bool operator ==( Rect r1, Rect r2 )

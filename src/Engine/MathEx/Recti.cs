@@ -14,7 +14,6 @@ namespace Engine.MathEx
 		public int Right;
 		public int Bottom;
 
-		public static readonly Recti Zero = new Recti( 0, 0, 0, 0 );
 		public static readonly Recti Cleared = new Recti( int.MaxValue, int.MaxValue, int.MinValue, int.MinValue );
 
 		public Recti( int left, int top, int right, int bottom )
@@ -48,11 +47,6 @@ namespace Engine.MathEx
 		public Vec2i Size
 		{
 			get { return new Vec2i( Right - Left, Bottom - Top ); }
-		}
-
-		public bool IsCleared()
-		{
-			return Left > Right;
 		}
 
 		public override bool Equals( object obj )

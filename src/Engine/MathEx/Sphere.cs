@@ -18,11 +18,6 @@ namespace Engine.MathEx
 			Radius = radius;
 		}
 
-		public bool IsContainsPoint( Vec3 point )
-		{
-			return ( point - Origin ).LengthSqr() <= Radius * Radius;
-		}
-
 		/// <summary>
 		/// True when the point of <paramref name="bounds"/> nearest to the center is within the radius.
 		/// </summary>

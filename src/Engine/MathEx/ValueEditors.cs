@@ -1,21 +1,16 @@
 using System;
-using System.ComponentModel;
 using System.Drawing.Design;
 
 namespace Engine.MathEx
 {
-	//Property grid editors named by [Editor] attributes of the particle and font properties. They
-	//offer no UI of their own: the grid then edits the value as text through its type converter.
+	//Property grid editors named by [Editor] attributes of the particle and font properties. Nothing
+	//in the renderer opens them; they keep the drop-down-less behaviour of UITypeEditor.
 
 	/// <summary>
 	/// Property grid editor of a single value with limits.
 	/// </summary>
 	public class SingleValueEditor : UITypeEditor
 	{
-		public override UITypeEditorEditStyle GetEditStyle( ITypeDescriptorContext context )
-		{
-			return UITypeEditorEditStyle.None;
-		}
 	}
 
 	/// <summary>
@@ -23,10 +18,6 @@ namespace Engine.MathEx
 	/// </summary>
 	public class RangeValueEditor : UITypeEditor
 	{
-		public override UITypeEditorEditStyle GetEditStyle( ITypeDescriptorContext context )
-		{
-			return UITypeEditorEditStyle.None;
-		}
 	}
 
 	/// <summary>
@@ -34,9 +25,5 @@ namespace Engine.MathEx
 	/// </summary>
 	public class Vec2ValueEditor : UITypeEditor
 	{
-		public override UITypeEditorEditStyle GetEditStyle( ITypeDescriptorContext context )
-		{
-			return UITypeEditorEditStyle.None;
-		}
 	}
 }

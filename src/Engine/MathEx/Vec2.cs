@@ -22,24 +22,9 @@ namespace Engine.MathEx
 			Y = y;
 		}
 
-		public float Length()
-		{
-			return (float)Math.Sqrt( X * X + Y * Y );
-		}
-
 		public float LengthFast()
 		{
 			return (float)Math.Sqrt( X * X + Y * Y );
-		}
-
-		public float LengthSqr()
-		{
-			return X * X + Y * Y;
-		}
-
-		public bool Equals( Vec2 v, float epsilon )
-		{
-			return Math.Abs( X - v.X ) <= epsilon && Math.Abs( Y - v.Y ) <= epsilon;
 		}
 
 		public override bool Equals( object obj )
@@ -73,11 +58,6 @@ namespace Engine.MathEx
 			return new Vec2( v1.X - v2.X, v1.Y - v2.Y );
 		}
 
-		public static Vec2 operator -( Vec2 v )
-		{
-			return new Vec2( -v.X, -v.Y );
-		}
-
 		public static Vec2 operator *( Vec2 v1, Vec2 v2 )
 		{
 			return new Vec2( v1.X * v2.X, v1.Y * v2.Y );
@@ -88,20 +68,9 @@ namespace Engine.MathEx
 			return new Vec2( v.X * s, v.Y * s );
 		}
 
-		public static Vec2 operator *( float s, Vec2 v )
-		{
-			return new Vec2( v.X * s, v.Y * s );
-		}
-
 		public static Vec2 operator /( Vec2 v1, Vec2 v2 )
 		{
 			return new Vec2( v1.X / v2.X, v1.Y / v2.Y );
-		}
-
-		public static Vec2 operator /( Vec2 v, float s )
-		{
-			float inv = 1.0f / s;
-			return new Vec2( v.X * inv, v.Y * inv );
 		}
 
 		public static Vec2 operator /( float s, Vec2 v )

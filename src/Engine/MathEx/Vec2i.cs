@@ -45,11 +45,6 @@ namespace Engine.MathEx
 			return new Vec2i( v1.X + v2.X, v1.Y + v2.Y );
 		}
 
-		public static Vec2i operator -( Vec2i v1, Vec2i v2 )
-		{
-			return new Vec2i( v1.X - v2.X, v1.Y - v2.Y );
-		}
-
 		public static Vec2i operator /( Vec2i v, int s )
 		{
 			return new Vec2i( v.X / s, v.Y / s );

@@ -28,13 +28,6 @@ namespace Engine.MathEx
 			Z = z;
 		}
 
-		public Vec3( Vec2 xy, float z )
-		{
-			X = xy.X;
-			Y = xy.Y;
-			Z = z;
-		}
-
 		public float Length()
 		{
 			return (float)Math.Sqrt( X * X + Y * Y + Z * Z );
@@ -156,12 +149,6 @@ namespace Engine.MathEx
 		public static Vec3 operator /( Vec3 v1, Vec3 v2 )
 		{
 			return new Vec3( v1.X / v2.X, v1.Y / v2.Y, v1.Z / v2.Z );
-		}
-
-		public static Vec3 operator /( Vec3 v, float s )
-		{
-			float inv = 1.0f / s;
-			return new Vec3( v.X * inv, v.Y * inv, v.Z * inv );
 		}
 
 		public static Vec3 operator /( float s, Vec3 v )

@@ -38,12 +38,6 @@ namespace Engine.MathEx
 			return new Vec3( X, Y, Z );
 		}
 
-		public bool Equals( Vec4 v, float epsilon )
-		{
-			return Math.Abs( X - v.X ) <= epsilon && Math.Abs( Y - v.Y ) <= epsilon &&
-				Math.Abs( Z - v.Z ) <= epsilon && Math.Abs( W - v.W ) <= epsilon;
-		}
-
 		public override bool Equals( object obj )
 		{
 			return obj is Vec4 && this == (Vec4)obj;
@@ -59,20 +53,9 @@ namespace Engine.MathEx
 			return string.Format( CultureInfo.InvariantCulture, "{0} {1} {2} {3}", X, Y, Z, W );
 		}
 
-		public static Vec4 Parse( string text )
-		{
-			float[] values = MathParse.Floats( text, 4, "Vec4" );
-			return new Vec4( values[ 0 ], values[ 1 ], values[ 2 ], values[ 3 ] );
-		}
-
 		public static Vec4 operator +( Vec4 v1, Vec4 v2 )
 		{
 			return new Vec4( v1.X + v2.X, v1.Y + v2.Y, v1.Z + v2.Z, v1.W + v2.W );
-		}
-
-		public static Vec4 operator -( Vec4 v1, Vec4 v2 )
-		{
-			return new Vec4( v1.X - v2.X, v1.Y - v2.Y, v1.Z - v2.Z, v1.W - v2.W );
 		}
 
 		public static Vec4 operator *( Vec4 v, float s )
