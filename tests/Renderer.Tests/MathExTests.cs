@@ -38,6 +38,8 @@ namespace Renderer.Tests
 			Vec3 v = new Vec3( 1, 2, 3 );
 			AssertVec( q * v, q.ToMat3() * v );
 			Assert.True( Math.Abs( Quat.Dot( q, q.ToMat3().ToQuat() ) ) > 1 - epsilon );
+			AssertVec( x90 * v, Mat3.FromRotateByX( MathFunctions.HalfPI ) * v );
+			AssertVec( new Vec3( 3, 2, -1 ), Mat3.FromRotateByY( MathFunctions.HalfPI ) * v );
 
 			//Camera.Rotation: the native camera looks along -Z with Y up, ours along X with Z up
 			Quat cameraFix = new Quat( -.5f, .5f, .5f, .5f );
