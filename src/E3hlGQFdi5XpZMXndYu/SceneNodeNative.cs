@@ -8,7 +8,7 @@ namespace E3hlGQFdi5XpZMXndYu
         public static extern void SetPosition(void* p0, ref Engine.MathEx.Vec3 p1);
         
         [DllImport("OgreMain.dll", EntryPoint = "OgreSceneNode_setOrientation", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void SetOrientation(void* p0, ref MathTypes.Orientation p1);
+        public static extern void SetOrientation(void* p0, ref OgreInterop2.QuaternionData p1);
         
         [DllImport("OgreMain.dll", EntryPoint = "OgreSceneNode_setScale", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetScale(void* p0, ref Engine.MathEx.Vec3 p1);

@@ -84,7 +84,7 @@ namespace Interop
 		{
 			// getName2 stays private, so callers get a managed string, which ReadOutString builds
 			// from the raw native pointer.
-			return OgreInterop.NativeBridge.ReadOutString( getName2( obj ) );
+			return OgreInterop2.NativeBridge.ReadOutString( getName2( obj ) );
 		}
 	}
 }

@@ -9,6 +9,7 @@
 using System.Runtime.InteropServices;
 using Engine;
 using Engine.MathEx;
+using Engine.Renderer;
 
 namespace OgreInterop2
 {

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Engine.MathEx;
+using OgreQuaternion = OgreInterop2.QuaternionData;
 
 namespace Engine.Renderer
 {

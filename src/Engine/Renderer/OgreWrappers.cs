@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Engine.MathEx;
+using OgreQuaternion = OgreInterop2.QuaternionData;
 
 namespace Engine.Renderer
 {

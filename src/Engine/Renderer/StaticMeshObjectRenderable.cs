@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using OgreQuaternion = OgreInterop2.QuaternionData;
 
 namespace Engine.Renderer
 {

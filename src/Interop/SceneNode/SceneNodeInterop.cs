@@ -9,7 +9,7 @@ namespace Interop.SceneNode
 		public static extern unsafe void OgreSceneNode_setPosition( void* sceneNode, ref Vec3 position );
 
 		[DllImport( "OgreNativeWrapper.dll", EntryPoint = "OgreSceneNode_setOrientation", CallingConvention = CallingConvention.Cdecl )]
-		public static extern unsafe void OgreSceneNode_setOrientation( void* sceneNode, ref Ac3VfSOGXTns2n0Jkfn.Quaternion orientation );
+		public static extern unsafe void OgreSceneNode_setOrientation( void* sceneNode, ref OgreInterop2.QuaternionData orientation );
 
 		[DllImport( "OgreNativeWrapper.dll", EntryPoint = "OgreSceneNode_setScale", CallingConvention = CallingConvention.Cdecl )]
 		public static extern unsafe void OgreSceneNode_setScale( void* sceneNode, ref Vec3 scale );
