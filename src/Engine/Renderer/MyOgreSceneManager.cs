@@ -232,7 +232,7 @@ namespace Engine.Renderer
 		public static extern unsafe void removeRenderQueueListener( void* _this, void* listener );
 
 		[DllImport( "OgreMain", EntryPoint = "MyOgreSceneManager_setShadowTechnique", CallingConvention = CallingConvention.Cdecl )]
-		public static extern unsafe void setShadowTechnique( void* _this, OgreShadowTechnique value );
+		public static extern unsafe void setShadowTechnique( void* _this, NativeShadowType value );
 
 		/// <summary>
 		/// Register a listener for SceneManager events.
