@@ -382,7 +382,7 @@ namespace Engine
 						Glyph glyph = new Glyph();
 						glyph.advance = advance * trueType.AdvanceMultiplier / pixelHeight;
 						glyph.offset = new Vec2( 0, trueType.DrawOffsetY );
-						glyph.size = new Vec2( cellWidth, cellHeight ) / pixelHeight * new Vec2( trueType.SizeMultiplier.X, 1 );
+						glyph.size = new Vec2( (float)cellWidth * trueType.SizeMultiplier.X, cellHeight ) * ( 1.0f / pixelHeight );
 						glyph.textureIndex = pages.Count - 1;
 						glyph.textureCoordinates = new Rect( (float)x / textureSize, (float)y / textureSize,
 							(float)( x + cellWidth ) / textureSize, (float)( y + cellHeight ) / textureSize );
