@@ -8,6 +8,6 @@ namespace OgreInterop {
 		[DllImport("OgreMain", EntryPoint = "MyOgreLogListener_Delete", CallingConvention = CallingConvention.Cdecl)]
 		public static extern void Delete(void* listener);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		public delegate void messageLoggedDelegate([MarshalAs(UnmanagedType.LPWStr)] string message, LogMessage lml, [MarshalAs(UnmanagedType.U1)] bool maskDebug);
+		public delegate void messageLoggedDelegate([MarshalAs(UnmanagedType.LPWStr)] string message, LogMessageLevel lml, [MarshalAs(UnmanagedType.U1)] bool maskDebug);
 	}
 }

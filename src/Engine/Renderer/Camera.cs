@@ -49,7 +49,7 @@ namespace Engine.Renderer
 				MovableTypes.Camera );
 
 			this.ignoreAttached = ignoreAttached;
-			RendererWorld.Instance.camerasByOgre.Add( new IntPtr( ogreCamera ), this );
+			RendererWorld.Instance.cameraByNativePointer.Add( new IntPtr( ogreCamera ), this );
 
 			this.debugGeometry = new NativeDebugGeometry();
 		}
@@ -73,7 +73,7 @@ namespace Engine.Renderer
 					Log.Fatal( "Renderer: Dispose after Shutdown: {0}()",
 						System.Reflection.MethodBase.GetCurrentMethod().Name );
 
-				RendererWorld.Instance.camerasByOgre.Remove( new IntPtr( nativeCamera ) );
+				RendererWorld.Instance.cameraByNativePointer.Remove( new IntPtr( nativeCamera ) );
 
 				Destroy();
 

@@ -289,7 +289,7 @@ public class CompositorInstance
 	internal unsafe void SetRealEnabled( bool bAttach )
 	{
 		realEnabled = bAttach;
-		CompositorManagerInterop.setCompositorEnabled( RendererWorld.SceneManager,
+		CompositorManagerInterop.setCompositorEnabled( RendererWorld.NativeRoot,
 			owner.nativeViewport, Compositor.Name, bAttach );
 	}
 };

@@ -36,7 +36,7 @@ public sealed class CompositorManager
 	/// </summary>
 	public unsafe Compositor Create( string name )
 	{
-		CompositorPtrNative* comp = (CompositorPtrNative*)CompositorManagerInterop.create( RendererWorld.SceneManager, name );
+		CompositorPtrNative* comp = (CompositorPtrNative*)CompositorManagerInterop.create( RendererWorld.NativeRoot, name );
 		if( (IntPtr)comp == IntPtr.Zero )
 			return null;
 
@@ -56,7 +56,7 @@ public sealed class CompositorManager
 		if( compositors.TryGetValue( name, out value ) )
 			return value;
 
-		CompositorPtrNative* ptr = (CompositorPtrNative*)CompositorManagerInterop.getByName( RendererWorld.SceneManager, name );
+		CompositorPtrNative* ptr = (CompositorPtrNative*)CompositorManagerInterop.getByName( RendererWorld.NativeRoot, name );
 		if( (IntPtr)ptr != IntPtr.Zero )
 		{
 			value = new Compositor( ptr, name );
@@ -91,7 +91,7 @@ public sealed class CompositorManager
 	internal unsafe void LoadCompositors()
 	{
 		List<string> names = new List<string>();
-		CompositorManagerInterop.getCompositors( RendererWorld.SceneManager,
+		CompositorManagerInterop.getCompositors( RendererWorld.NativeRoot,
 			delegate( string compositorName )
 			{
 				names.Add( compositorName );
@@ -122,7 +122,7 @@ public sealed class CompositorManager
 		compositors.Remove( compositor.Name );
 
 		// remove the compositor from all viewports using it
-		foreach( RenderTarget i in RendererWorld.Instance.mRenderTargets.Values )
+		foreach( RenderTarget i in RendererWorld.Instance.renderTargetByNativePointer.Values )
 		{
 			foreach( Viewport j in i.viewports )
 				j.RemoveCompositor( compositor.Name );

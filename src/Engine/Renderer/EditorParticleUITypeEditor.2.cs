@@ -18,7 +18,7 @@ namespace Engine.Renderer
 			string fileName = "";
 			if( !string.IsNullOrEmpty( str ) )
 			{
-				fileName = RendererWorld.Instance._GetParticleFilePathByName( str );
+				fileName = ParticleSystemManager.Instance.GetTemplateFileName( str );
 				fileName = fileName.Replace( '/', '\\' );
 			}
 

@@ -1414,7 +1414,7 @@ namespace Engine.Renderer
 			item.material = material;
 
 			//create renderable
-			item.renderable = (GuiItemRenderable*)GuiItemRenderable.New( (void*)RendererWorld.rendererClass, rendererData,
+			item.renderable = (GuiItemRenderable*)GuiItemRenderable.New( (void*)RendererWorld.NativeRoot, rendererData,
 				sizeof( GuiItemRenderable.GuiRendererData ), (void*)item.vertexData.nativeHandle,
 				(void*)item.material.BaseMaterial.nativeMaterial );
 

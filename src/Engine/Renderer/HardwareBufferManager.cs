@@ -2,7 +2,7 @@
  * Process-wide factory that asks the native renderer world for index buffers, vertex buffers and
  * vertex declarations, and wraps each result in its managed class. CreateInstance must run before
  * Instance returns anything, and it asserts that no instance exists yet; DestroyInstance only
- * drops the reference. Every creation call passes RendererWorld.nativeWorldPointer, so the
+ * drops the reference. Every creation call passes RendererWorld.NativeRoot, so the
  * renderer world must be set up before any buffer is made. The caller owns each returned buffer
  * wrapper and frees the native object by disposing it.
  */
@@ -56,7 +56,7 @@ namespace Engine.Renderer
 			// HardwareIndexBuffer constructor in turn casts to the base buffer view.
 			OgreInterop2.HardwareIndexBufferHandle* nativeIndexBuffer =
 				(OgreInterop2.HardwareIndexBufferHandle*)OgreInterop.HardwareBufferManagerNative.createIndexBuffer(
-				RendererWorld.nativeWorldPointer, type, indexCount, usage, useShadowBuffer );
+				RendererWorld.NativeRoot, type, indexCount, usage, useShadowBuffer );
 
 			return new HardwareIndexBuffer( nativeIndexBuffer );
 		}
@@ -86,7 +86,7 @@ namespace Engine.Renderer
 		{
 			OgreInterop.HardwareVertexBufferPtrNative* nativeVertexBuffer =
 				(OgreInterop.HardwareVertexBufferPtrNative*)OgreInterop.HardwareBufferManagerNative.createVertexBuffer(
-				RendererWorld.nativeWorldPointer, vertexSize, vertexCount, usage, useShadowBuffer );
+				RendererWorld.NativeRoot, vertexSize, vertexCount, usage, useShadowBuffer );
 
 			// A zero native pointer means creation failed; callers get null and must check for it
 			// before use.
@@ -111,7 +111,7 @@ namespace Engine.Renderer
 		{
 			Interop.VertexDeclarationInterop* nativeVertexDeclaration =
 				(Interop.VertexDeclarationInterop*)OgreInterop.HardwareBufferManagerNative.createVertexDeclaration(
-				RendererWorld.nativeWorldPointer );
+				RendererWorld.NativeRoot );
 
 			// The wrapper keeps the native declaration pointer, and DestroyVertexDeclaration later
 			// hands that pointer back to the native manager.
@@ -126,7 +126,7 @@ namespace Engine.Renderer
 			// Frees the native declaration through the same world that created it. This method
 			// leaves the wrapper's nativeHandle as it is, so the wrapper must not be used after
 			// this call.
-			OgreInterop.HardwareBufferManagerNative.destroyVertexDeclaration( RendererWorld.nativeWorldPointer, declaration.nativeHandle );
+			OgreInterop.HardwareBufferManagerNative.destroyVertexDeclaration( RendererWorld.NativeRoot, declaration.nativeHandle );
 		}
 
 		/////////////////////////////////////////

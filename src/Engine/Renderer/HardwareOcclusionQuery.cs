@@ -35,7 +35,7 @@ namespace Engine.Renderer
 
 				// Destruction goes through the render system rather than the query itself, using
 				// the same world pointer that the other wrappers rely on.
-				OgreInterop.RenderSystemNative.destroyHardwareOcclusionQuery( RendererWorld.nativeWorldPointer, nativePointer );
+				OgreInterop.RenderSystemNative.destroyHardwareOcclusionQuery( RendererWorld.NativeRoot, nativePointer );
 				this.nativePointer = null;
 			}
 

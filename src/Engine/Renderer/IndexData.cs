@@ -21,7 +21,7 @@ namespace Engine.Renderer
 		/// <summary>Creates a new index data.</summary>
 		public unsafe IndexData()
 		{
-			NativePtr = (OgreInterop.IndexDataInterop*)OgreInterop.IndexDataInterop.New( RendererWorld.commandInterface );
+			NativePtr = (OgreInterop.IndexDataInterop*)OgreInterop.IndexDataInterop.New( RendererWorld.NativeRoot );
 			OwnsNative = true;
 		}
 

@@ -113,7 +113,7 @@ namespace Engine.Renderer
 			unsafe
 			{
 				//check exists
-				OgreInterop2.MaterialPtrInterop* mat = (OgreInterop2.MaterialPtrInterop*)OgreInterop2.MaterialManager2.getByName( RendererWorld.commandInterface, name );
+				OgreInterop2.MaterialPtrInterop* mat = (OgreInterop2.MaterialPtrInterop*)OgreInterop2.MaterialManager2.getByName( RendererWorld.NativeRoot, name );
 				if( mat != null )
 				{
 					result = new Material( mat, true );
@@ -136,7 +136,7 @@ namespace Engine.Renderer
 			if( materialList.ContainsKey( name ) )
 				return true;
 
-			bool exists = OgreInterop2.MaterialManager2.exists( RendererWorld.commandInterface, name );
+			bool exists = OgreInterop2.MaterialManager2.exists( RendererWorld.NativeRoot, name );
 			if( exists )
 				GetByName( name );
 			return exists;
@@ -144,7 +144,7 @@ namespace Engine.Renderer
 
 		unsafe public Material Create( string name )
 		{
-			OgreInterop2.MaterialPtrInterop* ptr = (OgreInterop2.MaterialPtrInterop*)OgreInterop2.MaterialManager2.create( RendererWorld.commandInterface, name );
+			OgreInterop2.MaterialPtrInterop* ptr = (OgreInterop2.MaterialPtrInterop*)OgreInterop2.MaterialManager2.create( RendererWorld.NativeRoot, name );
 			OgreInterop2.MaterialPtrInterop.removeAllTechniques( ptr );
 			return RegisterMaterial( ptr, true );
 		}
@@ -197,8 +197,8 @@ namespace Engine.Renderer
 
 			material.Dispose();
 
-			OgreInterop2.MaterialManager2.unload( RendererWorld.commandInterface, name );
-			OgreInterop2.MaterialManager2.remove( RendererWorld.commandInterface, name );
+			OgreInterop2.MaterialManager2.unload( RendererWorld.NativeRoot, name );
+			OgreInterop2.MaterialManager2.remove( RendererWorld.NativeRoot, name );
 		}
 
 		unsafe public void ParseFile( string fileName )
@@ -218,7 +218,7 @@ namespace Engine.Renderer
 					fixed( byte* pData = data )
 					{
 						IntPtr message;
-						if( !OgreInterop2.MaterialManager2.parseScript( RendererWorld.commandInterface, fileName, pData, dataLength, out message ) )
+						if( !OgreInterop2.MaterialManager2.parseScript( RendererWorld.NativeRoot, fileName, pData, dataLength, out message ) )
 						{
 							string error = OgreInterop2.NativeBridge.ReadOutString( message );
 							Log.Warning( "MaterialManager: Parsing file failed \"{0}\" ({1}).", fileName, error );
@@ -234,13 +234,13 @@ namespace Engine.Renderer
 
 		unsafe public void SetDefaultTextureFiltering( TextureFilterOptions filterOptions )
 		{
-			OgreInterop2.MaterialManager2.setDefaultTextureFiltering( RendererWorld.commandInterface, filterOptions );
+			OgreInterop2.MaterialManager2.setDefaultTextureFiltering( RendererWorld.NativeRoot, filterOptions );
 		}
 
 		unsafe public int DefaultAnisotropy
 		{
-			set { OgreInterop2.MaterialManager2.setDefaultAnisotropy( RendererWorld.commandInterface, value ); }
-			get { return OgreInterop2.MaterialManager2.getDefaultAnisotropy( RendererWorld.commandInterface ); }
+			set { OgreInterop2.MaterialManager2.setDefaultAnisotropy( RendererWorld.NativeRoot, value ); }
+			get { return OgreInterop2.MaterialManager2.getDefaultAnisotropy( RendererWorld.NativeRoot ); }
 		}
 
 		public string[] ReadMaterialNamesFromFile( string fileName )
@@ -312,8 +312,8 @@ namespace Engine.Renderer
 
 			if( internalCreating )
 			{
-				OgreInterop2.MaterialManager2.unload( RendererWorld.commandInterface, name );
-				OgreInterop2.MaterialManager2.remove( RendererWorld.commandInterface, name );
+				OgreInterop2.MaterialManager2.unload( RendererWorld.NativeRoot, name );
+				OgreInterop2.MaterialManager2.remove( RendererWorld.NativeRoot, name );
 			}
 		}
 
@@ -323,7 +323,7 @@ namespace Engine.Renderer
 			{
 				if( !enumeratedMaterialsAll )
 				{
-					OgreInterop2.MaterialManager2.getMaterialsNotEmptyNameAndNotManuallyLoaded( RendererWorld.commandInterface,
+					OgreInterop2.MaterialManager2.getMaterialsNotEmptyNameAndNotManuallyLoaded( RendererWorld.NativeRoot,
 						new OgreInterop2.MaterialManager2.getMaterialsNotEmptyNameAndNotManuallyLoadedDelegate( GetMaterial ) );
 					enumeratedMaterialsAll = true;
 				}
@@ -344,7 +344,7 @@ namespace Engine.Renderer
 		/// <seealso cref="Material"/>
 		unsafe public int GetMaterialCount()
 		{
-			return OgreInterop2.MaterialManager2.getMaterialCount( RendererWorld.commandInterface );
+			return OgreInterop2.MaterialManager2.getMaterialCount( RendererWorld.NativeRoot );
 		}
 	}
 }

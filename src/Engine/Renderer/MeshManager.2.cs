@@ -102,7 +102,7 @@ namespace Engine.Renderer
 			if( !loadedMeshes.TryGetValue( name2, out value ) )
 			{
 				//load
-				MeshPtrNative* pMesh = (MeshPtrNative*)MeshManagerNative.load( RendererWorld.nativeWorld, name );
+				MeshPtrNative* pMesh = (MeshPtrNative*)MeshManagerNative.load( RendererWorld.NativeRoot, name );
 				if( pMesh == null )
 					return null;
 
@@ -125,7 +125,7 @@ namespace Engine.Renderer
 		public Mesh CreatePlane( string name, Plane plane, Vec2 size, Vec2i segments, bool normals,
 			int numTexCoordSets, Vec2 tile, Vec3 upVector )
 		{
-			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createPlane( RendererWorld.nativeWorld, name, ref plane, size.X, size.Y,
+			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createPlane( RendererWorld.NativeRoot, name, ref plane, size.X, size.Y,
 				segments.X, segments.Y, normals, numTexCoordSets, tile.X, tile.Y, ref upVector );
 			Mesh value = new Mesh( mesh );
 			createdMeshes.Add( name.ToLower(), value );
@@ -138,7 +138,7 @@ namespace Engine.Renderer
 			QuaternionData orient;
 			QuaternionData.CopyFromQuat( ref orientation, out orient );
 
-			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createCurvedIllusionPlane( RendererWorld.nativeWorld, name, ref plane,
+			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createCurvedIllusionPlane( RendererWorld.NativeRoot, name, ref plane,
 				size.X, size.Y, curvature, segments.X, segments.Y, normals, numTexCoordSets, tile.X, tile.Y, ref upVector,
 				ref orient, ySegmentsToKeep );
 
@@ -173,7 +173,7 @@ namespace Engine.Renderer
 
 		public Mesh CreateManual( string name )
 		{
-			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createManual( RendererWorld.nativeWorld, name );
+			MeshPtrNative* mesh = (MeshPtrNative*)MeshManagerNative.createManual( RendererWorld.NativeRoot, name );
 			if( mesh == null )
 				return null;
 
@@ -185,7 +185,7 @@ namespace Engine.Renderer
 		public bool SaveToFile( Mesh mesh, string realFileName )
 		{
 			IntPtr errorMessage;
-			bool result = MeshManagerNative.saveToFile( RendererWorld.nativeWorld, mesh.NativeHandle, realFileName, out errorMessage );
+			bool result = MeshManagerNative.saveToFile( RendererWorld.NativeRoot, mesh.NativeHandle, realFileName, out errorMessage );
 
 			//write error message
 			string errorMessageStr = NativeBridge.ReadOutString( errorMessage );
@@ -212,12 +212,12 @@ namespace Engine.Renderer
 			if( obj.IsDirty )
 			{
 				loadedMeshes.Remove( name );
-				MeshManagerNative.remove( RendererWorld.nativeWorld, obj.NativeHandle );
+				MeshManagerNative.remove( RendererWorld.NativeRoot, obj.NativeHandle );
 			}
 			else
 			{
 				createdMeshes.Remove( name );
-				MeshManagerNative.remove( RendererWorld.nativeWorld, obj.NativeHandle );
+				MeshManagerNative.remove( RendererWorld.NativeRoot, obj.NativeHandle );
 			}
 		}
 
@@ -227,12 +227,12 @@ namespace Engine.Renderer
 			Mesh mesh;
 			if( createdMeshes.TryGetValue( name2, out mesh ) )
 				return true;
-			return MeshManagerNative.resourceExists( RendererWorld.nativeWorld, name2 );
+			return MeshManagerNative.resourceExists( RendererWorld.NativeRoot, name2 );
 		}
 
 		public void GetStatistics( out uint count, out uint size )
 		{
-			MeshManagerNative.getStatistics( RendererWorld.nativeWorld, out count, out size );
+			MeshManagerNative.getStatistics( RendererWorld.NativeRoot, out count, out size );
 		}
 
 		void RegisterModelImportLoader( Type type )

@@ -197,7 +197,7 @@ namespace Engine.Renderer
 		public unsafe void UnloadTemplate( string templateName )
 		{
 			IntPtr errorMessagePointer;
-			NativeTemplateManager.removeTemplate( (void*)RendererWorld.nativeTemplateManager, templateName, true, out errorMessagePointer );
+			NativeTemplateManager.removeTemplate( (void*)RendererWorld.NativeRoot, templateName, true, out errorMessagePointer );
 			string errorMessage = NativeBridge.ReadOutString( errorMessagePointer );
 			if( errorMessage != null )
 				Log.Warning( "ParticleSystemManager: Unloading template \"{0}\" failed ({1}).", templateName, errorMessage );
@@ -220,7 +220,7 @@ namespace Engine.Renderer
 					fixed ( byte* dataPointer = data )
 					{
 						IntPtr errorMessagePointer;
-						if( !NativeTemplateManager.parseScript( (void*)RendererWorld.nativeTemplateManager,
+						if( !NativeTemplateManager.parseScript( (void*)RendererWorld.NativeRoot,
 							fileName, dataPointer, length, out errorMessagePointer ) )
 						{
 							string errorMessage = NativeBridge.ReadOutString( errorMessagePointer );
@@ -241,7 +241,7 @@ namespace Engine.Renderer
 		/// <param name="templateName"></param>
 		public unsafe bool Exists( string templateName )
 		{
-			return (IntPtr)NativeTemplateManager.getTemplate( (void*)RendererWorld.nativeTemplateManager, templateName ) != (IntPtr)0;
+			return (IntPtr)NativeTemplateManager.getTemplate( (void*)RendererWorld.NativeRoot, templateName ) != (IntPtr)0;
 		}
 
 		public Dictionary<string, Type> PropertyEmitterTypes
@@ -288,7 +288,7 @@ namespace Engine.Renderer
 			get
 			{
 				tempArray = new List<string>( 128 );
-				NativeTemplateManager.getTemplates( (void*)RendererWorld.nativeTemplateManager,
+				NativeTemplateManager.getTemplates( (void*)RendererWorld.NativeRoot,
 					new NativeTemplateManager.getTemplatesDelegete( Callback_GetTemplates ) );
 				string[] r = tempArray.ToArray();
 				tempArray = null;
@@ -298,7 +298,7 @@ namespace Engine.Renderer
 
 		public unsafe string GetTemplateFileName( string templateName )
 		{
-			ParticleSystemNative* particleSystem = ( ParticleSystemNative* )NativeTemplateManager.getTemplate( (void*)RendererWorld.nativeTemplateManager, templateName );
+			ParticleSystemNative* particleSystem = ( ParticleSystemNative* )NativeTemplateManager.getTemplate( (void*)RendererWorld.NativeRoot, templateName );
 			if( particleSystem == null )
 				return "";
 

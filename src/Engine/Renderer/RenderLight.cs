@@ -72,7 +72,7 @@ namespace Engine.Renderer
 		{
 			this.nativeLight = nativeLight;
 			Attach( (NativeMovableObject*)Light2.castToMovableObject( nativeLight ), MovableTypes.Light );
-			RendererWorld.Instance.LightByUnmanaged.Add( (IntPtr)nativeLight, this );
+			RendererWorld.Instance.nativeRenderLightByPointer.Add( (IntPtr)nativeLight, this );
 		}
 
 		/// <summary>
@@ -87,7 +87,7 @@ namespace Engine.Renderer
 				if( RendererWorld.Instance == null )
 					Log.Fatal( "Renderer: Dispose after Shutdown: {0}()", MethodBase.GetCurrentMethod().Name );
 
-				RendererWorld.Instance.LightByUnmanaged.Remove( (IntPtr)nativeLight );
+				RendererWorld.Instance.nativeRenderLightByPointer.Remove( (IntPtr)nativeLight );
 
 				Destroy();
 

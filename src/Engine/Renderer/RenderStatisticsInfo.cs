@@ -180,7 +180,7 @@ namespace Engine.Renderer
 			IntPtr compositorName, IntPtr compositorPassName )
 		{
 			Camera camera = null;
-			RendererWorld.Instance.CameraByUnmanaged.TryGetValue( unmanagedCamera, out camera );
+			RendererWorld.Instance.cameraByNativePointer.TryGetValue( unmanagedCamera, out camera );
 
 			string cameraName;
 			if( camera != null )

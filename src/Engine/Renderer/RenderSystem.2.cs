@@ -1,5 +1,5 @@
 /*
- * Wraps the native render system behind RendererWorld.nativeWorld as a single managed object, and
+ * Wraps the native render system behind RendererWorld.NativeRoot as a single managed object, and
  * almost every member passes its call straight to RenderSystemNative with that world pointer. The
  * constructor stores itself in the static instance and registers a native listener. That
  * listener's two callbacks turn native device events and render-target pre-update calls into the
@@ -81,7 +81,7 @@ namespace Engine.Renderer
 
 			nativeDllMap = (RenderSystemListenerNative*)RenderSystemListenerNative.New( renderSystemEvent, renderTargetPreUpdateEvent );
 
-			RenderSystemNative.addListener( (void*)RendererWorld.nativeWorld, (void*)nativeDllMap );
+			RenderSystemNative.addListener( (void*)RendererWorld.NativeRoot, (void*)nativeDllMap );
 		}
 
 		internal unsafe void Release()
@@ -90,13 +90,13 @@ namespace Engine.Renderer
 			if( instance != null )
 			{
 				// Logs fatally when the renderer world is already gone, because the removal below
-				// still passes RendererWorld.nativeWorld to native code.
+				// still passes RendererWorld.NativeRoot to native code.
 				if( RendererWorld.Instance == null )
 					Log.Fatal( "Renderer: Dispose after Shutdown: {0}()", System.Reflection.MethodBase.GetCurrentMethod().Name );
 
 				// The listener is removed from the world before it is deleted, so native code
 				// never calls into a listener that has been freed.
-				RenderSystemNative.removeListener( (void*)RendererWorld.nativeWorld, (void*)nativeDllMap );
+				RenderSystemNative.removeListener( (void*)RendererWorld.NativeRoot, (void*)nativeDllMap );
 				RenderSystemListenerNative.Delete( (void*)nativeDllMap );
 				nativeDllMap = null;
 
@@ -119,7 +119,7 @@ namespace Engine.Renderer
 		{
 			// Read from native code on every access. InitializeCapabilities tests this text to set
 			// the Direct3D and OpenGL flags.
-			get { return NativeBridge.ReadOutString( RenderSystemNative.getName( (void*)RendererWorld.nativeWorld ) ); }
+			get { return NativeBridge.ReadOutString( RenderSystemNative.getName( (void*)RendererWorld.NativeRoot ) ); }
 		}
 
 		public string DllFileName
@@ -138,7 +138,7 @@ namespace Engine.Renderer
 		{
 			uint result;
 			// Native code writes the packed 32-bit form of color into result.
-			RenderSystemNative.convertColourValue( (void*)RendererWorld.nativeWorld, ref color, out result );
+			RenderSystemNative.convertColourValue( (void*)RendererWorld.NativeRoot, ref color, out result );
 			return result;
 		}
 
@@ -226,19 +226,19 @@ namespace Engine.Renderer
 		/// </summary>
 		internal unsafe RendererWorld.MaxPixelShadersVersions MaxPixelShaders
 		{
-			get { return RenderSystemNative.getMaxPixelShaders( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setMaxPixelShaders( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getMaxPixelShaders( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setMaxPixelShaders( (void*)RendererWorld.NativeRoot, value ); }
 		}
 
 		internal unsafe RendererWorld.MaxVertexShadersVersions MaxVertexShaders
 		{
-			get { return RenderSystemNative.getMaxVertexShaders( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setMaxVertexShaders( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getMaxVertexShaders( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setMaxVertexShaders( (void*)RendererWorld.NativeRoot, value ); }
 		}
 		internal unsafe bool Direct3DFPUPreserve
 		{
-			get { return RenderSystemNative.getDirect3DFPUPreserve( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setDirect3DFPUPreserve( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getDirect3DFPUPreserve( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setDirect3DFPUPreserve( (void*)RendererWorld.NativeRoot, value ); }
 		}
 
 		/// <summary>
@@ -278,7 +278,7 @@ namespace Engine.Renderer
 			// the duration of the call.
 			additionalMRTFormats = (PixelFormat[])formats.Clone();
 			fixed( PixelFormat* pFormats = formats )
-				RenderSystemNative.setAdditionalMRTFormats( (void*)RendererWorld.nativeWorld, formats.Length, (void*)pFormats );
+				RenderSystemNative.setAdditionalMRTFormats( (void*)RendererWorld.NativeRoot, formats.Length, (void*)pFormats );
 		}
 
 		/// <summary>
@@ -300,11 +300,11 @@ namespace Engine.Renderer
 		{
 			// Returns null when native code has no active viewport, or when that pointer has no
 			// entry in RendererWorld's viewport map.
-			ViewportInterop* nativeViewport = (ViewportInterop*)RenderSystemNative._getViewport( (void*)RendererWorld.nativeWorld );
+			ViewportInterop* nativeViewport = (ViewportInterop*)RenderSystemNative._getViewport( (void*)RendererWorld.NativeRoot );
 			if( nativeViewport == null )
 				return null;
 			Viewport viewport;
-			if( !RendererWorld.Instance.viewportMap.TryGetValue( (IntPtr)nativeViewport, out viewport ) )
+			if( !RendererWorld.Instance.viewportByNativePointer.TryGetValue( (IntPtr)nativeViewport, out viewport ) )
 				return null;
 			return viewport;
 		}
@@ -321,7 +321,7 @@ namespace Engine.Renderer
 		public unsafe void ClearFrameBuffer( FrameBufferType buffers, ColorValue color, float depth, ushort stencil )
 		{
 			// buffers is passed as the int value of the FrameBufferType flag combination.
-			RenderSystemNative.clearFrameBuffer( (void*)RendererWorld.nativeWorld, (int)buffers, ref color, depth, stencil );
+			RenderSystemNative.clearFrameBuffer( (void*)RendererWorld.NativeRoot, (int)buffers, ref color, depth, stencil );
 		}
 
 		public void ClearFrameBuffer( FrameBufferType buffers, ColorValue color, float depth )
@@ -375,7 +375,7 @@ namespace Engine.Renderer
 		{
 			// Checks the native lost flag first and then the cooperative-level test, so a lost
 			// device reported by either check returns true.
-			if( RenderSystemNative.isDeviceLost( (void*)RendererWorld.nativeWorld ) )
+			if( RenderSystemNative.isDeviceLost( (void*)RendererWorld.NativeRoot ) )
 				return true;
 			if( IsDeviceLostByTestCooperativeLevel() )
 				return true;
@@ -384,12 +384,12 @@ namespace Engine.Renderer
 
 		public unsafe bool IsDeviceLostByTestCooperativeLevel()
 		{
-			return RenderSystemNative.isDeviceLostByTestCooperativeLevel( (void*)RendererWorld.nativeWorld );
+			return RenderSystemNative.isDeviceLostByTestCooperativeLevel( (void*)RendererWorld.NativeRoot );
 		}
 
 		public unsafe bool RestoreDeviceAfterLost()
 		{
-			return RenderSystemNative.restoreDeviceAfterLost( (void*)RendererWorld.nativeWorld );
+			return RenderSystemNative.restoreDeviceAfterLost( (void*)RendererWorld.NativeRoot );
 		}
 
 		//
@@ -398,13 +398,13 @@ namespace Engine.Renderer
 		public unsafe void SetScissorTest( Recti rectangle )
 		{
 			// Switches the scissor test on, with the rectangle passed as left, top, right, bottom.
-			RenderSystemNative.setScissorTest( (void*)RendererWorld.nativeWorld, true, rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom );
+			RenderSystemNative.setScissorTest( (void*)RendererWorld.NativeRoot, true, rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom );
 		}
 
 		[EditorBrowsable( EditorBrowsableState.Never )]
 		public unsafe void ResetScissorTest()
 		{
-			RenderSystemNative.setScissorTest( (void*)RendererWorld.nativeWorld, false, 0, 0, 800, 600 );
+			RenderSystemNative.setScissorTest( (void*)RendererWorld.NativeRoot, false, 0, 0, 800, 600 );
 		}
 
 		/// <summary>
@@ -438,7 +438,7 @@ namespace Engine.Renderer
 		static unsafe void OnRenderTargetPreUpdateEvent( void* nativeRenderTargetPtr )
 		{
 			RenderTarget renderTarget;
-			if( !RendererWorld.Instance.renderTargetMap.TryGetValue( new IntPtr( nativeRenderTargetPtr ),
+			if( !RendererWorld.Instance.renderTargetByNativePointer.TryGetValue( new IntPtr( nativeRenderTargetPtr ),
 						out renderTarget ) )
 			{
 				return;
@@ -453,12 +453,12 @@ namespace Engine.Renderer
 			// The capabilities object copies all values once, so later native changes are not
 			// reflected until this method runs again. It must be set before the OpenGL branch
 			// below reads MaxVertexProgramInstructions.
-			capabilities = new RenderSystemCapabilities( (RenderSystemCapabilitiesInterop*)RenderSystemNative.getCapabilities( (void*)RendererWorld.nativeWorld ) );
+			capabilities = new RenderSystemCapabilities( (RenderSystemCapabilitiesInterop*)RenderSystemNative.getCapabilities( (void*)RendererWorld.NativeRoot ) );
 
-			gpuDescription = NativeBridge.ReadOutString( RenderSystemNative.getGPUDescription( (void*)RendererWorld.nativeWorld ) );
+			gpuDescription = NativeBridge.ReadOutString( RenderSystemNative.getGPUDescription( (void*)RendererWorld.NativeRoot ) );
 			// The code name is computed natively from the description just read, so the
 			// description has to be fetched first.
-			gpuCodeName = RenderSystemNative.getGPUCodeName( (void*)RendererWorld.nativeWorld, gpuDescription );
+			gpuCodeName = RenderSystemNative.getGPUCodeName( (void*)RendererWorld.NativeRoot, gpuDescription );
 
 			// Vendor flags are substring tests on the enum member's name. For example, a code name
 			// whose text contains "Radeon" sets only gpuIsRadeon.
@@ -503,7 +503,7 @@ namespace Engine.Renderer
 		unsafe HardwareOcclusionQuery CreateHardwareOcclusionQuery()
 		{
 			// Returns null when native code creates no query; otherwise the pointer is wrapped.
-			OcclusionQueryNative* result = (OcclusionQueryNative*)RenderSystemNative.createHardwareOcclusionQuery( (void*)RendererWorld.nativeWorld );
+			OcclusionQueryNative* result = (OcclusionQueryNative*)RenderSystemNative.createHardwareOcclusionQuery( (void*)RendererWorld.NativeRoot );
 			if( result == null )
 				return null;
 			return new HardwareOcclusionQuery( result );
@@ -511,7 +511,7 @@ namespace Engine.Renderer
 
 		internal unsafe void UnbindGpuPrograms()
 		{
-			RenderSystemNative.unbindGpuPrograms( (void*)RendererWorld.nativeWorld );
+			RenderSystemNative.unbindGpuPrograms( (void*)RendererWorld.NativeRoot );
 		}
 
 		/// <summary>
@@ -530,27 +530,27 @@ namespace Engine.Renderer
 		/// </summary>
 		public unsafe bool AllowHardwareInstancing
 		{
-			get { return RenderSystemNative.getAllowHardwareInstancing( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setAllowHardwareInstancing( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getAllowHardwareInstancing( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setAllowHardwareInstancing( (void*)RendererWorld.NativeRoot, value ); }
 		}
 
 		public unsafe int HardwareInstancingMaxObjectCountInBatch
 		{
-			get { return RenderSystemNative.getHardwareInstancingMaxObjectCountInBatch( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setHardwareInstancingMaxObjectCountInBatch( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getHardwareInstancingMaxObjectCountInBatch( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setHardwareInstancingMaxObjectCountInBatch( (void*)RendererWorld.NativeRoot, value ); }
 		}
 
 		public unsafe int HardwareInstancingMaxObjectVertexCount
 		{
-			get { return RenderSystemNative.getHardwareInstancingMaxObjectVertexCount( (void*)RendererWorld.nativeWorld ); }
-			set { RenderSystemNative.setHardwareInstancingMaxObjectVertexCount( (void*)RendererWorld.nativeWorld, value ); }
+			get { return RenderSystemNative.getHardwareInstancingMaxObjectVertexCount( (void*)RendererWorld.NativeRoot ); }
+			set { RenderSystemNative.setHardwareInstancingMaxObjectVertexCount( (void*)RendererWorld.NativeRoot, value ); }
 		}
 
 		public unsafe bool CallCustomMethod( string message, IntPtr param )
 		{
 			// Forwards an arbitrary message string and pointer to native code and returns its
 			// boolean result.
-			return RenderSystemNative.callCustomMethod( (void*)RendererWorld.nativeWorld, message, param );
+			return RenderSystemNative.callCustomMethod( (void*)RendererWorld.NativeRoot, message, param );
 		}
 	}
 }

@@ -85,7 +85,7 @@ namespace Engine.Renderer
 			evt = new RenderTargetEvent();
 			// Indexing the map assumes every native render target reported here already has a
 			// managed wrapper registered.
-			evt.renderTarget = RendererWorld.Instance.renderTargetMap[ (IntPtr)renderTarget ];
+			evt.renderTarget = RendererWorld.Instance.renderTargetByNativePointer[ (IntPtr)renderTarget ];
 			listener.OnPreRenderTargetUpdate( evt );
 		}
 
@@ -95,7 +95,7 @@ namespace Engine.Renderer
 			RenderTargetListener listener = (RenderTargetListener)handle.Target;
 			RenderTargetEvent evt;
 			evt = new RenderTargetEvent();
-			evt.renderTarget = RendererWorld.Instance.renderTargetMap[ (IntPtr)renderTarget ];
+			evt.renderTarget = RendererWorld.Instance.renderTargetByNativePointer[ (IntPtr)renderTarget ];
 			listener.OnPostRenderTargetUpdate( evt );
 		}
 
@@ -107,7 +107,7 @@ namespace Engine.Renderer
 			evt = new RenderTargetViewportEvent();
 			// Viewport callbacks likewise index the viewport map directly; even OnViewportAdded
 			// needs the new viewport to be in the map already when native code reports it.
-			evt.viewport = RendererWorld.Instance.viewportMap[ (IntPtr)viewport ];
+			evt.viewport = RendererWorld.Instance.viewportByNativePointer[ (IntPtr)viewport ];
 			listener.OnPreViewportUpdate( evt );
 		}
 
@@ -117,7 +117,7 @@ namespace Engine.Renderer
 			RenderTargetListener listener = (RenderTargetListener)handle.Target;
 			RenderTargetViewportEvent evt;
 			evt = new RenderTargetViewportEvent();
-			evt.viewport = RendererWorld.Instance.viewportMap[ (IntPtr)viewport ];
+			evt.viewport = RendererWorld.Instance.viewportByNativePointer[ (IntPtr)viewport ];
 			listener.OnPostViewportUpdate( evt );
 		}
 
@@ -127,7 +127,7 @@ namespace Engine.Renderer
 			RenderTargetListener listener = (RenderTargetListener)handle.Target;
 			RenderTargetViewportEvent evt;
 			evt = new RenderTargetViewportEvent();
-			evt.viewport = RendererWorld.Instance.viewportMap[ (IntPtr)viewport ];
+			evt.viewport = RendererWorld.Instance.viewportByNativePointer[ (IntPtr)viewport ];
 			listener.OnViewportAdded( evt );
 		}
 
@@ -137,7 +137,7 @@ namespace Engine.Renderer
 			RenderTargetListener listener = (RenderTargetListener)handle.Target;
 			RenderTargetViewportEvent evt;
 			evt = new RenderTargetViewportEvent();
-			evt.viewport = RendererWorld.Instance.viewportMap[ (IntPtr)viewport ];
+			evt.viewport = RendererWorld.Instance.viewportByNativePointer[ (IntPtr)viewport ];
 			listener.OnViewportRemoved( evt );
 		}
 

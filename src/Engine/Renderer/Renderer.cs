@@ -559,7 +559,7 @@ namespace Engine.Renderer
 				pass.Lighting = false;
 				pass.SetFogOverride( FogMode.None, new ColorValue( 0, 0, 0 ), 0, 0, 0 );
 
-				item.renderable = (DebugGeometryRenderable*)DebugGeometryRenderable.New( (void*)RendererWorld.realRoot,
+				item.renderable = (DebugGeometryRenderable*)DebugGeometryRenderable.New( (void*)RendererWorld.NativeRoot,
 					(void*)item.vertexData.realObject, (void*)item.material.realObjectPtr );
 				freeRenderables.Push( item );
 			}

@@ -27,7 +27,7 @@ namespace Engine.Renderer
 			compositorsReadOnly = new ReadOnlyCollection<CompositorInstance>( compositors );
 
 			nativeViewport = viewport;
-			RendererWorld.Instance.mViewports.Add( (IntPtr)viewport, this );
+			RendererWorld.Instance.viewportByNativePointer.Add( (IntPtr)viewport, this );
 		}
 
 		public unsafe void Dispose()
@@ -48,7 +48,7 @@ namespace Engine.Renderer
 					renderTarget = null;
 				}
 
-				RendererWorld.Instance.mViewports.Remove( (IntPtr)nativeViewport );
+				RendererWorld.Instance.viewportByNativePointer.Remove( (IntPtr)nativeViewport );
 
 				nativeViewport = null;
 			}
@@ -117,7 +117,7 @@ namespace Engine.Renderer
 			if( CompositorManager.Instance.compositorNameMap.ContainsKey( name ) )
 				return null;
 
-			OgreInterop.CompositorInstanceInterop* comp = (OgreInterop.CompositorInstanceInterop*)OgreInterop.CompositorManagerInterop.addCompositor( (void*)RendererWorld.mRMListenerC, nativeViewport, name, addPosition );
+			OgreInterop.CompositorInstanceInterop* comp = (OgreInterop.CompositorInstanceInterop*)OgreInterop.CompositorManagerInterop.addCompositor( (void*)RendererWorld.NativeRoot, nativeViewport, name, addPosition );
 
 			if( !logic.IsSupported() )
 			{
@@ -126,7 +126,7 @@ namespace Engine.Renderer
 				return null;
 			}
 
-			OgreInterop.CompositorManagerInterop.setCompositorEnabled( (void*)RendererWorld.mRMListenerC, nativeViewport, name, false );
+			OgreInterop.CompositorManagerInterop.setCompositorEnabled( (void*)RendererWorld.NativeRoot, nativeViewport, name, false );
 
 			//create instance from logic
 			Type type = CompositorManager.Instance.GetInstanceType( name );
@@ -164,7 +164,7 @@ namespace Engine.Renderer
 			//release the instance
 			inst.Dispose();
 
-			OgreInterop.CompositorManagerInterop.removeCompositor( (void*)RendererWorld.mRMListenerC, nativeViewport, name );
+			OgreInterop.CompositorManagerInterop.removeCompositor( (void*)RendererWorld.NativeRoot, nativeViewport, name );
 
 			//remove this compositor instance from the compositors list.
 			compositors.Remove( inst );
@@ -201,7 +201,7 @@ namespace Engine.Renderer
 			while( compositors.Count != 0 )
 				RemoveCompositor( compositors[ 0 ].Compositor.Name );
 
-			OgreInterop.CompositorManagerInterop.removeCompositorChain( (void*)RendererWorld.mRMListenerC, nativeViewport );
+			OgreInterop.CompositorManagerInterop.removeCompositorChain( (void*)RendererWorld.NativeRoot, nativeViewport );
 		}
 
 		public IList<CompositorInstance> CompositorInstances
@@ -253,7 +253,7 @@ namespace Engine.Renderer
 					{
 						//trigger creation
 						int addPosition = compositors.IndexOf( inst );
-						inst.nativeInstance = (OgreInterop.CompositorInstanceInterop*)OgreInterop.CompositorManagerInterop.addCompositor( (void*)RendererWorld.mRMListenerC, nativeViewport, inst.Compositor.Name, addPosition );
+						inst.nativeInstance = (OgreInterop.CompositorInstanceInterop*)OgreInterop.CompositorManagerInterop.addCompositor( (void*)RendererWorld.NativeRoot, nativeViewport, inst.Compositor.Name, addPosition );
 
 						if( !inst.isAttached )
 						{

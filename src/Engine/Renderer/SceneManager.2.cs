@@ -132,7 +132,7 @@ namespace Engine.Renderer
 			SceneManagerNative.setCallbackDelegates( SceneManager.nativeSceneManager, updateSceneGraphDelegate, findVisibleObjectsDelegate, doRenderObjectPassEventDelegate, preRenderVisibleObjectsDelegate, postRenderVisibleObjectsDelegate, findShadowCastersForLightDelegate, findLightsAffectingFrustumDelegate, getShadowmapCameraSetupDelegate, renderSceneAfterDelegate, prepareRenderQueueDelegate, beginCameraStatisticsCountingDelegate, endCameraStatisticsCountingDelegate );
 
 			foreach( InternalRenderQueueGroupID groupID in Enum.GetValues( typeof( InternalRenderQueueGroupID ) ) )
-				RenderQueueNative.registerQueueGroup( (void*)RendererWorld.nativeRenderQueue, groupID );
+				RenderQueueNative.registerQueueGroup( (void*)RendererWorld.NativeRoot, groupID );
 
 			_SceneGraph.DynamicTree = true;
 			sceneGraph = new OctreeSceneGraph();
@@ -510,7 +510,7 @@ namespace Engine.Renderer
 
 		public unsafe DummyMovableObject CreateDummyMovableObject()
 		{
-			return new DummyMovableObject( (DummyMovableObjectInterop*)DummyMovableObjectInterop.New( (void*)RendererWorld.nativeRenderQueue ) );
+			return new DummyMovableObject( (DummyMovableObjectInterop*)DummyMovableObjectInterop.New( (void*)RendererWorld.NativeRoot ) );
 		}
 
 		#endregion
@@ -597,7 +597,7 @@ namespace Engine.Renderer
 			//render gui
 			if( !onlyShadowCasters )
 			{
-				foreach( GuiRenderer guiRenderer in RendererWorld.Instance._GuiRenderers )
+				foreach( GuiRenderer guiRenderer in RendererWorld.Instance.guiRenderers )
 				{
 					if( guiRenderer.IsScreen && camera == guiRenderer.ViewportForScreenGuiRenderer.camera )
 						guiRenderer._AddToRenderQueue( camera, RenderQueueGroups.Main );
@@ -752,7 +752,7 @@ namespace Engine.Renderer
 			if( !RendererWorld.Instance.viewportByNativePointer.TryGetValue( (IntPtr)viewportPointer, out viewport ) )
 				return;
 
-			foreach( GuiRenderer guiRenderer in RendererWorld.Instance._GuiRenderers )
+			foreach( GuiRenderer guiRenderer in RendererWorld.Instance.guiRenderers )
 			{
 				if( ( guiRenderer.IsScreen && guiRenderer.ViewportForScreenGuiRenderer == viewport ) || !guiRenderer.IsScreen )
 				{
@@ -768,12 +768,12 @@ namespace Engine.Renderer
 
 		static unsafe void SceneManager_beginCameraStatisticsCounting( void* cameraPointer, Camera.Purposes purpose, nint parameter1, nint parameter2 )
 		{
-			RendererWorld.Instance.cameraStatistics.BeginCounting( (IntPtr)cameraPointer, purpose, parameter1, parameter2 );
+			RendererWorld.Instance.perFrameStatistics.BeginCamera( (IntPtr)cameraPointer, purpose, parameter1, parameter2 );
 		}
 
 		static void SceneManager_endCameraStatisticsCounting( int value1, int value2, int value3 )
 		{
-			RendererWorld.Instance.cameraStatistics.EndCounting( value1, value2, value3 );
+			RendererWorld.Instance.perFrameStatistics.EndCamera( value1, value2, value3 );
 		}
 
 		#endregion

@@ -250,7 +250,7 @@ namespace Engine.Renderer
 			}
 
 			if( added )
-				RendererWorld.Instance.currentRenderQueue.Add();
+				RendererWorld.Instance.perFrameStatistics.CountSceneNode();
 
 			return added;
 		}
@@ -361,7 +361,7 @@ namespace Engine.Renderer
 
 		public void SetAffectingLights( RenderLight[] array, int count )
 		{
-			var buf = RendererWorld.Instance.__Buffer_RenderLightList_ToLightList( count );
+			var buf = RendererWorld.Instance.GetAffectingLightsArrayBeforeAnyUsage( count );
 			for( int n = 0; n < count; n++ )
 				buf[ n ] = array[ n ].nativeLight;
 			OgreInterop.NativeSceneNode.setAffectingLights( nativeHandle, new IntPtr( buf ), count );

@@ -61,7 +61,7 @@ namespace Engine.Renderer
 			Skeleton skeleton;
 			if( !skeletons.TryGetValue( name, out skeleton ) )
 			{
-				OgreInterop2.NativeSkeleton* nativeClass = (OgreInterop2.NativeSkeleton*)OgreInterop.SkeletonManagerNative.load( RendererWorld.NativePointer, originalName );
+				OgreInterop2.NativeSkeleton* nativeClass = (OgreInterop2.NativeSkeleton*)OgreInterop.SkeletonManagerNative.load( RendererWorld.NativeRoot, originalName );
 				if( nativeClass == null )
 					return null;
 
@@ -109,7 +109,7 @@ namespace Engine.Renderer
 
 		public Skeleton Create( string name )
 		{
-			OgreInterop2.NativeSkeleton* nativeClass = (OgreInterop2.NativeSkeleton*)OgreInterop.SkeletonManagerNative.create( RendererWorld.NativePointer, name );
+			OgreInterop2.NativeSkeleton* nativeClass = (OgreInterop2.NativeSkeleton*)OgreInterop.SkeletonManagerNative.create( RendererWorld.NativeRoot, name );
 			if( nativeClass == null )
 				return null;
 
@@ -124,7 +124,7 @@ namespace Engine.Renderer
 		public bool SaveToFile( Skeleton skeleton, string realFileName )
 		{
 IntPtr error;
-			bool result = OgreInterop.SkeletonManagerNative.saveToFile( RendererWorld.NativePointer, skeleton.nativeSkeletonPtr, realFileName, out error );
+			bool result = OgreInterop.SkeletonManagerNative.saveToFile( RendererWorld.NativeRoot, skeleton.nativeSkeletonPtr, realFileName, out error );
 
 			var errorStr = OgreInterop2.NativeBridge.ReadOutString( error );
 			if( errorStr != null )
@@ -148,13 +148,13 @@ IntPtr error;
 		internal void RemoveFromCache( Skeleton skeleton )
 		{
 			skeletons.Remove( skeleton.Name.ToLower() );
-			OgreInterop.SkeletonManagerNative.remove( RendererWorld.NativePointer, skeleton.nativeSkeletonPtr );
+			OgreInterop.SkeletonManagerNative.remove( RendererWorld.NativeRoot, skeleton.nativeSkeletonPtr );
 		}
 
 		internal bool ResourceExists( string name )
 		{
 			name = name.ToLower();
-			return OgreInterop.SkeletonManagerNative.resourceExists( RendererWorld.NativePointer, name );
+			return OgreInterop.SkeletonManagerNative.resourceExists( RendererWorld.NativeRoot, name );
 		}
 	}
 }

@@ -60,7 +60,7 @@ namespace Engine.Renderer
             Matrix4Data m;
             Matrix4Data.CopyFromMat4( ref spatialTransform, out m );
 
-            nativeHandle = (StaticMeshRenderable*)StaticMeshRenderable.New( RendererWorld.nativeWorld, ref position, ref spatialRotationPart, ref m );
+            nativeHandle = (StaticMeshRenderable*)StaticMeshRenderable.New( RendererWorld.NativeRoot, ref position, ref spatialRotationPart, ref m );
             if( edgeList != IntPtr.Zero )
                 StaticMeshRenderable.SetEdgeList( nativeHandle, edgeList );
 
@@ -199,7 +199,7 @@ namespace Engine.Renderer
 
             //add
             StaticMeshRenderable.addToCurrentRenderQueue( nativeHandle, irradianceVolume, ref irradianceVolumeCellLightsInfo );
-            RendererWorld.Instance.perFrameStatistics.IncrementSceneObject();
+            RendererWorld.Instance.perFrameStatistics.CountStaticMeshObject();
 
             return true;
         }

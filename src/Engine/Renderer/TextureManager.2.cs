@@ -44,7 +44,7 @@ namespace Engine.Renderer
 			if( textures.TryGetValue( name, out texture ) )
 				return texture;
 
-			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.load( RendererWorld.rendererPointer, name, type, numMipmaps, gamma );
+			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.load( RendererWorld.NativeRoot, name, type, numMipmaps, gamma );
 			if( pointer != (void*)0 )
 			{
 				texture = new Texture( pointer );
@@ -60,7 +60,7 @@ namespace Engine.Renderer
 			if( textures.TryGetValue( name, out texture ) )
 				return texture;
 
-			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.getByName( RendererWorld.rendererPointer, name );
+			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.getByName( RendererWorld.NativeRoot, name );
 			if( pointer != (void*)0 )
 			{
 				texture = new Texture( pointer );
@@ -104,7 +104,7 @@ namespace Engine.Renderer
 			if( Exists( name ) )
 				Log.Fatal( "Texture Manager: Texture with name \"{0}\" already exists.", name );
 
-			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.createManual( RendererWorld.rendererPointer, name, type, size.X, size.Y, depth, numMipmaps, format, (int)usage, hardwareGammaCorrection, fullSceneAntialiasing );
+			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.createManual( RendererWorld.NativeRoot, name, type, size.X, size.Y, depth, numMipmaps, format, (int)usage, hardwareGammaCorrection, fullSceneAntialiasing );
 			if( pointer == (void*)0 )
 				return null;
 
@@ -151,7 +151,7 @@ namespace Engine.Renderer
 			if( textures.TryGetValue( name, out tex ) )
 				return true;
 
-			return NativeTextureManager.exists( RendererWorld.rendererPointer, name );
+			return NativeTextureManager.exists( RendererWorld.NativeRoot, name );
 		}
 
 		public unsafe void GetStatistics( out uint totalCount, out uint totalSize,
@@ -159,7 +159,7 @@ namespace Engine.Renderer
 			out uint uncompressedLoadedCount, out uint uncompressedLoadedSize, out uint manuallyCreatedCount, out uint manuallyCreatedSize,
 			out uint renderTargetCount, out uint renderTargetSize )
 		{
-			NativeTextureManager.getStatistics( RendererWorld.rendererPointer, out totalCount, out totalSize, out loadedCount, out loadedSize, out compressedLoadedCount, out compressedLoadedSize, out uncompressedLoadedCount, out uncompressedLoadedSize, out manuallyCreatedCount, out manuallyCreatedSize, out renderTargetCount, out renderTargetSize );
+			NativeTextureManager.getStatistics( RendererWorld.NativeRoot, out totalCount, out totalSize, out loadedCount, out loadedSize, out compressedLoadedCount, out compressedLoadedSize, out uncompressedLoadedCount, out uncompressedLoadedSize, out manuallyCreatedCount, out manuallyCreatedSize, out renderTargetCount, out renderTargetSize );
 		}
 
 		public unsafe void Unload( string name )
@@ -170,11 +170,11 @@ namespace Engine.Renderer
 				tex.Dispose();
 			}
 
-			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.getByName( RendererWorld.rendererPointer, name );
+			TexturePtrNative* pointer = (TexturePtrNative*)NativeTextureManager.getByName( RendererWorld.NativeRoot, name );
 			if( pointer != (void*)0 )
 			{
-				NativeTextureManager.unload( RendererWorld.rendererPointer, pointer );
-				NativeTextureManager.remove( RendererWorld.rendererPointer, pointer );
+				NativeTextureManager.unload( RendererWorld.NativeRoot, pointer );
+				NativeTextureManager.remove( RendererWorld.NativeRoot, pointer );
 				TexturePtrNative.Delete( pointer );
 			}
 		}
@@ -209,12 +209,12 @@ namespace Engine.Renderer
 
 		public unsafe bool IsFormatSupported( Texture.Type textureType, PixelFormat format, Texture.Usage usage )
 		{
-			return NativeTextureManager.isFormatSupported( RendererWorld.rendererPointer, textureType, format, (int)usage );
+			return NativeTextureManager.isFormatSupported( RendererWorld.NativeRoot, textureType, format, (int)usage );
 		}
 
 		public unsafe bool IsEquivalentFormatSupported( Texture.Type textureType, PixelFormat format, Texture.Usage usage )
 		{
-			return NativeTextureManager.isEquivalentFormatSupported( RendererWorld.rendererPointer, textureType, format, (int)usage );
+			return NativeTextureManager.isEquivalentFormatSupported( RendererWorld.NativeRoot, textureType, format, (int)usage );
 		}
 
 		internal static void Initialize()
@@ -235,7 +235,7 @@ namespace Engine.Renderer
 
 		unsafe void InitializeInternal()
 		{
-			NativeTextureManager.setDefaultNumMipmaps( RendererWorld.rendererPointer, int.MaxValue );
+			NativeTextureManager.setDefaultNumMipmaps( RendererWorld.NativeRoot, int.MaxValue );
 		}
 
 		void ShutdownInternal()
@@ -256,8 +256,8 @@ namespace Engine.Renderer
 
 			textures.Remove( texture.Name );
 
-			NativeTextureManager.unload( RendererWorld.rendererPointer, texture.nativeHandle );
-			NativeTextureManager.remove( RendererWorld.rendererPointer, texture.nativeHandle );
+			NativeTextureManager.unload( RendererWorld.NativeRoot, texture.nativeHandle );
+			NativeTextureManager.remove( RendererWorld.NativeRoot, texture.nativeHandle );
 		}
 
 		public Texture[] GetAllTextures()
@@ -265,12 +265,12 @@ namespace Engine.Renderer
 			int count;
 			unsafe
 			{
-				count = NativeTextureManager.getAllTexturesCount( RendererWorld.rendererPointer );
+				count = NativeTextureManager.getAllTexturesCount( RendererWorld.NativeRoot );
 
 				var texturePointers = new nint[ count ];
 				fixed( nint* p = texturePointers )
 				{
-					NativeTextureManager.getAllTextures( RendererWorld.rendererPointer, p, texturePointers.Length );
+					NativeTextureManager.getAllTextures( RendererWorld.NativeRoot, p, texturePointers.Length );
 				}
 
 				for( int n = 0; n < texturePointers.Length; n++ )

@@ -22,7 +22,7 @@ namespace Engine.Renderer
 
 		public unsafe VertexData()
 		{
-			nativeHandle = (VertexDataInterop*)VertexDataInterop.New( RendererWorld.Pointers );
+			nativeHandle = (VertexDataInterop*)VertexDataInterop.New( RendererWorld.NativeRoot );
 			ownsHandle = true;
 		}
 
