@@ -506,15 +506,18 @@ namespace Engine.Renderer
 			return (int)archiveStreams[ (IntPtr)stream ].Position;
 		}
 
-		//tells whether any file or directory matches the pattern
+		//tells whether any file (or directory) matches the pattern
 		unsafe bool ArchiveFind( string pattern, bool recursive, bool dirs, void* userData )
 		{
 			string directory = Path.GetDirectoryName( pattern ) ?? "";
-			string filePattern = Path.GetFileName( pattern );
+			string namePattern = Path.GetFileName( pattern );
+			string realDirectory = VirtualFileSystem.GetRealPathByVirtual( directory );
+			if( !Directory.Exists( realDirectory ) )
+				return false;
 			SearchOption option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
 			if( dirs )
-				return VirtualDirectory.GetDirectories( directory, filePattern, option ).Length != 0;
-			return VirtualDirectory.GetFiles( directory, filePattern, option ).Length != 0;
+				return Directory.GetDirectories( realDirectory, namePattern, option ).Length != 0;
+			return VirtualDirectory.GetFiles( directory, namePattern, option ).Length != 0;
 		}
 
 		bool ArchiveFileExists( string fileName )
