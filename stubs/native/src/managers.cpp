@@ -41,3 +41,9 @@ EXPORT void OgreGpuProgramManager_getSupportedSyntax( void* rootPointer, void ( 
 EXPORT void OgreCompositorManager_getCompositors( void* root, void ( *callback )( const char16_t* name ) )
 {
 }
+
+// Removes the compositor chain of a viewport. The stand-in makes a chain only when a compositor is
+// added to the viewport, so a viewport without compositors has none to remove.
+EXPORT void OgreCompositorManager_removeCompositorChain( void* root, void* viewport )
+{
+}
