@@ -37,8 +37,11 @@ namespace Example
 					Console.WriteLine( "The renderer did not start." );
 					return 1;
 				}
-				Console.WriteLine( "Renderer started: {0}, window {1}x{2}.", RenderSystem.Instance.Name,
-					form.ClientSize.Width, form.ClientSize.Height );
+				int templates = 0;
+				foreach( HighLevelMaterialTemplate template in HighLevelMaterialManager.Instance.Templates )
+					templates++;
+				Console.WriteLine( "Renderer started: {0}, window {1}x{2}, {3} high-level material template(s) from Data/Definitions/Renderer.config.",
+					RenderSystem.Instance.Name, form.ClientSize.Width, form.ClientSize.Height, templates );
 
 				//camera and viewport
 				Camera camera = SceneManager.Instance.CreateCamera( "MainCamera" );
@@ -66,11 +69,13 @@ namespace Example
 
 				for( int n = 0; n < frameCount; n++ )
 				{
+					//about 60 frames a second
+					System.Threading.Thread.Sleep( 16 );
 					Application.DoEvents();
 					if( !RendererWorld.Instance.RenderFrame() )
 						Console.WriteLine( "Frame {0} failed.", n + 1 );
 				}
-				Console.WriteLine( "Rendered {0} frames; frame time {1:0.000} s, step {2:0.0000} s.", frameCount,
+				Console.WriteLine( "Rendered {0} frames; frame time {1:0.000} s, step {2:0.000} s.", frameCount,
 					RendererWorld.Instance.FrameRenderTime, RendererWorld.Instance.FrameRenderTimeStep );
 
 				int triangles, batches, lights;
