@@ -11,47 +11,13 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class RendererWorldTests
 	{
-		//the host's clock, set by the test
-		class TestTimer : _RenderTimerManager
-		{
-			public float time;
-
-			public override double GetSystemTime() { return time; }
-			public override float GetEngineTime() { return time; }
-			public override bool IsSystemPause() { return false; }
-		}
-
-		//the host's lighting policy: no lights, no shadows
-		class TestLowLevelMethods : RenderingLowLevelMethods
-		{
-			public override void OnSceneManagementUpdateShadowSettings() { }
-			public override void OnGetShadowmapCameraSetup( Camera mainCamera, RenderLight light, int directionalLightPSSMTextureIndex,
-				int pointLightFaceIndex, Camera lightCamera, ref bool skipThisShadowmap ) { }
-			public override void OnSceneManagementGetLightsForCamera( Camera camera, List<LightItem> outLights ) { }
-			public override void OnSceneManagementGetShadowCastersForLight( Camera mainCamera, RenderLight light,
-				int directionalLightPSSMTextureIndex, Vec3 pointLightFaceDirection, List<SceneNode> outSceneNodes,
-				List<StaticMeshObject> outStaticMeshObjects ) { }
-			public override bool OnSceneManagementIsAllowPortalSystem( Camera camera ) { return false; }
-			public override void OnSceneManagementGetObjectsForCamera( Camera camera, List<SceneNode> outSceneNodes,
-				List<StaticMeshObject> outStaticMeshObjects ) { }
-			public override void OnSceneManagementGetAffectingLightsForObject( Camera camera, RenderLight[] affectingLights,
-				StaticMeshObject staticMeshObject ) { }
-			public override void OnSceneManagementGetAffectingLightsForObject( Camera camera, RenderLight[] affectingLights,
-				SceneNode sceneNode ) { }
-		}
-
-		static bool Start( Form form, Vec2i size, TestTimer timer )
-		{
-			return RendererWorld.Init( "RenderSystem_GL", form.Handle, size, new TestLowLevelMethods(), timer );
-		}
-
 		[Fact]
 		public void StartsRendersFramesOnAHiddenFormAndShutsDown()
 		{
 			using( Form form = new Form() )
 			{
-				TestTimer timer = new TestTimer();
-				Assert.True( Start( form, new Vec2i( 320, 240 ), timer ) );
+				TestRenderer.Timer timer = new TestRenderer.Timer();
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), timer ) );
 				try
 				{
 					RendererWorld world = RendererWorld.Instance;
@@ -84,7 +50,7 @@ namespace Renderer.Tests
 				Assert.Null( RendererWorld.Instance );
 				Assert.Null( SceneManager.Instance );
 
-				Assert.True( Start( form, new Vec2i( 320, 240 ), new TestTimer() ) );
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
 				RendererWorld.Shutdown();
 			}
 		}
@@ -95,11 +61,11 @@ namespace Renderer.Tests
 			using( Form form = new Form() )
 			{
 				//the render window cannot be made, after the render system has started
-				Assert.False( Start( form, new Vec2i( 0, 0 ), new TestTimer() ) );
+				Assert.False( TestRenderer.Start( form, new Vec2i( 0, 0 ), new TestRenderer.Timer() ) );
 				Assert.Null( RendererWorld.Instance );
 				Assert.Null( RenderSystem.Instance );
 
-				Assert.True( Start( form, new Vec2i( 320, 240 ), new TestTimer() ) );
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
 				RendererWorld.Shutdown();
 			}
 		}
