@@ -210,6 +210,7 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct Texture;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
@@ -249,6 +250,7 @@ struct Root
 	//managers
 	std::map<String16, std::shared_ptr<Mesh>> meshes;
 	std::map<String16, std::shared_ptr<Material>> materials;
+	std::map<String16, std::shared_ptr<Texture>> textures;
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
@@ -445,7 +447,7 @@ struct SceneManager
 
 struct HardwareBuffer
 {
-	enum Kinds { Vertex, Index };
+	enum Kinds { Vertex, Index, Pixel };
 
 	Kinds kind;
 	int usage;
