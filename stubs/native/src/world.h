@@ -210,8 +210,21 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct MovableObject;
 
 typedef std::map<std::string, std::string> NameValuePairList;
+
+// An object whose parameters are read and written by name as text (the native renderer's
+// StringInterface): particle systems, their emitters, affectors and renderers.
+struct StringInterface
+{
+	virtual ~StringInterface() {}
+	virtual std::vector<std::string> ParameterNames() const = 0;
+	//false when the object has no parameter of that name
+	virtual bool GetParameter( const std::string& name, std::string& value ) const = 0;
+	//false when the object has no parameter of that name or the value does not read
+	virtual bool SetParameter( const std::string& name, const std::string& value ) = 0;
+};
 
 struct Root
 {
@@ -252,6 +265,8 @@ struct Root
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
+	//particle system templates by name (ParticleSystem objects)
+	std::map<String16, std::shared_ptr<MovableObject>> particleTemplates;
 	struct GpuProgramCallbacks
 	{
 		void* getCompiled;
