@@ -391,8 +391,6 @@ EXPORT int OgreCamera_getPolygonMode( void* camera ) { return C( camera )->polyg
 EXPORT void OgreCamera_setPolygonMode( void* camera, int value ) { C( camera )->polygonMode = value; }
 EXPORT float OgreCamera_getLodBias( void* camera ) { return C( camera )->lodBias; }
 EXPORT void OgreCamera_setLodBias( void* camera, float value ) { C( camera )->lodBias = value; }
-EXPORT uint32_t OgreCamera_getNumRenderedFaces( void* camera ) { return C( camera )->renderedFaces; }
-EXPORT uint32_t OgreCamera_getNumRenderedBatches( void* camera ) { return C( camera )->renderedBatches; }
 
 // Directional light shadows are not split, so every camera uses the first texture.
 EXPORT int OgreCamera_getDirectionalLightPSSMTextureIndex( void* camera ) { return 0; }
@@ -437,17 +435,11 @@ EXPORT void* OgreLight_getPosition( void* light ) { return &L( light )->position
 EXPORT void OgreLight_setPosition( void* light, const Vec3* value ) { L( light )->position = *value; }
 EXPORT void* OgreLight_getDirection( void* light ) { return &L( light )->direction; }
 EXPORT void OgreLight_setDirection( void* light, const Vec3* value ) { L( light )->direction = *value; }
-EXPORT void* OgreLight_getDiffuseColour( void* light ) { return &L( light )->diffuse; }
 EXPORT void OgreLight_setDiffuseColour( void* light, const Colour* value ) { L( light )->diffuse = *value; }
-EXPORT void* OgreLight_getSpecularColour( void* light ) { return &L( light )->specular; }
 EXPORT void OgreLight_setSpecularColour( void* light, const Colour* value ) { L( light )->specular = *value; }
-EXPORT float OgreLight_getSpotlightInnerAngle( void* light ) { return L( light )->spotInner; }
 EXPORT void OgreLight_setSpotlightInnerAngle( void* light, float value ) { L( light )->spotInner = value; }
-EXPORT float OgreLight_getSpotlightOuterAngle( void* light ) { return L( light )->spotOuter; }
 EXPORT void OgreLight_setSpotlightOuterAngle( void* light, float value ) { L( light )->spotOuter = value; }
-EXPORT float OgreLight_getSpotlightFalloff( void* light ) { return L( light )->spotFalloff; }
 EXPORT void OgreLight_setSpotlightFalloff( void* light, float value ) { L( light )->spotFalloff = value; }
-EXPORT BOOLRET OgreLight_getAllowStaticLighting( void* light ) { return RB( L( light )->allowStaticLighting ); }
 EXPORT void OgreLight_setAllowStaticLighting( void* light, B8 value ) { L( light )->allowStaticLighting = value != 0; }
 EXPORT void OgreLight_setCustomShaderParameter( void* light, const Vec4* value ) { L( light )->customShaderParameter = *value; }
 

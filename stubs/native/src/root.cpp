@@ -94,11 +94,6 @@ EXPORT void OgreRoot_loadPlugin( void* rootPointer, const char* pluginName, void
 	SetError( error, String16() );
 }
 
-EXPORT void OgreRoot_unloadPlugin( void* root, const char* pluginName )
-{
-	( (Root*)root )->plugins.erase( ToString8( pluginName ) );
-}
-
 EXPORT void OgreRoot_initialise( void* rootPointer )
 {
 	Root* root = (Root*)rootPointer;
@@ -114,17 +109,6 @@ EXPORT void OgreRoot_setTimerMilliseconds( void* root, uint32_t milliseconds )
 EXPORT void OgreRoot_setEnableTimeProgress( void* root, B8 enable )
 {
 	( (Root*)root )->timeProgress = enable != 0;
-}
-
-EXPORT void OgreRoot_setFixDirect3DSynchronizationIssueInWindowedModeOnRadeon( void* root, B8 enable )
-{
-	( (Root*)root )->fixDirect3DSynchronizationIssue = enable != 0;
-}
-
-EXPORT void OgreRoot_setRenderingDevice( void* root, const char* deviceName, int deviceIndex )
-{
-	( (Root*)root )->renderingDeviceName = ToString8( deviceName );
-	( (Root*)root )->renderingDeviceIndex = deviceIndex;
 }
 
 /////////////////////////////////////////////////////////////////////////////////////////////////

@@ -78,10 +78,6 @@ void SceneManager::RenderViewport( Viewport* viewport )
 		triangles += renderable.triangles;
 		batches += renderable.batches;
 	}
-	camera->renderedFaces = triangles;
-	camera->renderedBatches = batches;
-	viewport->target->lastTriangles += triangles;
-	viewport->target->lastBatches += batches;
 	if( callbacks.endCameraStatisticsCounting )
 		callbacks.endCameraStatisticsCounting( (int)triangles, (int)batches, (int)lightsAffectingFrustum.size() );
 
@@ -104,8 +100,6 @@ static void UpdateTarget( RenderTarget* target )
 	for( RenderTargetListener* listener : target->listeners )
 		listener->preRenderTargetUpdate( listener->handle, target );
 
-	target->lastTriangles = 0;
-	target->lastBatches = 0;
 	for( Viewport* viewport : std::vector<Viewport*>( target->viewports ) )
 	{
 		for( RenderTargetListener* listener : target->listeners )
@@ -118,7 +112,6 @@ static void UpdateTarget( RenderTarget* target )
 
 	for( RenderTargetListener* listener : target->listeners )
 		listener->postRenderTargetUpdate( listener->handle, target );
-	target->frames++;
 }
 
 EXPORT BOOLRET OgreRoot_renderOneFrame( void* rootPointer, void* target, B8 newFrame, void** error )

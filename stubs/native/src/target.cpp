@@ -91,12 +91,6 @@ EXPORT void OgreRenderTarget_removeViewport( void* targetPointer, void* viewport
 	delete viewport;
 }
 
-EXPORT BOOLRET OgreRenderTarget_isActive( void* target ) { return RB( ( (RenderTarget*)target )->active ); }
-EXPORT void OgreRenderTarget_setActive( void* target, B8 state ) { ( (RenderTarget*)target )->active = state != 0; }
-EXPORT BOOLRET OgreRenderTarget_isAutoUpdated( void* target ) { return RB( ( (RenderTarget*)target )->autoUpdated ); }
-EXPORT void OgreRenderTarget_setAutoUpdated( void* target, B8 value ) { ( (RenderTarget*)target )->autoUpdated = value != 0; }
-EXPORT BOOLRET OgreRenderTarget_getAllowAdditionalMRTs( void* target ) { return RB( ( (RenderTarget*)target )->allowAdditionalMRTs ); }
-EXPORT void OgreRenderTarget_setAllowAdditionalMRTs( void* target, B8 value ) { ( (RenderTarget*)target )->allowAdditionalMRTs = value != 0; }
 
 EXPORT void OgreRenderTarget_getWidthAndHeight( void* target, int* width, int* height )
 {
@@ -166,7 +160,6 @@ EXPORT void OgreViewport_setClearEveryFrame( void* viewport, B8 clear, uint32_t 
 
 EXPORT BOOLRET OgreViewport_getShadowsEnabled( void* viewport ) { return RB( ( (Viewport*)viewport )->shadowsEnabled ); }
 EXPORT void OgreViewport_setShadowsEnabled( void* viewport, B8 value ) { ( (Viewport*)viewport )->shadowsEnabled = value != 0; }
-EXPORT void OgreViewport_setOverlaysEnabled( void* viewport, B8 value ) { ( (Viewport*)viewport )->overlaysEnabled = value != 0; }
 
 EXPORT void* OgreViewport_getMaterialScheme( void* viewport ) { return OutString( ( (Viewport*)viewport )->materialScheme ); }
 EXPORT void OgreViewport_setMaterialScheme( void* viewport, const char* value ) { ( (Viewport*)viewport )->materialScheme = Utf8To16( ToString8( value ) ); }

@@ -157,7 +157,6 @@ struct RenderTarget
 	int width = 0, height = 0;
 	bool active = true;
 	bool autoUpdated = true;
-	bool allowAdditionalMRTs = false;
 	std::vector<Viewport*> viewports; //by z-order
 	std::vector<RenderTargetListener*> listeners;
 	//viewports added since the last update: listeners hear of them when the target next updates,
@@ -165,9 +164,6 @@ struct RenderTarget
 	std::vector<Viewport*> addedViewports;
 	std::map<std::string, std::string> parameters;
 	bool fullScreen = false;
-	//counters of the last update
-	unsigned int frames = 0;
-	unsigned int lastTriangles = 0, lastBatches = 0;
 
 	virtual ~RenderTarget();
 };
@@ -182,7 +178,6 @@ struct Viewport
 	bool clearEveryFrame = true;
 	unsigned int clearBuffers = 1 | 2; //colour | depth
 	bool shadowsEnabled = true;
-	bool overlaysEnabled = true;
 	String16 materialScheme;
 	String16 renderQueueInvocationSequenceName;
 };
@@ -225,9 +220,6 @@ struct Root
 	bool resourceGroupsInitialised = false;
 	unsigned int timerMilliseconds = 0;
 	bool timeProgress = true;
-	bool fixDirect3DSynchronizationIssue = false;
-	std::string renderingDeviceName;
-	int renderingDeviceIndex = 0;
 
 	//render system
 	std::vector<RenderSystemListener*> renderSystemListeners;
@@ -330,7 +322,6 @@ struct Camera : Frustum
 	Vec3 yawFixedAxis = { 0, 1, 0 };
 	int polygonMode = 3; //solid
 	float lodBias = 1;
-	unsigned int renderedFaces = 0, renderedBatches = 0;
 	Vec3 derivedPosition; //handed out by pointer
 
 	Camera() : Frustum( MovableObject::Camera ) {}
