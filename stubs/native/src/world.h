@@ -157,7 +157,6 @@ struct RenderTarget
 	int width = 0, height = 0;
 	bool active = true;
 	bool autoUpdated = true;
-	bool allowAdditionalMRTs = false;
 	std::vector<Viewport*> viewports; //by z-order
 	std::vector<RenderTargetListener*> listeners;
 	//viewports added since the last update: listeners hear of them when the target next updates,
@@ -165,9 +164,6 @@ struct RenderTarget
 	std::vector<Viewport*> addedViewports;
 	std::map<std::string, std::string> parameters;
 	bool fullScreen = false;
-	//counters of the last update
-	unsigned int frames = 0;
-	unsigned int lastTriangles = 0, lastBatches = 0;
 
 	virtual ~RenderTarget();
 };
@@ -182,7 +178,6 @@ struct Viewport
 	bool clearEveryFrame = true;
 	unsigned int clearBuffers = 1 | 2; //colour | depth
 	bool shadowsEnabled = true;
-	bool overlaysEnabled = true;
 	String16 materialScheme;
 	String16 renderQueueInvocationSequenceName;
 };
@@ -211,8 +206,21 @@ struct RenderQueueInvocationSequence
 struct Mesh;
 struct Material;
 struct Texture;
+struct MovableObject;
 
 typedef std::map<std::string, std::string> NameValuePairList;
+
+// An object whose parameters are read and written by name as text (the native renderer's
+// StringInterface): particle systems, their emitters, affectors and renderers.
+struct StringInterface
+{
+	virtual ~StringInterface() {}
+	virtual std::vector<std::string> ParameterNames() const = 0;
+	//false when the object has no parameter of that name
+	virtual bool GetParameter( const std::string& name, std::string& value ) const = 0;
+	//false when the object has no parameter of that name or the value does not read
+	virtual bool SetParameter( const std::string& name, const std::string& value ) = 0;
+};
 
 struct Root
 {
@@ -226,9 +234,6 @@ struct Root
 	bool resourceGroupsInitialised = false;
 	unsigned int timerMilliseconds = 0;
 	bool timeProgress = true;
-	bool fixDirect3DSynchronizationIssue = false;
-	std::string renderingDeviceName;
-	int renderingDeviceIndex = 0;
 
 	//render system
 	std::vector<RenderSystemListener*> renderSystemListeners;
@@ -254,6 +259,8 @@ struct Root
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
+	//particle system templates by name (ParticleSystem objects)
+	std::map<String16, std::shared_ptr<MovableObject>> particleTemplates;
 	struct GpuProgramCallbacks
 	{
 		void* getCompiled;
@@ -332,7 +339,6 @@ struct Camera : Frustum
 	Vec3 yawFixedAxis = { 0, 1, 0 };
 	int polygonMode = 3; //solid
 	float lodBias = 1;
-	unsigned int renderedFaces = 0, renderedBatches = 0;
 	Vec3 derivedPosition; //handed out by pointer
 
 	Camera() : Frustum( MovableObject::Camera ) {}
