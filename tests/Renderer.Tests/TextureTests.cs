@@ -169,6 +169,14 @@ namespace Renderer.Tests
 			Assert.True( PixelFormatUtils.IsCompressed( dds.Format ) );
 			Assert.Equal( 4 * 16, dds.GetSizeInBytes() );
 
+			uint totalCount, totalSize, loadedCount, loadedSize, compressedCount, compressedSize, uncompressedCount,
+				uncompressedSize, manualCount, manualSize, renderTargetCount, renderTargetSize;
+			TextureManager.Instance.GetStatistics( out totalCount, out totalSize, out loadedCount, out loadedSize,
+				out compressedCount, out compressedSize, out uncompressedCount, out uncompressedSize, out manualCount,
+				out manualSize, out renderTargetCount, out renderTargetSize );
+			Assert.Equal( new uint[] { 5, 5, 1, 64, 2, 2 * 2 * 4 * 2, 1, 64 * 32 * 4 },
+				new uint[] { totalCount, loadedCount, compressedCount, compressedSize, manualCount, manualSize, renderTargetCount, renderTargetSize } );
+
 			//a property grid's string names a texture
 			TextureConverter converter = new TextureConverter();
 			Assert.Same( loaded, converter.ConvertFrom( "Textures/Test.png" ) );
@@ -185,7 +193,14 @@ namespace Renderer.Tests
 			Assert.Null( TextureManager.Instance.GetByName( "Textures/Test.png" ) );
 			Assert.Empty( TextureManager.Instance.GetAllTextures() );
 			//loaded again, it is a new texture
-			Assert.NotSame( texture, TextureManager.Instance.Load( "Textures/Test.png" ) );
+			Texture again = TextureManager.Instance.Load( "Textures/Test.png" );
+			Assert.NotSame( texture, again );
+
+			//unloading the reloadable textures keeps those made in code
+			Texture made = TextureManager.Instance.Create( "Made", Texture.Type.Type2D, new Vec2i( 2, 2 ), 1, 0, PixelFormat.A8R8G8B8 );
+			TextureManager.Instance.UnloadAll( true, false );
+			Assert.True( again.IsDisposed() );
+			Assert.Same( made, Assert.Single( TextureManager.Instance.GetAllTextures() ) );
 		}
 
 		[Fact]
