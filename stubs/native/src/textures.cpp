@@ -670,8 +670,8 @@ EXPORT void* OgreTextureManager_load( void* rootPointer, const char16_t* name, i
 		return nullptr;
 	}
 	root->textures[ key ] = texture;
-	root->Log( u"Texture: " + key + u": Loading 1 faces(" + Utf8To16( std::to_string( texture->width ) ) + u"x" +
-		Utf8To16( std::to_string( texture->height ) ) + u")" );
+	root->Log( u"Texture: " + key + u": Loading " + Utf8To16( std::to_string( texture->Faces() ) ) + u" faces(" +
+		Utf8To16( std::to_string( texture->width ) ) + u"x" + Utf8To16( std::to_string( texture->height ) ) + u")" );
 	return Hold( texture );
 }
 
