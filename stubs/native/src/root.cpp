@@ -201,6 +201,36 @@ EXPORT void OgreResourceGroupManager_addResourceLocation( void* rootPointer, con
 	root->Log( u"Added resource location '" + Utf8To16( ToString8( name ) ) + u"' of type '" + Utf8To16( type ) + u"'" );
 }
 
+// Reads a resource through the archive factories: the first that has the file gives its bytes.
+bool Root::ReadResource( const String16& name, std::vector<uint8_t>& data )
+{
+	if( resourceLocations.empty() )
+		return false;
+	for( ArchiveFactory* factory : archiveFactories )
+	{
+		if( !factory->fileExists( name.c_str() ) )
+			continue;
+		char stream; //the token managed code knows the open file by
+		int size = 0;
+		bool fileNotFound = false;
+		if( !factory->open( &stream, name.c_str(), &size, &fileNotFound ) )
+			continue;
+		data.resize( size );
+		int done = 0;
+		while( done < size )
+		{
+			int count = factory->read( &stream, data.data() + done, size - done );
+			if( count <= 0 )
+				break;
+			done += count;
+		}
+		factory->close( &stream );
+		data.resize( done );
+		return true;
+	}
+	return false;
+}
+
 EXPORT void OgreResourceGroupManager_initialiseAllResourceGroups( void* rootPointer, void** error )
 {
 	Root* root = (Root*)rootPointer;

@@ -507,6 +507,30 @@ struct BoneAssignment
 	struct { int bone; float weight; } items[ 4 ];
 };
 
+// A morph pose of a mesh: vertex offsets by vertex index.
+struct Pose
+{
+	int target; //0 for the shared vertices, else the submesh index + 1
+	String16 name;
+	std::map<int, Vec3> offsets;
+};
+
+// A mesh animation as the mesh keeps it: a name and a length.
+struct Animation
+{
+	String16 name;
+	float length;
+};
+
+// An edge of a mesh's edge list: two vertices and the one or two triangles that share them.
+struct EdgeListData
+{
+	struct Edge { int vertex0, vertex1, triangle0, triangle1; };
+	int vertexDataIndex = 0; //0 shared, else submesh index + 1
+	std::vector<Edge> edges;
+	std::vector<int> triangles; //three vertex indices a triangle
+};
+
 struct SubMesh
 {
 	Mesh* parent;
@@ -516,6 +540,7 @@ struct SubMesh
 	IndexData* indexData = new IndexData();
 	std::map<int, BoneAssignment> boneAssignments;
 	std::vector<BoneAssignment> boneAssignmentList; //handed out by pointer
+	std::vector<std::unique_ptr<IndexData>> lodFaceList; //index data of LOD levels 1, 2, ...
 
 	~SubMesh() { delete vertexData; delete indexData; }
 };
@@ -535,6 +560,13 @@ struct Mesh
 	bool edgeListBuilt = false;
 	std::map<int, BoneAssignment> sharedBoneAssignments;
 	std::vector<BoneAssignment> sharedBoneAssignmentList;
+	std::vector<std::unique_ptr<Pose>> poses;
+	std::vector<std::unique_ptr<Animation>> animations;
+	struct LodLevel { float fromDepth; String16 manualName; };
+	std::vector<LodLevel> lodLevels; //levels 1, 2, ...; level 0 is the mesh itself
+	bool lodManual = false;
+	std::vector<EdgeListData> edgeLists;
+	String16 fileName; //the file a loaded mesh was read from
 
 	~Mesh() { delete sharedVertexData; }
 };

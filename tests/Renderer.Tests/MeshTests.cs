@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Engine.FileSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.Utils;
+using Xunit;
+
+namespace Renderer.Tests
+{
+	[Collection( "Renderer" )]
+	public class MeshTests : IDisposable
+	{
+		Form form = new Form();
+		string directory = Path.Combine( Path.GetTempPath(), "MeshTests_" + Guid.NewGuid().ToString( "N" ) );
+
+		static readonly Vec3[] corners = { new Vec3( 0, 0, 0 ), new Vec3( 1, 0, 0 ), new Vec3( 0, 1, 0 ), new Vec3( 1, 1, 0 ) };
+
+		public MeshTests()
+		{
+			Directory.CreateDirectory( directory );
+			VirtualFileSystem.ResourceDirectoryPath = directory;
+			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+		}
+
+		public void Dispose()
+		{
+			RendererWorld.Shutdown();
+			form.Dispose();
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			Directory.Delete( directory, true );
+		}
+
+		//position, normal and texture coordinates of a corner of the unit square
+		static byte[] Vertex( Vec3 corner )
+		{
+			float[] values = { corner.X, corner.Y, corner.Z, 0, 0, 1, corner.X, corner.Y };
+			byte[] bytes = new byte[ values.Length * 4 ];
+			Buffer.BlockCopy( values, 0, bytes, 0, bytes.Length );
+			return bytes;
+		}
+
+		//the unit square as two triangles: the first on the mesh's shared vertices, the second on its own
+		static Mesh MakeSquare( string name )
+		{
+			VertexDeclaration declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
+			declaration.AddElement( 0, 0, VertexElementType.Float3, VertexElementSemantic.Position );
+			declaration.AddElement( 0, 12, VertexElementType.Float3, VertexElementSemantic.Normal );
+			declaration.AddElement( 0, 24, VertexElementType.Float2, VertexElementSemantic.TextureCoordinates );
+
+			Mesh mesh = MeshManager.Instance.CreateManual( name );
+			mesh.SharedVertexData = VertexData.CreateFromList( declaration,
+				new List<byte[]> { Vertex( corners[ 0 ] ), Vertex( corners[ 1 ] ), Vertex( corners[ 2 ] ) } );
+			SubMesh first = mesh.CreateSubMesh();
+			first.UseSharedVertices = true;
+			first.IndexData = IndexData.CreateFromList( new List<int> { 0, 1, 2 }, false );
+			first.MaterialName = "Red";
+
+			SubMesh second = mesh.CreateSubMesh();
+			second.UseSharedVertices = false;
+			second.VertexData = VertexData.CreateFromArray( declaration,
+				Vertex( corners[ 2 ] ).Concat( Vertex( corners[ 1 ] ) ).Concat( Vertex( corners[ 3 ] ) ).ToArray() );
+			second.IndexData = IndexData.CreateFromArray( new int[] { 0, 1, 2 }, 0, 3, false );
+			second.MaterialName = "Blue";
+
+			mesh.SetBoundsAndRadius( new Bounds( Vec3.Zero, new Vec3( 1, 1, 0 ) ), 1.5f );
+			HardwareBufferManager.Instance.DestroyVertexDeclaration( declaration );
+			return mesh;
+		}
+
+		[Fact]
+		public void AMeshMadeInCodeGivesItsGeometryBackAndIsSavedAndLoaded()
+		{
+			Mesh mesh = MakeSquare( "Square" );
+			mesh.CreatePose( 0, "Raised" ).AddVertex( 1, new Vec3( 0, 0, 0.5f ) );
+			mesh.CreateAnimation( "Wave", 2 );
+
+			Vec3[] positions;
+			int[] indices;
+			mesh.GetSomeGeometry( out positions, out indices );
+			Assert.Equal( new[] { corners[ 0 ], corners[ 1 ], corners[ 2 ], corners[ 2 ], corners[ 1 ], corners[ 3 ] }, positions );
+			Assert.Equal( new[] { 0, 1, 2, 3, 4, 5 }, indices );
+
+			Assert.True( mesh.Save( Path.Combine( directory, "Saved.mesh" ) ) );
+
+			//other engine parts read the file's geometry, which loads it
+			Vec3[] loadedPositions;
+			int[] loadedIndices;
+			Assert.True( MeshGeometryReceiver.Instance.GetData( "Saved.mesh", out loadedPositions, out loadedIndices ) );
+			Assert.Equal( positions, loadedPositions );
+			Assert.Equal( indices, loadedIndices );
+
+			Mesh loaded = MeshManager.Instance.GetByName( "saved.mesh" );
+			Assert.NotSame( mesh, loaded );
+			Assert.Equal( "Saved.mesh", loaded.Name );
+			Assert.Equal( new[] { "Red", "Blue" }, loaded.SubMeshes.Select( s => s.MaterialName ) );
+			Assert.Equal( new[] { true, false }, loaded.SubMeshes.Select( s => s.UseSharedVertices ) );
+			Assert.Equal( mesh.Bounds, loaded.Bounds );
+			Assert.Equal( 1.5f, loaded.BoundingSphereRadius );
+			Assert.Equal( new Vec3( 0, 0, 0.5f ), loaded.GetPose( "Raised" ).GetVertexOffset( 1 ) );
+			Assert.Equal( 2, loaded.GetAnimation( "Wave" ).Length );
+			Assert.Same( loaded, MeshManager.Instance.Load( "Saved.mesh" ) );
+		}
+
+		[Fact]
+		public void SubMeshesWithCollisionDisabledStaySoInTheFileAndAreLeftOutOfCollisionGeometry()
+		{
+			Mesh mesh = MakeSquare( "Square" );
+			mesh.SubMeshes[ 0 ].AllowCollision = false;
+			Assert.True( mesh.Save( Path.Combine( directory, "Wall.mesh" ) ) );
+
+			List<Vec3> positions = null;
+			List<int> indices = null;
+			Assert.True( MeshGeometryReceiver.Instance.GetData( "Wall.mesh", ref positions, ref indices, true ) );
+			Assert.Equal( new[] { corners[ 2 ], corners[ 1 ], corners[ 3 ] }, positions );
+			Assert.Equal( new[] { 0, 1, 2 }, indices );
+			Assert.False( MeshManager.Instance.GetByName( "Wall.mesh" ).SubMeshes[ 0 ].AllowCollision );
+
+			Assert.True( MeshGeometryReceiver.Instance.GetData( "Wall.mesh", ref positions, ref indices, false ) );
+			Assert.Equal( 6, indices.Count );
+		}
+
+		[Fact]
+		public void MissingOrForeignFilesLoadNoMesh()
+		{
+			File.WriteAllText( Path.Combine( directory, "Notes.mesh" ), "not a mesh" );
+			Vec3[] positions;
+			int[] indices;
+			Assert.False( MeshGeometryReceiver.Instance.GetData( "Notes.mesh", out positions, out indices ) );
+			Assert.Null( MeshManager.Instance.Load( "Missing.mesh" ) );
+			Assert.False( MakeSquare( "Square" ).Save( Path.Combine( directory, "NoSuchFolder", "Square.mesh" ) ) );
+		}
+
+		[Fact]
+		public void APlaneHasAVertexPerGridPointAndTwoTrianglesPerCellFacingItsNormal()
+		{
+			Mesh plane = MeshManager.Instance.CreatePlane( "Ground", new Plane( new Vec3( 0, 0, 1 ), -5 ), new Vec2( 40, 20 ),
+				new Vec2i( 4, 2 ), true, 1, new Vec2( 1, 1 ), new Vec3( 0, 1, 0 ) );
+			Vec3[] positions, normals;
+			Vec2[] texCoords;
+			int[] indices;
+			plane.GetSomeGeometry( out positions, out normals, out texCoords, out indices );
+
+			Assert.Equal( 5 * 3, positions.Length );
+			Assert.Equal( 4 * 2 * 6, indices.Length );
+			Assert.Equal( new Bounds( -20, -10, 5, 20, 10, 5 ), plane.Bounds );
+			Assert.All( normals, n => Assert.Equal( new Vec3( 0, 0, 1 ), n ) );
+			for( int n = 0; n < indices.Length; n += 3 )
+			{
+				Vec3 a = positions[ indices[ n ] ], b = positions[ indices[ n + 1 ] ], c = positions[ indices[ n + 2 ] ];
+				Assert.True( Vec3.Cross( b - a, c - a ).Z > 0 );
+			}
+
+			//a curved plane keeps the rows asked for
+			Mesh sky = MeshManager.Instance.CreateCurvedIllusionPlane( "Sky", new Plane( new Vec3( 0, -1, 0 ), 100 ),
+				new Vec2( 400, 400 ), 10, new Vec2i( 4, 4 ), false, 1, new Vec2( 1, 1 ), new Vec3( 0, 0, 1 ), Quat.Identity, 2 );
+			sky.GetSomeGeometry( out positions, out indices );
+			Assert.Equal( 5 * 3, positions.Length );
+			Assert.Equal( 4 * 2 * 6, indices.Length );
+			Assert.Equal( "Sky", MeshManager.Instance.GetByName( "sky" ).Name );
+		}
+
+		[Fact]
+		public void AVertexDeclarationKeepsOffsetsAndSizesEachSource()
+		{
+			VertexDeclaration declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
+			int offset = 0;
+			declaration.AddElement( 0, offset, VertexElementType.Float3, VertexElementSemantic.Position );
+			offset += VertexElement.GetTypeSize( VertexElementType.Float3 );
+			declaration.AddElement( 0, offset, VertexElementType.Color, VertexElementSemantic.Diffuse );
+			offset += VertexElement.GetTypeSize( VertexElementType.Color );
+			declaration.AddElement( 0, offset, VertexElementType.Float2, VertexElementSemantic.TextureCoordinates, 0 );
+			Assert.Equal( 3, declaration.AddElement( 1, 0, VertexElementType.Float2, VertexElementSemantic.TextureCoordinates, 1 ) );
+
+			Assert.Equal( new[] { 0, 12, 16, 0 }, declaration.Elements.Select( e => e.Offset ) );
+			Assert.Equal( 24, declaration.GetVertexSizeInBytes( 0 ) );
+			Assert.Equal( 8, declaration.GetVertexSizeInBytes( 1 ) );
+
+			declaration.RemoveElement( VertexElementSemantic.Diffuse );
+			Assert.Equal( 3, declaration.Elements.Length );
+			Assert.Equal( 20, declaration.GetVertexSizeInBytes( 0 ) );
+			HardwareBufferManager.Instance.DestroyVertexDeclaration( declaration );
+		}
+
+		[Fact]
+		public void LockingARangeWritesOnlyThatRange()
+		{
+			HardwareVertexBuffer buffer = HardwareBufferManager.Instance.CreateVertexBuffer( 4, 8, HardwareBuffer.Usage.DynamicWriteOnly );
+			Assert.Equal( 32, buffer.GetSizeInBytes() );
+			Marshal.Copy( Enumerable.Repeat( (byte)1, 32 ).ToArray(), 0, buffer.Lock( HardwareBuffer.LockOptions.Discard ), 32 );
+			buffer.Unlock();
+
+			Marshal.Copy( Enumerable.Repeat( (byte)7, 8 ).ToArray(), 0, buffer.Lock( HardwareBuffer.LockOptions.Normal, 8, 8 ), 8 );
+			Assert.True( buffer.IsLocked() );
+			buffer.Unlock();
+			Assert.False( buffer.IsLocked() );
+
+			byte[] read = new byte[ 32 ];
+			Marshal.Copy( buffer.Lock( HardwareBuffer.LockOptions.ReadOnly ), read, 0, 32 );
+			buffer.Unlock();
+			Assert.Equal( Enumerable.Repeat( (byte)1, 8 ).Concat( Enumerable.Repeat( (byte)7, 8 ) ).Concat( Enumerable.Repeat( (byte)1, 16 ) ), read );
+			buffer.Dispose();
+		}
+	}
+}
