@@ -165,6 +165,42 @@ namespace Renderer.Tests
 		}
 
 		[Fact]
+		public void GeneratedLevelsOfDetailHaveFewerIndicesEachAndManualLevelsCountTheirMesh()
+		{
+			Mesh plane = MeshManager.Instance.CreatePlane( "Ground", new Plane( new Vec3( 0, 0, 1 ), 0 ), new Vec2( 10, 10 ),
+				new Vec2i( 8, 8 ), true, 1, new Vec2( 1, 1 ), new Vec3( 0, 1, 0 ) );
+			plane.GenerateLodLevels( new float[] { 10, 20 }, ProgressiveMeshVertexReductionQuota.Proportional, 0.5f );
+			Assert.False( plane.IsLodManual() );
+			Assert.Equal( new float[] { 0, 10, 20 }, plane.GetLodLevels().Select( l => l.FromDepth ) );
+			Assert.Equal( 384, plane.GetIndicesCount( 0 ) );
+			Assert.InRange( plane.GetIndicesCount( 1 ), 1, 383 );
+			Assert.InRange( plane.GetIndicesCount( 2 ), 1, plane.GetIndicesCount( 1 ) - 1 );
+
+			MakeSquare( "Far" );
+			plane.CreateManualLodLevel( 50, "Far" );
+			Assert.True( plane.IsLodManual() );
+			Assert.Equal( "Far", plane.GetLodLevels()[ 1 ].ManualName );
+			Assert.Equal( 6, plane.GetIndicesCount( 1 ) );
+		}
+
+		[Fact]
+		public void TangentsFollowTheTextureUAxisWithTheirParityInW()
+		{
+			Mesh mesh = MakeSquare( "Square" );
+			VertexDeclaration declaration = mesh.SharedVertexData.VertexDeclaration;
+			Assert.Equal( 3, declaration.Elements.Length );
+			mesh.BuildTangentVectors( VertexElementSemantic.Tangent, 0, 0, true );
+
+			VertexElement tangent = declaration.Elements[ declaration.FindElementBySemantic( VertexElementSemantic.Tangent ) ];
+			Assert.Equal( VertexElementType.Float4, tangent.Type );
+			HardwareVertexBuffer buffer = mesh.SharedVertexData.VertexBufferBinding.GetBuffer( tangent.Source );
+			float[] values = new float[ 3 * 4 ];
+			Marshal.Copy( buffer.Lock( HardwareBuffer.LockOptions.ReadOnly, tangent.Offset, 48 ), values, 0, 12 );
+			buffer.Unlock();
+			Assert.Equal( new float[] { 1, 0, 0, 1, 1, 0, 0, 1, 1, 0, 0, 1 }, values );
+		}
+
+		[Fact]
 		public void AVertexDeclarationKeepsOffsetsAndSizesEachSource()
 		{
 			VertexDeclaration declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();

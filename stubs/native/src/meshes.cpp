@@ -758,22 +758,6 @@ EXPORT BOOLRET OgreMeshPtr_reload( void* holder, void** error )
 	return RB( true );
 }
 
-EXPORT void OgreMeshPtr_clearData( void* holder )
-{
-	Mesh* mesh = ME( holder );
-	mesh->subMeshes.clear();
-	mesh->subMeshNames.clear();
-	delete mesh->sharedVertexData;
-	mesh->sharedVertexData = nullptr;
-	mesh->sharedBoneAssignments.clear();
-	mesh->lodLevels.clear();
-	mesh->lodManual = false;
-	mesh->poses.clear();
-	mesh->animations.clear();
-	mesh->edgeLists.clear();
-	mesh->edgeListBuilt = false;
-}
-
 // The stand-in draws no shadow volumes, so their vertex buffers need no preparing.
 EXPORT void OgreMeshPtr_prepareForShadowVolume( void* holder ) { }
 
