@@ -136,6 +136,39 @@ namespace Renderer.Tests
 		}
 
 		[Fact]
+		public void UniqueNamesSkipCreatedAndLoadedMeshesUntilTheyAreDisposed()
+		{
+			uint count, size, countBefore;
+			MeshManager.Instance.GetStatistics( out countBefore, out size );
+			Mesh created = MakeSquare( "Box0" );
+			Assert.True( created.Save( Path.Combine( directory, "Box1" ) ) );
+			Mesh loaded = MeshManager.Instance.Load( "Box1" );
+			MeshManager.Instance.GetStatistics( out count, out size );
+			Assert.Equal( countBefore + 2, count );
+
+			Assert.Equal( "Box2", MeshManager.Instance.GetUniqueName( "Box" ) );
+			loaded.Dispose();
+			Assert.Equal( "Box1", MeshManager.Instance.GetUniqueName( "Box" ) );
+			created.Dispose();
+			Assert.Equal( "Box0", MeshManager.Instance.GetUniqueName( "Box" ) );
+			Assert.Null( MeshManager.Instance.GetByName( "Box0" ) );
+		}
+
+		[Fact]
+		public void BoneAssignmentsComeBackOneRecordPerVertex()
+		{
+			SubMesh subMesh = MakeSquare( "Square" ).SubMeshes[ 1 ];
+			subMesh.AddBoneAssignment( 1, 2, 0.25f );
+			subMesh.AddBoneAssignment( 1, 3, 0.75f );
+			Mesh.BoneAssignmentItem[][] assignments = subMesh.GetBoneAssignments();
+			Assert.Equal( new[] { 0, 2, 0 }, assignments.Select( a => a.Length ) );
+			Assert.Equal( new[] { 2, 3 }, assignments[ 1 ].Select( a => a.BoneIndex ) );
+			Assert.Equal( new[] { 0.25f, 0.75f }, assignments[ 1 ].Select( a => a.Weight ) );
+			subMesh.ClearBoneAssignments();
+			Assert.All( subMesh.GetBoneAssignments(), a => Assert.Empty( a ) );
+		}
+
+		[Fact]
 		public void APlaneHasAVertexPerGridPointAndTwoTrianglesPerCellFacingItsNormal()
 		{
 			Mesh plane = MeshManager.Instance.CreatePlane( "Ground", new Plane( new Vec3( 0, 0, 1 ), -5 ), new Vec2( 40, 20 ),
