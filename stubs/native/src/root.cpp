@@ -169,24 +169,6 @@ EXPORT void OgreArchiveManager_addArchiveFactory( void* factoryPointer )
 	factory->root->archiveFactories.push_back( factory );
 }
 
-bool Root::ReadResource( const String16& name, std::vector<uint8_t>& data )
-{
-	for( ArchiveFactory* factory : archiveFactories )
-	{
-		char stream; //the stream's identity for the callbacks
-		int size = 0;
-		bool fileNotFound = false;
-		if( !factory->open( &stream, name.c_str(), &size, &fileNotFound ) )
-			continue;
-		data.resize( size > 0 ? size : 0 );
-		int read = size > 0 ? factory->read( &stream, data.data(), size ) : 0;
-		data.resize( read > 0 ? read : 0 );
-		factory->close( &stream );
-		return true;
-	}
-	return false;
-}
-
 // The archive factory over the engine's virtual file system registers this location type.
 static const char* const VirtualArchiveType = "VirtualFileSystem";
 
