@@ -369,11 +369,17 @@ struct SceneNode
 	void Update();
 };
 
+struct VertexData;
+
 // An object queued for the frame being rendered.
 struct QueuedRenderable
 {
 	int group;
 	unsigned int triangles, batches;
+	//the geometry of a renderable queued by itself (debug geometry), else NULL
+	VertexData* vertexData = nullptr;
+	int operationType = 0;
+	Mat4 transform = Mat4::Identity();
 };
 
 struct RenderQueueListener
@@ -437,6 +443,7 @@ struct SceneManager
 
 	~SceneManager();
 	void Queue( int group, unsigned int triangles, unsigned int batches );
+	void Queue( const QueuedRenderable& renderable ) { renderQueue.push_back( renderable ); }
 	void RenderViewport( Viewport* viewport );
 };
 
