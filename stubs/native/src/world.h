@@ -579,6 +579,15 @@ struct Entity : MovableObject
 struct Pass
 {
 	bool lighting = true;
+	//Ogre's defaults: blending one/zero, depth check and write on, clockwise culling, solid
+	int sourceBlendFactor = 0, destBlendFactor = 1;
+	bool depthCheck = true, depthWrite = true;
+	int cullingMode = 2, polygonMode = 3;
+	bool fogOverride = false;
+	int fogMode = 0;
+	Colour fogColour = { 1, 1, 1, 1 };
+	float fogDensity = 0.001f, fogStart = 0, fogEnd = 1;
+	bool specialRendering = false;
 };
 
 struct Technique
@@ -591,6 +600,7 @@ struct Material
 	String16 name;
 	std::vector<std::unique_ptr<Technique>> techniques;
 	bool manual = false;
+	bool receiveShadows = true;
 };
 
 int VertexElementTypeSize( int type );
