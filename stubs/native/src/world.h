@@ -377,11 +377,17 @@ struct SceneNode
 	void Update();
 };
 
+struct VertexData;
+
 // An object queued for the frame being rendered.
 struct QueuedRenderable
 {
 	int group;
 	unsigned int triangles, batches;
+	//the geometry of a renderable queued by itself (debug geometry), else NULL
+	VertexData* vertexData = nullptr;
+	int operationType = 0;
+	Mat4 transform = Mat4::Identity();
 };
 
 struct RenderQueueListener
@@ -445,6 +451,7 @@ struct SceneManager
 
 	~SceneManager();
 	void Queue( int group, unsigned int triangles, unsigned int batches );
+	void Queue( const QueuedRenderable& renderable ) { renderQueue.push_back( renderable ); }
 	void RenderViewport( Viewport* viewport );
 };
 
@@ -621,6 +628,15 @@ struct Entity : MovableObject
 struct Pass
 {
 	bool lighting = true;
+	//Ogre's defaults: blending one/zero, depth check and write on, clockwise culling, solid
+	int sourceBlendFactor = 0, destBlendFactor = 1;
+	bool depthCheck = true, depthWrite = true;
+	int cullingMode = 2, polygonMode = 3;
+	bool fogOverride = false;
+	int fogMode = 0;
+	Colour fogColour = { 1, 1, 1, 1 };
+	float fogDensity = 0.001f, fogStart = 0, fogEnd = 1;
+	bool specialRendering = false;
 };
 
 struct Technique
@@ -633,6 +649,7 @@ struct Material
 	String16 name;
 	std::vector<std::unique_ptr<Technique>> techniques;
 	bool manual = false;
+	bool receiveShadows = true;
 };
 
 int VertexElementTypeSize( int type );
