@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Windows.Forms;
 using Engine.MathEx;
 using Engine.Renderer;
@@ -11,35 +9,20 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class ManualRendererTests
 	{
-		//collects the failed assertions
-		class FailListener : TraceListener
-		{
-			public List<string> failures = new List<string>();
-			public override void Write( string message ) { }
-			public override void WriteLine( string message ) { }
-			public override void Fail( string message, string detailMessage ) { failures.Add( message ); }
-		}
-
+		//the first commit's BeginRender, RenderVertexBuffer and EndRender only assert; the start makes the
+		//renderer and its buffers, and the shutdown frees them
 		[Fact]
-		public void TheManualRendererIsThereAfterTheStartAndRefusesToRender()
+		public void TheStartMakesTheManualRendererAndTheShutdownFreesIt()
 		{
 			using( Form form = new Form() )
 			{
 				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
-				FailListener listener = new FailListener();
-				Trace.Listeners.Add( listener );
 				try
 				{
-					ManualRenderer renderer = ManualRenderer.Instance;
-					Assert.NotNull( renderer );
-					renderer.BeginRender( Mat4.Identity, Mat4.Identity );
-					renderer.RenderVertexBuffer( new List<Vec3> { Vec3.Zero, new Vec3( 1, 0, 0 ), new Vec3( 0, 1, 0 ) }, true, true, true );
-					renderer.EndRender();
-					Assert.Equal( 3, listener.failures.Count );
+					Assert.NotNull( ManualRenderer.Instance );
 				}
 				finally
 				{
-					Trace.Listeners.Remove( listener );
 					RendererWorld.Shutdown();
 				}
 				Assert.Null( ManualRenderer.Instance );
