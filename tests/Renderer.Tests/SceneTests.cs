@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Engine.MathEx;
 using Engine.Renderer;
@@ -69,6 +70,179 @@ namespace Renderer.Tests
 			List<SceneNode> result = new List<SceneNode>();
 			SceneManager.Instance.GetSceneNodes( ray, delegate( SceneNode node, float scale ) { result.Add( node ); return false; } );
 			return result;
+		}
+
+		//the indices of what a query gives, in order
+		static string Found<T>( List<T> all, Action<Action<T>> query )
+		{
+			List<int> result = new List<int>();
+			query( delegate( T item ) { result.Add( all.IndexOf( item ) ); } );
+			result.Sort();
+			return string.Join( ",", result );
+		}
+
+		[Fact]
+		public void TheQueriesGiveTheSameObjectsOnEachSceneGraph()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneManager scene = SceneManager.Instance;
+				List<SceneNode> nodes = new List<SceneNode>();
+				foreach( Vec3 position in new Vec3[] { Vec3.Zero, new Vec3( 5, 0, 0 ), new Vec3( 0, 5, -10 ), new Vec3( 60, 0, -30 ) } )
+					nodes.Add( CreateBoxNode( position ) );
+				List<StaticMeshObject> statics = new List<StaticMeshObject>();
+				statics.Add( CreateStaticBox( new Vec3( 0, -7, 0 ) ) );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Frustum frustum = FrustumUtils.GetFrustumByCamera( camera );
+
+				foreach( SceneGraphTypes type in new SceneGraphTypes[] { SceneGraphTypes.Simple, SceneGraphTypes.Quadtree, SceneGraphTypes.Octree } )
+				{
+					scene._ChangeSceneGraphType( type );
+					Assert.Equal( type, scene._SceneGraph.Type );
+
+					Assert.Equal( "0,1", Found( nodes, f => scene.GetSceneNodes( new Bounds( new Vec3( -2, -2, -2 ), new Vec3( 6, 2, 2 ) ), n => f( n ) ) ) );
+					Assert.Equal( "2", Found( nodes, f => scene.GetSceneNodes( new Sphere( new Vec3( 0, 5, -10 ), 1.5f ), n => f( n ) ) ) );
+					Box box = new Box( new Vec3( 0, -7, 0 ), new Vec3( 2, 2, 2 ), Mat3.Identity );
+					Assert.Equal( "", Found( nodes, f => scene.GetSceneNodes( box, n => f( n ) ) ) );
+					Assert.Equal( "0", Found( statics, f => scene.GetStaticMeshObjects( box, n => f( n ) ) ) );
+					Plane[] planes = { Plane.FromPointAndNormal( new Vec3( 20, 0, 0 ), Vec3.XAxis ) };
+					Assert.Equal( "3", Found( nodes, f => scene.GetSceneNodes( planes, n => f( n ) ) ) );
+					Assert.Equal( "", Found( statics, f => scene.GetStaticMeshObjects( planes, n => f( n ) ) ) );
+					Assert.Equal( "0,1,2", Found( nodes, f => scene.GetSceneNodes( frustum, true, n => f( n ) ) ) );
+					Assert.Equal( "0", Found( statics, f => scene.GetStaticMeshObjects( frustum, false, n => f( n ) ) ) );
+					Assert.Equal( "0", Found( nodes, f => scene.GetSceneNodes( new Ray( new Vec3( 0, 0, 10 ), new Vec3( 0, 0, -20 ) ), ( n, scale ) => { f( n ); return false; } ) ) );
+					Assert.Equal( "0", Found( statics, f => scene.GetStaticMeshObjects( new Ray( new Vec3( 0, -7, 10 ), new Vec3( 0, 0, -20 ) ), ( n, scale ) => { f( n ); return false; } ) ) );
+					Assert.Equal( new Bounds( new Vec3( -1, -8, -31 ), new Vec3( 61, 6, 1 ) ), scene.GetTotalObjectsBounds() );
+				}
+			} );
+		}
+
+		//a box of side 2 about the position, as static geometry
+		static StaticMeshObject CreateStaticBox( Vec3 position )
+		{
+			VertexDeclaration declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
+			declaration.AddElement( 0, 0, VertexElementType.Float3, VertexElementSemantic.Position );
+			List<float> vertices = new List<float>();
+			for( int n = 0; n < 8; n++ )
+			{
+				vertices.AddRange( new float[] { position.X + ( ( n & 1 ) != 0 ? 1 : -1 ), position.Y + ( ( n & 2 ) != 0 ? 1 : -1 ),
+					position.Z + ( ( n & 4 ) != 0 ? 1 : -1 ) } );
+			}
+			byte[] vertexBytes = new byte[ vertices.Count * 4 ];
+			Buffer.BlockCopy( vertices.ToArray(), 0, vertexBytes, 0, vertexBytes.Length );
+			VertexData vertexData = VertexData.CreateFromArray( declaration, vertexBytes );
+			HardwareBufferManager.Instance.DestroyVertexDeclaration( declaration );
+			int[] indices = { 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3 };
+			IndexData indexData = IndexData.CreateFromArray( indices, 0, indices.Length, false );
+			Bounds bounds = new Bounds( position - new Vec3( 1, 1, 1 ), position + new Vec3( 1, 1, 1 ) );
+			return SceneManager.Instance.CreateStaticMeshObject( bounds, Vec3.Zero, Quat.Identity, new Vec3( 1, 1, 1 ), null, vertexData, indexData, true );
+		}
+
+		[Fact]
+		public void DetachAndAttachMoveAnObjectsBounds()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneNode from = CreateBoxNode( Vec3.Zero );
+				SceneNode to = new SceneNode();
+				to.Position = new Vec3( 10, 0, 0 );
+				MeshObject box = (MeshObject)from.MovableObjects[ 0 ];
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( new[] { from }, NodesIn( new Sphere( new Vec3( 0, 0, 1.5f ), 0.8f ) ) );
+				Assert.Empty( NodesIn( new Sphere( new Vec3( 10, 0, 1.5f ), 0.8f ) ) );
+
+				from.Detach( box );
+				to.Attach( box );
+				Assert.Same( to, box.ParentSceneNode );
+				Assert.Equal( new Bounds( new Vec3( 9, -1, -1 ), new Vec3( 11, 1, 1 ) ), to.GetWorldBounds() );
+				//a node with nothing attached is a point at its position
+				Assert.Equal( new Bounds( Vec3.Zero ), from.GetWorldBounds() );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Empty( NodesIn( new Sphere( new Vec3( 0, 0, 1.5f ), 0.8f ) ) );
+				Assert.Equal( new[] { to }, NodesIn( new Sphere( new Vec3( 10, 0, 1.5f ), 0.8f ) ) );
+
+				//scale and rotation of the node apply to what it holds
+				to.Scale = new Vec3( 2, 1, 1 );
+				to.Rotation = Quat.FromDirectionZAxisUp( Vec3.YAxis );
+				Bounds bounds = to.GetWorldBounds();
+				Assert.True( bounds.Minimum.Equals( new Vec3( 9, -2, -1 ), 0.001f ) && bounds.Maximum.Equals( new Vec3( 11, 2, 1 ), 0.001f ), bounds.ToString() );
+			} );
+		}
+
+		[Fact]
+		public void ADestroyedObjectLeavesTheQueriesAndTheFrame()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneNode kept = CreateBoxNode( Vec3.Zero );
+				SceneNode destroyed = CreateBoxNode( new Vec3( 3, 0, 0 ) );
+				SceneNode emptied = CreateBoxNode( new Vec3( -3, 0, 0 ) );
+				StaticMeshObject staticBox = CreateStaticBox( new Vec3( 0, 3, 0 ) );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Sphere all = new Sphere( Vec3.Zero, 10 );
+				Assert.Equal( 3, NodesIn( all ).Count );
+				Assert.Equal( 36, LastFrameTriangles() );
+
+				destroyed.Dispose();
+				MovableObject meshObject = emptied.MovableObjects[ 0 ];
+				meshObject.Dispose();
+				staticBox.Dispose();
+				Assert.Empty( emptied.MovableObjects );
+				Assert.Null( meshObject.ParentSceneNode );
+				Assert.DoesNotContain( meshObject, SceneManager.Instance.MovableObjects );
+				Assert.Empty( SceneManager.Instance.StaticMeshObjects );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+
+				List<SceneNode> found = NodesIn( all );
+				Assert.Equal( new[] { kept, emptied }, found.OrderBy( n => n.Position.X == 0 ? 0 : 1 ).ToArray() );
+				Assert.Empty( NodesIn( new Sphere( new Vec3( -3, 0, 1.5f ), 0.8f ) ) );
+				List<StaticMeshObject> statics = new List<StaticMeshObject>();
+				SceneManager.Instance.GetStaticMeshObjects( all, s => statics.Add( s ) );
+				Assert.Empty( statics );
+				Assert.Equal( 12, LastFrameTriangles() );
+			} );
+		}
+
+		static int LastFrameTriangles()
+		{
+			int triangles, batches, lights;
+			IList<RenderStatisticsInfo.CameraInfo> cameras;
+			RendererWorld.Instance.perFrameStatistics.GetLastFrameStatistics( out triangles, out batches, out lights, out cameras );
+			return triangles;
+		}
+
+		[Fact]
+		public void TheCameraRayForTheViewportCentrePointsAlongTheCameraDirection()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				camera.Position = new Vec3( 3, 4, 5 );
+				camera.LookAt( new Vec3( 10, -2, -7 ) );
+				Vec3 direction = ( new Vec3( 10, -2, -7 ) - new Vec3( 3, 4, 5 ) ).GetNormalize();
+				Assert.True( camera.Direction.Equals( direction, 0.0001f ), camera.Direction.ToString() );
+
+				Ray ray = camera.GetCameraToViewportRay( new Vec2( 0.5f, 0.5f ) );
+				Assert.True( ray.Direction.GetNormalize().Equals( direction, 0.0001f ), ray.Direction.ToString() );
+				Assert.Equal( camera.FarClipDistance, ray.Direction.Length(), 2 );
+				//from the near plane, on the line of sight
+				Assert.True( ray.Origin.Equals( camera.Position + direction * camera.NearClipDistance, 0.001f ), ray.Origin.ToString() );
+
+				//a corner ray leaves the centre line by the half field of view
+				Ray corner = camera.GetCameraToViewportRay( new Vec2( 1, 0 ) );
+				float cos = Vec3.Dot( corner.Direction.GetNormalize(), direction );
+				Assert.Equal( 1 / Math.Sqrt( 3 ), cos, 3 );
+
+				//the frustum of the camera holds what lies ahead and not what lies behind
+				Frustum frustum = FrustumUtils.GetFrustumByCamera( camera );
+				Bounds ahead = new Bounds( camera.Position + direction * 50 ), behind = new Bounds( camera.Position - direction * 50 );
+				Assert.True( frustum.IsIntersectsFast( ref ahead ) );
+				Assert.False( frustum.IsIntersectsFast( ref behind ) );
+				Vec2 screen;
+				Assert.True( camera.ProjectToScreenCoordinates( camera.Position + direction * 50, out screen ) );
+				Assert.Equal( 0.5f, screen.X, 4 );
+				Assert.Equal( 0.5f, screen.Y, 4 );
+				Assert.False( camera.ProjectToScreenCoordinates( camera.Position - direction * 50, out screen ) );
+			} );
 		}
 
 		static void WithScene( Action<Camera> test )

@@ -272,6 +272,7 @@ EXPORT void MyOgreSceneManager_destroySceneNode( void* sceneManagerPointer, void
 		return;
 	for( MovableObject* object : node->objects )
 		object->parentNode = nullptr;
+	ForgetTrailNode( node );
 	nodes.erase( it );
 	delete node;
 }

@@ -368,6 +368,8 @@ struct SceneNode
 	Mat4 Transform() const { return Mat4::FromTransform( position, scale, orientation ); }
 	void Update();
 };
+// Drops a destroyed node from the ribbon trails that follow it.
+void ForgetTrailNode( SceneNode* node );
 
 // An object queued for the frame being rendered.
 struct QueuedRenderable
