@@ -262,6 +262,149 @@ namespace Renderer.Tests
 			}
 		}
 
+		//what a game draws: the nodes and static geometry in the camera's frustum
+		static void FindVisibleObjectsInFrustum( Camera camera, bool onlyShadowCasters )
+		{
+			SceneManager scene = SceneManager.Instance;
+			scene._UpdateSceneNodesIntoObjectManager();
+			_IrradianceVolumeCellLightsInfo cellLights = default( _IrradianceVolumeCellLightsInfo );
+			RenderLight[] lights = scene._GetLightsAffectingFrustum();
+			Frustum frustum = FrustumUtils.GetFrustumByCamera( camera );
+			scene.GetSceneNodes( frustum, false, n => n._AddToCurrentRenderQueue( camera, onlyShadowCasters, false, ref cellLights, lights ) );
+			scene.GetStaticMeshObjects( frustum, false, s => s._AddToCurrentRenderQueue( camera, onlyShadowCasters, false, ref cellLights, lights ) );
+		}
+
+		[Fact]
+		public void EffectsAndStaticGeometryAreDrawnAndFoundByWhatTheyHold()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneManager scene = SceneManager.Instance;
+				scene._FindVisibleObjects = FindVisibleObjectsInFrustum;
+
+				//two billboards of size 1: the set's bounds reach both
+				BillboardSet billboards = scene.CreateBillboardSet( 1 );
+				billboards.DefaultSize = new Vec2( 1, 1 );
+				billboards.CreateBillboard( new Vec3( -4, 0, 0 ) );
+				billboards.CreateBillboard( new Vec3( 4, 0, 0 ), new ColorValue( 1, 0, 0 ) );
+				Assert.Equal( 2, billboards.Billboards.Length );
+				SceneNode billboardNode = new SceneNode();
+				billboardNode.Attach( billboards );
+
+				//a trail behind a moving node
+				SceneNode mover = new SceneNode();
+				mover.Position = new Vec3( 0, 6, 0 );
+				RibbonTrail trail = scene.CreateRibbonTrail();
+				trail.Chains[ 0 ].InitialWidth = 1;
+				trail.AddNode( mover );
+				SceneNode trailNode = new SceneNode();
+				trailNode.Attach( trail );
+
+				SceneNode dummyNode = new SceneNode();
+				dummyNode.Position = new Vec3( 0, -20, 0 );
+				dummyNode.Attach( scene.CreateDummyMovableObject() );
+				StaticMeshObject staticBox = CreateStaticBox( new Vec3( 0, 0, -5 ) );
+				CreateStaticBox( new Vec3( 0, 0, 30 ) ); //behind the camera
+
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				for( int n = 1; n <= 3; n++ )
+				{
+					mover.Position = new Vec3( 2 * n, 6, 0 );
+					trailNode._SetForceUpdateTransform();
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+				}
+
+				Assert.Equal( new[] { billboardNode }, NodesIn( new Sphere( new Vec3( 4.5f, 0, 0 ), 0.2f ) ) );
+				Assert.Equal( new[] { trailNode }, NodesIn( new Sphere( new Vec3( 1, 6, 0 ), 0.2f ) ) );
+				Assert.Equal( new[] { dummyNode }, NodesIn( new Sphere( new Vec3( 0, -20, 0 ), 0.2f ) ) );
+				List<StaticMeshObject> statics = new List<StaticMeshObject>();
+				scene.GetStaticMeshObjects( new Sphere( new Vec3( 0, 0, -5 ), 0.5f ), s => statics.Add( s ) );
+				Assert.Equal( new[] { staticBox }, statics );
+
+				//2 billboards, 3 trail segments and the static box in front of the camera
+				Assert.Equal( 2 * 2 + 3 * 2 + 12, LastFrameTriangles() );
+
+				//a trail no longer follows a removed node
+				trail.RemoveNode( mover );
+				mover.Position = new Vec3( 20, 6, 0 );
+				trailNode._SetForceUpdateTransform();
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.True( trailNode.GetWorldBounds().Maximum.X < 10, trailNode.GetWorldBounds().ToString() );
+			} );
+		}
+
+		[Fact]
+		public void AnObjectIsDrawnOnlyWhenVisibleWithinItsDistanceAndAllowedByItsHandler()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneNode node = CreateBoxNode( Vec3.Zero );
+				MovableObject box = node.MovableObjects[ 0 ];
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( 12, LastFrameTriangles() );
+
+				box.Visible = false;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( 0, LastFrameTriangles() );
+				box.Visible = true;
+
+				//the camera is 10 from the box's centre, 10 - sqrt( 3 ) from its bounding sphere
+				box.RenderingDistance = 8;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( 0, LastFrameTriangles() );
+				box.RenderingDistance = 8.5f;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( 12, LastFrameTriangles() );
+
+				List<Camera> asked = new List<Camera>();
+				box.AddToRenderQueue += delegate( MovableObject sender, Camera c, bool onlyShadowCasters, ref bool allowRender )
+				{
+					asked.Add( c );
+					allowRender = false;
+				};
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( new[] { camera }, asked );
+				Assert.Equal( 0, LastFrameTriangles() );
+			} );
+		}
+
+		[Fact]
+		public void SceneSettingsTellOfTheirChangesAndEachCameraIsAnnounced()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneManager scene = SceneManager.Instance;
+				List<string> changes = new List<string>();
+				scene.FogAndShadowSettingsChanged += ( fogModeChanged, shadowTechniqueChanged ) => changes.Add( fogModeChanged + " " + shadowTechniqueChanged );
+
+				scene._SetFog( FogMode.Linear, new ColorValue( 0.5f, 0.5f, 0.5f ), 0.01f, 10, 100 );
+				scene._SetFog( FogMode.Linear, new ColorValue( 0.5f, 0.5f, 0.5f ), 0.01f, 10, 100 );
+				scene._SetFog( FogMode.Linear, new ColorValue( 0.5f, 0.5f, 0.5f ), 0.01f, 10, 200 );
+				Assert.Equal( new[] { "True False", "False False" }, changes );
+				Assert.Equal( 200, scene.GetFogEnd() );
+				changes.Clear();
+
+				//held back changes are told once, together
+				scene.SetPreventFogAndShadowSettingsChangedEvent( true );
+				scene.ShadowColor = new ColorValue( 0.1f, 0.2f, 0.3f );
+				scene.ShadowFarDistance = 50;
+				scene._ResetFog();
+				Assert.Empty( changes );
+				scene.SetPreventFogAndShadowSettingsChangedEvent( false );
+				Assert.Equal( new[] { "True False" }, changes );
+				Assert.Equal( new ColorValue( 0.1f, 0.2f, 0.3f ), scene.ShadowColor );
+				Assert.Equal( FogMode.None, scene.GetFogMode() );
+
+				//each camera rendered is announced, the viewport's and a second window camera's
+				Camera second = scene.CreateCamera( "Second" );
+				RendererWorld.Instance.RenderWindow.AddViewport( second, 1 );
+				List<string> rendered = new List<string>();
+				scene.Render += ( c, onlyShadowCasters ) => rendered.Add( c.Name );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( new[] { "MainCamera", "Second" }, rendered );
+			} );
+		}
+
 		[Fact]
 		public void BuildsASceneRendersItAndQueriesItBySphereAndRay()
 		{

@@ -578,14 +578,3 @@ EXPORT void MyOgreSceneManager_findShadowCastersForLight_addStaticMeshObject( vo
 {
 	( (SceneManager*)sceneManager )->shadowCasters.push_back( renderable );
 }
-
-EXPORT void MyOgreSceneManager_addListener( void* sceneManager, void* listener )
-{
-	( (SceneManager*)sceneManager )->listeners.push_back( (SceneManagerListener*)listener );
-}
-
-EXPORT void MyOgreSceneManager_removeListener( void* sceneManager, void* listener )
-{
-	auto& listeners = ( (SceneManager*)sceneManager )->listeners;
-	listeners.erase( std::remove( listeners.begin(), listeners.end(), (SceneManagerListener*)listener ), listeners.end() );
-}
