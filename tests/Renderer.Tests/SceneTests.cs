@@ -245,11 +245,11 @@ namespace Renderer.Tests
 			} );
 		}
 
-		static void WithScene( Action<Camera> test )
+		static void WithScene( Action<Camera> test, RenderingLowLevelMethods lowLevelMethods = null )
 		{
 			using( Form form = new Form() )
 			{
-				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 320 ), new TestRenderer.Timer() ) );
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 320 ), new TestRenderer.Timer(), lowLevelMethods ) );
 				try
 				{
 					CreateBoxMesh( "Box" );
@@ -402,6 +402,114 @@ namespace Renderer.Tests
 				scene.Render += ( c, onlyShadowCasters ) => rendered.Add( c.Name );
 				Assert.True( RendererWorld.Instance.RenderFrame() );
 				Assert.Equal( new[] { "MainCamera", "Second" }, rendered );
+			} );
+		}
+
+		//a host whose lights are the scene's visible lights
+		class LightingHost : TestRenderer.LowLevelMethods
+		{
+			public List<string> asked = new List<string>();
+
+			public override void OnSceneManagementGetLightsForCamera( Camera camera, List<LightItem> outLights )
+			{
+				asked.Add( camera.Name );
+				foreach( RenderLight light in SceneManager.Instance.RenderLights )
+				{
+					if( light.Visible )
+						outLights.Add( new LightItem( light, true ) );
+				}
+			}
+		}
+
+		[Fact]
+		public void TheHostsLightsForTheCameraReachTheFrame()
+		{
+			LightingHost host = new LightingHost();
+			WithScene( delegate( Camera camera )
+			{
+				SceneManager scene = SceneManager.Instance;
+				CreateBoxNode( Vec3.Zero );
+				RenderLight point = scene.CreateLight();
+				RenderLight spot = scene.CreateLight();
+				spot.Type = RenderLightType.Spot;
+				List<RenderLight> affecting = new List<RenderLight>();
+				scene.Render += ( c, onlyShadowCasters ) => affecting.AddRange( scene._GetLightsAffectingFrustum() );
+
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( new[] { "MainCamera" }, host.asked );
+				Assert.Equal( 2, affecting.Count );
+				Assert.Contains( point, affecting );
+				Assert.Contains( spot, affecting );
+				Assert.Equal( 2, LastFrameLights() );
+
+				affecting.Clear();
+				spot.Visible = false;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( new[] { point }, affecting );
+
+				affecting.Clear();
+				point.Dispose();
+				Assert.DoesNotContain( point, scene.RenderLights );
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Empty( affecting );
+				Assert.Equal( 0, LastFrameLights() );
+
+				//without dynamic lighting the host is not asked
+				host.asked.Clear();
+				scene.EnableDynamicLighting = false;
+				spot.Visible = true;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Empty( host.asked );
+				Assert.Equal( 0, LastFrameLights() );
+			}, host );
+		}
+
+		static int LastFrameLights()
+		{
+			int triangles, batches, lights;
+			IList<RenderStatisticsInfo.CameraInfo> cameras;
+			RendererWorld.Instance.perFrameStatistics.GetLastFrameStatistics( out triangles, out batches, out lights, out cameras );
+			return lights;
+		}
+
+		[Fact]
+		public void ALightsRangeFollowsItsAttenuationAndASpotLightsPlanesHoldItsCone()
+		{
+			ColorValue white = new ColorValue( 1, 1, 1 ), black = new ColorValue( 0, 0, 0 );
+			//the distance at which the light falls to a hundredth of its brightest colour
+			Assert.Equal( Math.Sqrt( 99 ), LightUtils.CalculateAttenuationRange( white, black, 1, 0, 1 ), 3 );
+			Assert.Equal( 49, LightUtils.CalculateAttenuationRange( new ColorValue( 0.5f, 0.2f, 0 ), black, 0, 1, 1 ), 3 );
+			Assert.Equal( 49, LightUtils.CalculateAttenuationRange( black, new ColorValue( 0, 0, 0.5f ), 0, 1, 1 ), 3 );
+			Assert.Equal( float.PositiveInfinity, LightUtils.CalculateAttenuationRange( white, black, 0, 0, 1 ) );
+			Assert.Equal( 0, LightUtils.CalculateAttenuationRange( black, black, 1, 0, 1 ) );
+
+			WithScene( delegate( Camera camera )
+			{
+				RenderLight spot = SceneManager.Instance.CreateLight();
+				spot.Type = RenderLightType.Spot;
+				spot.Position = new Vec3( 1, 2, 3 );
+				spot.Direction = Vec3.XAxis;
+				spot.AttenuationFar = 10;
+				spot.SpotlightOuterAngle = new Degree( 60 ).InRadians();
+				Func<Vec3, bool> lit = delegate( Vec3 point )
+				{
+					foreach( Plane plane in spot.SpotLightClipPlanes )
+					{
+						if( plane.GetDistance( point ) > 0 )
+							return false;
+					}
+					return true;
+				};
+				Assert.True( lit( new Vec3( 9, 2, 3 ) ) );
+				Assert.True( lit( new Vec3( 6, 4, 3 ) ) );
+				Assert.False( lit( new Vec3( 12, 2, 3 ) ) );
+				Assert.False( lit( new Vec3( -1, 2, 3 ) ) );
+				Assert.False( lit( new Vec3( 4, 2, 6 ) ) );
+
+				//the planes follow the light
+				spot.Direction = -Vec3.XAxis;
+				Assert.True( lit( new Vec3( -5, 2, 3 ) ) );
+				Assert.False( lit( new Vec3( 9, 2, 3 ) ) );
 			} );
 		}
 

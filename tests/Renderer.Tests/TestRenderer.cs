@@ -39,9 +39,9 @@ namespace Renderer.Tests
 				SceneNode sceneNode ) { }
 		}
 
-		public static bool Start( Form form, Vec2i size, Timer timer )
+		public static bool Start( Form form, Vec2i size, Timer timer, RenderingLowLevelMethods lowLevelMethods = null )
 		{
-			return RendererWorld.Init( "RenderSystem_GL", form.Handle, size, new LowLevelMethods(), timer );
+			return RendererWorld.Init( "RenderSystem_GL", form.Handle, size, lowLevelMethods ?? new LowLevelMethods(), timer );
 		}
 	}
 }
