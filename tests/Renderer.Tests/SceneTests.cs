@@ -405,6 +405,40 @@ namespace Renderer.Tests
 			} );
 		}
 
+		[Fact]
+		public void TheSkyBoxFollowsTheCameraOutsideTheQueries()
+		{
+			WithScene( delegate( Camera camera )
+			{
+				SceneManager scene = SceneManager.Instance;
+				CreateBoxNode( Vec3.Zero );
+				int nodes = scene.SceneNodes.Count;
+				string[] materials = { "SkyFront", "SkyBack", "SkyLeft", "SkyRight", "SkyUp", "SkyDown" };
+				Assert.True( scene._SetSkyBox( materials, "Sky", new ColorValue( 0.5f, 0.5f, 1 ) ) );
+				Assert.Equal( nodes + 1, scene.SceneNodes.Count );
+				SceneNode sky = scene.SceneNodes.Single( n => n.MovableObjects.Count == 6 );
+				MeshObject[] planes = sky.MovableObjects.Cast<MeshObject>().ToArray();
+				Assert.Equal( materials, planes.Select( p => p.SubObjects[ 0 ].MaterialName ).ToArray() );
+				Assert.All( planes, p => Assert.True( p.ThisIsSkyGeometry && !p.CastShadows && p.RenderQueueGroup == RenderQueueGroups.SkiesEarly ) );
+
+				//drawn about the camera, halfway to the far plane, even with models hidden
+				camera.Position = new Vec3( 100, 50, 0 );
+				camera.DrawModels = false;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( camera.Position, sky.Position );
+				Assert.Equal( ( camera.NearClipDistance + camera.FarClipDistance ) / 2, sky.Scale.X, 3 );
+				Assert.Equal( 6 * 2, LastFrameTriangles() );
+				Assert.Empty( NodesIn( new Sphere( camera.Position, 10 ) ) );
+
+				scene._ResetSkyBox();
+				Assert.Equal( nodes, scene.SceneNodes.Count );
+				Assert.Equal( "", scene.GetSkyBoxTextureName() );
+				camera.DrawModels = true;
+				Assert.True( RendererWorld.Instance.RenderFrame() );
+				Assert.Equal( 12, LastFrameTriangles() );
+			} );
+		}
+
 		//a host whose lights are the scene's visible lights
 		class LightingHost : TestRenderer.LowLevelMethods
 		{
