@@ -386,12 +386,14 @@ namespace Renderer.Tests
 
 				//held back changes are told once, together
 				scene.SetPreventFogAndShadowSettingsChangedEvent( true );
+				scene.ShadowTechnique = ShadowTechniques.ShadowmapMedium;
 				scene.ShadowColor = new ColorValue( 0.1f, 0.2f, 0.3f );
 				scene.ShadowFarDistance = 50;
 				scene._ResetFog();
 				Assert.Empty( changes );
 				scene.SetPreventFogAndShadowSettingsChangedEvent( false );
-				Assert.Equal( new[] { "True False" }, changes );
+				Assert.Equal( new[] { "True True" }, changes );
+				Assert.True( scene.IsShadowTechniqueShadowmapBased() );
 				Assert.Equal( new ColorValue( 0.1f, 0.2f, 0.3f ), scene.ShadowColor );
 				Assert.Equal( FogMode.None, scene.GetFogMode() );
 
