@@ -376,6 +376,8 @@ struct SceneNode
 	Mat4 Transform() const { return Mat4::FromTransform( position, scale, orientation ); }
 	void Update();
 };
+// Drops a destroyed node from the ribbon trails that follow it.
+void ForgetTrailNode( SceneNode* node );
 
 struct VertexData;
 
