@@ -11,9 +11,12 @@ Root::Root()
 	for( const char16_t* name : { u"BaseWhite", u"BaseWhiteNoLighting" } )
 	{
 		auto material = std::make_shared<Material>();
+		material->root = this;
 		material->name = name;
 		material->techniques.emplace_back( new Technique() );
+		material->techniques[ 0 ]->root = this;
 		material->techniques[ 0 ]->passes.emplace_back( new Pass() );
+		material->techniques[ 0 ]->passes[ 0 ]->root = this;
 		material->techniques[ 0 ]->passes[ 0 ]->lighting = String16( name ) == u"BaseWhite";
 		materials[ name ] = material;
 	}

@@ -208,6 +208,20 @@ struct Material;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
+// An object whose parameters are read and written by name as text (the native renderer's
+// StringInterface): particle systems, their emitters, affectors and renderers.
+struct StringInterface
+{
+	virtual ~StringInterface() {}
+	virtual std::vector<std::string> ParameterNames() const = 0;
+	//false when the object has no parameter of that name
+	virtual bool GetParameter( const std::string& name, std::string& value ) const = 0;
+	//false when the object has no parameter of that name or the value does not read
+	virtual bool SetParameter( const std::string& name, const std::string& value ) = 0;
+};
+
+struct GpuProgram;
+
 struct Root
 {
 	String16 nativeLibrariesDirectory;
@@ -249,6 +263,8 @@ struct Root
 		void* getCompiled;
 		void* addCompiled;
 	} gpuProgramCallbacks = { nullptr, nullptr };
+	//the programs of the GPU program and high-level GPU program managers
+	std::map<String16, std::shared_ptr<GpuProgram>> gpuPrograms;
 
 	Root();
 	~Root();
@@ -567,23 +583,166 @@ struct Entity : MovableObject
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
-// materials
+// materials and GPU programs
+
+// The constants of a program: the names it defines and the values set to them.
+struct GpuProgramParameters
+{
+	//names of the constants the program defines, shared with the program
+	std::shared_ptr<std::vector<std::string>> constantNames = std::make_shared<std::vector<std::string>>();
+	std::map<std::string, std::vector<float>> values;
+	struct AutoConstant { int type; float extra; };
+	std::map<std::string, AutoConstant> autoConstants;
+	bool ignoreMissingParams = false;
+	Root* root = nullptr; //where a constant the program lacks is reported
+};
+typedef std::shared_ptr<GpuProgramParameters> GpuProgramParametersPtr;
+
+// A GpuProgramParametersSharedPtr handle: managed code deletes each one it is given.
+struct GpuProgramParametersHolder
+{
+	GpuProgramParametersPtr parameters;
+};
+
+struct GpuProgram : StringInterface
+{
+	Root* root;
+	String16 name;
+	String16 language; //empty for a low-level program
+	int type = 0; //vertex
+	String16 origin, source, sourceFile, syntaxCode;
+	std::vector<std::pair<std::string, std::string>> parameters; //those the language takes
+	bool loaded = false, compileError = false, loadedFromShaderCache = false;
+	GpuProgramParametersPtr defaultParameters = std::make_shared<GpuProgramParameters>();
+
+	bool HighLevel() const { return !language.empty(); }
+	std::string Parameter( const std::string& name ) const;
+	//compiles the program, or takes it from the shader cache; false if it has a compile error
+	bool Load();
+	GpuProgramParametersPtr CreateParameters();
+
+	std::vector<std::string> ParameterNames() const override;
+	bool GetParameter( const std::string& name, std::string& value ) const override;
+	bool SetParameter( const std::string& name, const std::string& value ) override;
+};
+typedef std::shared_ptr<GpuProgram> GpuProgramPtr;
+
+// A GpuProgramPtr handle: managed code deletes each one it is given.
+struct GpuProgramHolder
+{
+	GpuProgramPtr program;
+};
+
+GpuProgramPtr CreateGpuProgram( Root* root, const String16& name, const String16& language, int type );
+// Sets a constant of program parameters; a name the program does not define is reported unless
+// missing names are ignored.
+void SetNamedConstant( GpuProgramParameters& parameters, const std::string& name, const float* values, int count );
+
+// A program a pass uses, with the pass's own parameters.
+struct GpuProgramUsage
+{
+	GpuProgramPtr program;
+	GpuProgramParametersPtr parameters;
+};
+
+struct TextureUnitState
+{
+	String16 name, textureName, textureNameAlias;
+	int textureType = 2; //2D
+	int numMipmaps = -1; //the default of the texture manager
+	bool isAlpha = false;
+	int addressingMode[ 3 ] = { 0, 0, 0 }; //u, v, w: wrap
+	Colour borderColour = { 0, 0, 0, 1 };
+	bool projectiveTexturing = false;
+	void* projectionFrustum = nullptr;
+	int colourOperation = 2; //modulate
+	int alphaOperation = 2; //modulate
+	int colourOpMultipassFallback[ 2 ] = { 0, 1 }; //one, zero
+	int filtering[ 3 ] = { 2, 2, 2 }; //min, mag, mip: trilinear
+	int textureCoordSet = 0;
+	Vec2 scrollAnimation = { 0, 0 };
+	float rotateAnimation = 0;
+	Vec2 scroll = { 0, 0 };
+	float rotate = 0;
+	Vec2 scale = { 1, 1 };
+	int contentType = 0; //named
+	bool fetch4 = false;
+	int additionalMRTIndex = 0;
+	std::vector<String16> animationFrames;
+	float animationDuration = 0;
+};
 
 struct Pass
 {
+	Root* root = nullptr;
+	String16 name;
 	bool lighting = true;
+	Colour ambient = { 1, 1, 1, 1 }, diffuse = { 1, 1, 1, 1 }, specular = { 0, 0, 0, 0 }, selfIllumination = { 0, 0, 0, 0 };
+	float shininess = 0;
+	int sourceBlendFactor = 0, destBlendFactor = 1; //one, zero
+	bool depthCheck = true, depthWrite = true;
+	bool iteratePerLight = false, runOnlyForOneLightType = false;
+	int onlyLightType = 0; //point
+	bool fogOverride = false;
+	int fogMode = 0;
+	Colour fogColour = { 1, 1, 1, 1 };
+	float fogDensity = 0.001f, fogStart = 0, fogEnd = 1;
+	int renderObjectPassEventCounter = 0;
+	int cullingMode = 2; //clockwise
+	int alphaRejectFunction = 1; //always pass
+	uint8_t alphaRejectValue = 0;
+	bool alphaToCoverage = false;
+	int polygonMode = 3; //solid
+	bool specialRendering = false;
+	int specialRenderingLightType = 0;
+	int specialRenderingMaxLightCount = 0;
+	bool specialRenderingIteratePerLight = false;
+	int specialRenderingSkipLightCount = 0;
+	bool specialRenderingAllowOnlyExistsSpecificLights = false;
+	bool specialRenderingAllowOnlyNotExistsSpecificLights = false;
+	std::map<int, Vec4> customGpuParameters;
+	float depthBiasConstant = 0, depthBiasSlopeScale = 0;
+	bool normaliseNormals = false;
+	bool supportHardwareInstancing = false;
+	bool colourWrite = true;
+	int illuminationStage = 3; //unknown
+	std::vector<std::shared_ptr<TextureUnitState>> textureUnitStates;
+	std::shared_ptr<GpuProgramUsage> vertexProgram, fragmentProgram;
+
+	TextureUnitState* AddTextureUnitState();
+	bool IsTransparent() const;
+	//a copy of the pass with copies of its texture units and program parameters
+	std::shared_ptr<Pass> Clone() const;
 };
+
+// Sets the program a pass uses by name; an empty name takes it away. A name no program has is
+// reported and leaves the pass without a program of that type.
+void SetPassProgram( Pass& pass, std::shared_ptr<GpuProgramUsage>& usage, const String16& name, bool resetParams,
+	const char16_t* typeName );
 
 struct Technique
 {
-	std::vector<std::unique_ptr<Pass>> passes;
+	Root* root = nullptr;
+	String16 name, schemeName = u"Default";
+	std::vector<std::shared_ptr<Pass>> passes;
 };
 
 struct Material
 {
+	Root* root = nullptr;
 	String16 name;
-	std::vector<std::unique_ptr<Technique>> techniques;
+	std::vector<std::shared_ptr<Technique>> techniques;
 	bool manual = false;
+	String16 origin; //the script that defined it
+	bool loaded = false;
+	bool receiveShadows = true;
+	String16 shadowTextureCasterMaterials[ 3 ];
+};
+
+// A MaterialPtr handle: managed code deletes each one it is given.
+struct MaterialHolder
+{
+	std::shared_ptr<Material> material;
 };
 
 int VertexElementTypeSize( int type );
