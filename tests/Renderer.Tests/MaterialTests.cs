@@ -148,8 +148,20 @@ namespace Renderer.Tests
 				"ps_2_0 arbfp1", "", out error ) );
 		}
 
+		//the cache of the first commit, noting the programs compiled without it
+		class Cache : OnlyForLoadShaderCacheManager
+		{
+			public string given;
+
+			protected override void OnAddCompiledShaderProgramToCache( string source, string target,
+				string preprocessorDefines, string entryPoint, IntPtr data, int dataSize )
+			{
+				given = string.Join( "|", source, target, preprocessorDefines, entryPoint, Marshal.PtrToStringAnsi( data, dataSize ) );
+			}
+		}
+
 		[Fact]
-		public void ShaderCacheGivesTheProgramsOfItsFileAndNoOther()
+		public void ShaderCacheGivesTheProgramsOfItsFileAndIsGivenTheOthers()
 		{
 			//a cache file that holds the program compiled from programSource
 			_ShaderCacheFile cache = _ShaderCacheFile.Create();
@@ -161,7 +173,7 @@ namespace Renderer.Tests
 			Directory.CreateDirectory( Path.Combine( directory, "Caches", "ShaderCache" ) );
 			cache.Save( Path.Combine( directory, "Caches", "ShaderCache", "OpenGL_ShaderModel3_General.shaderCache" ), true );
 
-			OnlyForLoadShaderCacheManager cacheManager = new OnlyForLoadShaderCacheManager();
+			Cache cacheManager = new Cache();
 			RendererWorld.ShaderCacheManager = cacheManager;
 			Start();
 
@@ -169,10 +181,13 @@ namespace Renderer.Tests
 			Assert.True( cached.HasLoadedFromShaderCache() );
 			Assert.Equal( new[] { "tint" }, cached.DefaultParameters.GetNamedConstantNames() );
 			Assert.Equal( 1, cacheManager.ProgramCount );
+			Assert.Null( cacheManager.given );
 
-			GpuProgram other = CreateProgram( "Other", "float4 main() : COLOR { return 1; }", "main" );
+			const string otherSource = "float4 main() : COLOR { return 1; }";
+			GpuProgram other = CreateProgram( "Other", otherSource, "main" );
 			Assert.False( other.HasLoadedFromShaderCache() );
 			Assert.False( other.HasCompileError() );
+			Assert.Equal( otherSource + "|arbfp1||main|" + otherSource, cacheManager.given );
 		}
 	}
 }
