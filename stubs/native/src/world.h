@@ -205,11 +205,12 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct MovableObject;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
 // An object whose parameters are read and written by name as text (the native renderer's
-// StringInterface): particle systems, their emitters, affectors and renderers.
+// StringInterface): particle systems, their emitters, affectors and renderers, and GPU programs.
 struct StringInterface
 {
 	virtual ~StringInterface() {}
@@ -258,6 +259,8 @@ struct Root
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
+	//particle system templates by name (ParticleSystem objects)
+	std::map<String16, std::shared_ptr<MovableObject>> particleTemplates;
 	struct GpuProgramCallbacks
 	{
 		void* getCompiled;
