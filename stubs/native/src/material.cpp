@@ -1,29 +1,8 @@
-// Stand-in for the native renderer: the material manager, materials, techniques, passes and
-// texture unit states, and the parser of material scripts. A script gives materials (with their
-// techniques, passes, texture units and the attributes the managed side reads) and the vertex and
-// fragment programs it declares.
+// Stand-in for the native renderer: the material manager, materials and techniques, copies of
+// passes, and the parser of material scripts. A script gives materials (with their techniques,
+// passes, texture units and the attributes the managed side reads) and the vertex and fragment
+// programs it declares.
 #include "world.h"
-
-static std::string Narrow( const String16& s )
-{
-	std::string r;
-	for( size_t i = 0; i < s.size(); i++ )
-	{
-		uint32_t c = s[ i ];
-		if( c >= 0xd800 && c < 0xdc00 && i + 1 < s.size() )
-			c = 0x10000 + ( ( c - 0xd800 ) << 10 ) + ( s[ ++i ] - 0xdc00 );
-		if( c < 0x80 )
-			r += (char)c;
-		else if( c < 0x800 )
-			r += { (char)( 0xc0 | ( c >> 6 ) ), (char)( 0x80 | ( c & 0x3f ) ) };
-		else if( c < 0x10000 )
-			r += { (char)( 0xe0 | ( c >> 12 ) ), (char)( 0x80 | ( ( c >> 6 ) & 0x3f ) ), (char)( 0x80 | ( c & 0x3f ) ) };
-		else
-			r += { (char)( 0xf0 | ( c >> 18 ) ), (char)( 0x80 | ( ( c >> 12 ) & 0x3f ) ), (char)( 0x80 | ( ( c >> 6 ) & 0x3f ) ),
-				(char)( 0x80 | ( c & 0x3f ) ) };
-	}
-	return r;
-}
 
 static String16 IndexName( size_t index )
 {
