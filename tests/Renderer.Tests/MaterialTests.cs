@@ -14,6 +14,11 @@ namespace Renderer.Tests
 	public class MaterialTests : IDisposable
 	{
 		const string script =
+			"fragment_program TintFromFile cg\n" +
+			"{\n" +
+			"\tsource Tint.cg\n" +
+			"\tprofiles arbfp1\n" +
+			"}\n" +
 			"// a material with one pass\n" +
 			"material Test/Stone\n" +
 			"{\n" +
@@ -24,6 +29,10 @@ namespace Renderer.Tests
 			"\t\t\tdiffuse 1 0.5 0 1\n" +
 			"\t\t\tscene_blend alpha_blend\n" +
 			"\t\t\tdepth_write off\n" +
+			"\t\t\tfragment_program_ref TintFromFile\n" +
+			"\t\t\t{\n" +
+			"\t\t\t\tparam_named tint float4 1 1 1 1\n" +
+			"\t\t\t}\n" +
 			"\t\t\ttexture_unit\n" +
 			"\t\t\t{\n" +
 			"\t\t\t\ttexture stone.png\n" +
@@ -72,6 +81,7 @@ namespace Renderer.Tests
 		public void ScriptMaterialIsClonedAndGivenAProgramWithAConstant()
 		{
 			File.WriteAllText( Path.Combine( directory, "Materials", "Stone.material" ), script );
+			File.WriteAllText( Path.Combine( directory, "Tint.cg" ), programSource );
 			Start();
 
 			MaterialManager.Instance.ParseFile( "Materials/Stone.material" );
@@ -84,6 +94,8 @@ namespace Renderer.Tests
 			Assert.False( pass.DepthWrite );
 			Assert.True( stone.IsTransparent() );
 			Assert.Equal( "stone.png", Assert.Single( pass.TextureUnitStates ).TextureName );
+			Assert.Equal( "TintFromFile", pass.FragmentProgramName );
+			Assert.True( pass.FragmentProgramParameters.IsConstantDefined( "tint" ) );
 
 			//the clone's pass changes, the original's does not
 			Material clone = MaterialManager.Instance.Clone( stone, "Test/Stone2" );
@@ -104,7 +116,7 @@ namespace Renderer.Tests
 			Assert.Equal( "TintFP", clonePass.FragmentProgramName );
 			Assert.True( clonePass.FragmentProgramParameters.IsConstantDefined( "tint" ) );
 			clonePass.FragmentProgramParameters.SetNamedConstant( "tint", new Vec4( 1, 0, 0, 1 ) );
-			Assert.Null( pass.FragmentProgramParameters );
+			Assert.Equal( "TintFromFile", pass.FragmentProgramName );
 
 			MaterialManager.Instance.UnloadMaterial( "Test/Stone2" );
 			Assert.False( MaterialManager.Instance.Exists( "Test/Stone2" ) );

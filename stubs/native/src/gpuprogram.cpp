@@ -152,6 +152,19 @@ bool GpuProgram::Load()
 	if( !HighLevel() )
 		return true;
 
+	//a program declared with a source file reads it now
+	if( source.empty() && !sourceFile.empty() )
+	{
+		std::vector<uint8_t> file;
+		if( !root->ReadResource( sourceFile, file ) )
+		{
+			compileError = true;
+			root->Log( u"Cannot locate resource " + sourceFile + u"." );
+			return false;
+		}
+		source = Utf8To16( std::string( file.begin(), file.end() ) );
+	}
+
 	std::string entryPoint = language == u"glsl" ? std::string( "main" ) : Parameter( "entry_point" );
 	std::string target = Parameter( "target" );
 	if( target.empty() )
