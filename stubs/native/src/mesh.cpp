@@ -255,15 +255,6 @@ EXPORT int OgreEntity_getMeshLodIndex( void* entity ) { return 0; }
 EXPORT int OgreEntity_getNumManualLodLevels( void* entity ) { return 0; }
 EXPORT void* OgreEntity_getManualLodLevel( void* entity, int index ) { return nullptr; }
 
-// A mesh without a skeleton gives no skeleton instance and no animation states.
-EXPORT void* OgreEntity_getSkeleton( void* entity ) { return nullptr; }
-EXPORT void OgreEntity_getAnimationStates( void* entity, void ( *callback )( void* state ) ) { }
-
-EXPORT void OgreEntity_shareSkeletonInstanceWith( void* entity, void* other )
-{
-	E( entity )->sharedSkeletonEntity = E( other );
-}
-
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // sub entity
 

@@ -53,6 +53,7 @@ EXPORT BOOLRET OgreMovableObject_addToCurrentRenderQueue( void* objectPointer, v
 	MovableObject* object = M( objectPointer );
 	if( !object->visible || !object->creator )
 		return RB( false );
+	object->UpdateForRendering();
 	unsigned int triangles = 0, batches = 0;
 	object->CountRendered( triangles, batches );
 	object->creator->Queue( object->renderQueueGroup, triangles, batches );

@@ -206,6 +206,8 @@ struct RenderQueueInvocationSequence
 struct Mesh;
 struct Material;
 struct MovableObject;
+struct Skeleton;
+struct AnimationStateSet;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
@@ -259,6 +261,8 @@ struct Root
 	int defaultAnisotropy = 1;
 	//particle system templates by name (ParticleSystem objects)
 	std::map<String16, std::shared_ptr<MovableObject>> particleTemplates;
+	//skeletons by lower-case name
+	std::map<String16, std::shared_ptr<Skeleton>> skeletons;
 	struct GpuProgramCallbacks
 	{
 		void* getCompiled;
@@ -300,6 +304,8 @@ struct MovableObject
 	//triangles and batches this object adds when it is rendered
 	virtual void CountRendered( unsigned int& triangles, unsigned int& batches ) const { }
 	virtual bool HasPassWithEnabledLighting() const { return false; }
+	//brings the object up to date for the frame it is queued in
+	virtual void UpdateForRendering() { }
 	Mat4 ParentTransform() const;
 };
 
@@ -521,11 +527,73 @@ struct Pose
 	std::map<int, Vec3> offsets;
 };
 
-// A mesh animation as the mesh keeps it: a name and a length.
+// Key frames of animation tracks, kept in time order.
+struct KeyFrame
+{
+	float time;
+	explicit KeyFrame( float time ) : time( time ) {}
+	virtual ~KeyFrame() {}
+};
+
+struct TransformKeyFrame : KeyFrame
+{
+	Vec3 translate = { 0, 0, 0 };
+	Quat rotation = Quat::Identity();
+	Vec3 scale = { 1, 1, 1 };
+	explicit TransformKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct VertexMorphKeyFrame : KeyFrame
+{
+	HardwareBufferPtr buffer;
+	explicit VertexMorphKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct VertexPoseKeyFrame : KeyFrame
+{
+	struct PoseReference { int poseIndex; float influence; };
+	std::vector<PoseReference> poseReferences;
+	explicit VertexPoseKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct Animation;
+struct Bone;
+
+struct AnimationTrack
+{
+	Animation* parent;
+	int handle;
+	std::vector<std::unique_ptr<KeyFrame>> keyFrames;
+
+	AnimationTrack( Animation* parent, int handle ) : parent( parent ), handle( handle ) {}
+	virtual ~AnimationTrack() {}
+	virtual KeyFrame* NewKeyFrame( float time ) = 0;
+	//a new key frame after those at or before its time
+	KeyFrame* CreateKeyFrame( float time );
+};
+
+struct NodeAnimationTrack : AnimationTrack
+{
+	Bone* associatedNode = nullptr;
+	NodeAnimationTrack( Animation* parent, int handle ) : AnimationTrack( parent, handle ) {}
+	KeyFrame* NewKeyFrame( float time ) override { return new TransformKeyFrame( time ); }
+};
+
+struct VertexAnimationTrack : AnimationTrack
+{
+	int animationType; //none, morph, pose
+	VertexData* targetData = nullptr;
+	VertexAnimationTrack( Animation* parent, int handle, int animationType ) : AnimationTrack( parent, handle ), animationType( animationType ) {}
+	KeyFrame* NewKeyFrame( float time ) override;
+};
+
+// A mesh or skeleton animation: a name, a length and tracks by handle.
 struct Animation
 {
 	String16 name;
 	float length;
+	std::map<int, std::unique_ptr<NodeAnimationTrack>> nodeTracks;
+	std::map<int, std::unique_ptr<VertexAnimationTrack>> vertexTracks;
 };
 
 // An edge of a mesh's edge list: two vertices and the one or two triangles that share them.
@@ -605,12 +673,75 @@ struct Entity : MovableObject
 	int meshLodMax = 0, meshLodMin = 99;
 	bool customBounds = false;
 	Entity* sharedSkeletonEntity = nullptr;
+	//the skeleton instance and animation states, made when first asked for; shared entities share them
+	bool animationInitialised = false;
+	std::shared_ptr<Skeleton> skeletonInstance;
+	std::shared_ptr<AnimationStateSet> animationStates;
 
 	Entity() : MovableObject( MovableObject::Entity ) {}
 	Box GetBoundingBox() const override;
 	float GetBoundingRadius() const override;
 	void CountRendered( unsigned int& triangles, unsigned int& batches ) const override;
 	bool HasPassWithEnabledLighting() const override;
+	void UpdateForRendering() override;
+};
+
+/////////////////////////////////////////////////////////////////////////////////////////////////
+// skeletons and animation states
+
+struct Bone
+{
+	Skeleton* skeleton;
+	String16 name;
+	uint16_t handle;
+	Bone* parent = nullptr;
+	std::vector<Bone*> children;
+	Vec3 position = { 0, 0, 0 };
+	Quat orientation = Quat::Identity();
+	Vec3 scale = { 1, 1, 1 };
+	bool manuallyControlled = false;
+	//the binding pose
+	Vec3 initialPosition = { 0, 0, 0 };
+	Quat initialOrientation = Quat::Identity();
+	Vec3 initialScale = { 1, 1, 1 };
+	//handed out by pointer, filled on each read
+	Vec3 derivedPosition, derivedScale;
+
+	void Derived( Vec3& position, Quat& orientation, Vec3& scale ) const;
+};
+
+struct Skeleton
+{
+	Root* root;
+	String16 name;
+	String16 fileName; //the file a loaded skeleton was read from
+	std::vector<std::unique_ptr<Bone>> bones; //by handle
+	std::vector<std::unique_ptr<Animation>> animations;
+	int blendMode = 0; //average
+	//a skeleton instance: its own bones, the animations of the skeleton it was made from
+	std::shared_ptr<Skeleton> master;
+
+	std::vector<std::unique_ptr<Animation>>& Animations() { return master ? master->Animations() : animations; }
+};
+
+// A SkeletonPtr handle: managed code deletes each one it is given.
+struct SkeletonHolder
+{
+	std::shared_ptr<Skeleton> skeleton;
+};
+
+struct AnimationState
+{
+	String16 animationName;
+	float timePosition = 0, length = 0, weight = 1;
+	bool enabled = false, loop = true;
+	bool hasBlendMask = false;
+	std::vector<float> blendMask; //weights by bone handle
+};
+
+struct AnimationStateSet
+{
+	std::vector<std::unique_ptr<AnimationState>> states;
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
