@@ -205,6 +205,7 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct Texture;
 struct MovableObject;
 struct Skeleton;
 struct AnimationStateSet;
@@ -256,6 +257,7 @@ struct Root
 	//managers
 	std::map<String16, std::shared_ptr<Mesh>> meshes;
 	std::map<String16, std::shared_ptr<Material>> materials;
+	std::map<String16, std::shared_ptr<Texture>> textures;
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
@@ -457,7 +459,7 @@ struct SceneManager
 
 struct HardwareBuffer
 {
-	enum Kinds { Vertex, Index };
+	enum Kinds { Vertex, Index, Pixel };
 
 	Kinds kind;
 	int usage;
