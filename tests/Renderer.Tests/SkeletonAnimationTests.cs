@@ -128,5 +128,160 @@ namespace Renderer.Tests
 			Render();
 			AssertNear( new Vec3( 1, 0, 1.5f ), shadow.Skeleton.GetBone( "Head" ).GetDerivedPosition() );
 		}
+
+		[Fact]
+		public void AKeyFrameAtATimeAlreadyTakenComesAfterTheOneThere()
+		{
+			Skeleton skeleton = MakeSkeleton( "Steps.skeleton" );
+			NodeAnimationTrack track = skeleton.GetAnimation( "Nod" ).NodeTracks.Single();
+			track.CreateNodeKeyFrame( 1 ).Position = new Vec3( 3, 0, 0 );
+			Assert.Equal( 4, track.GetKeyFramesCount() );
+
+			MeshObject body = Show( "Body", "Steps.skeleton" );
+			MeshObject.AnimationState state = body.GetAnimationState( "Nod" );
+			state.Enable = true;
+			Bone head = body.Skeleton.GetBone( "Head" );
+			//up to the time the first key frame there holds; after it the later one, on towards the key at 2
+			state.TimePosition = 0.5f;
+			Render();
+			AssertNear( new Vec3( 0.5f, 0, 1.5f ), head.GetDerivedPosition() );
+			state.TimePosition = 1;
+			Render();
+			AssertNear( new Vec3( 1, 0, 1.5f ), head.GetDerivedPosition() );
+			state.TimePosition = 1.5f;
+			Render();
+			AssertNear( new Vec3( 1.5f, 0, 1.5f ), head.GetDerivedPosition() );
+
+			//optimising drops the middle one of five equal key frames in a row
+			NodeAnimationTrack still = skeleton.CreateAnimation( "Still", 4 ).CreateNodeTrack( 0, skeleton.GetBone( "Hips" ) );
+			for( int n = 0; n < 5; n++ )
+				still.CreateNodeKeyFrame( n );
+			still.Optimize();
+			Assert.Equal( 4, still.GetKeyFramesCount() );
+		}
+
+		[Fact]
+		public void OnlyEnabledStatesMoveBonesByTheirWeightsAndBlendMasks()
+		{
+			//"Lean" moves the hips by 2 along Y all through
+			Skeleton skeleton = MakeSkeleton( "Blend.skeleton" );
+			Bone skeletonHips = skeleton.GetBone( "Hips" );
+			skeleton.CreateAnimation( "Lean", 2 ).CreateNodeTrack( skeletonHips.Handle, skeletonHips ).CreateNodeKeyFrame( 0 ).Position =
+				new Vec3( 0, 2, 0 );
+
+			MeshObject body = Show( "Body", "Blend.skeleton" );
+			Bone hips = body.Skeleton.GetBone( "Hips" );
+			Bone head = body.Skeleton.GetBone( "Head" );
+			MeshObject.AnimationState nod = body.GetAnimationState( "Nod" );
+			MeshObject.AnimationState lean = body.GetAnimationState( "Lean" );
+			nod.TimePosition = 1;
+			Render();
+			AssertNear( new Vec3( 0, 0, 1.5f ), head.GetDerivedPosition() );
+
+			nod.Enable = true;
+			nod.Weight = 0.5f;
+			Render();
+			AssertNear( new Vec3( 0.5f, 0, 1.5f ), head.GetDerivedPosition() );
+
+			//blending by average shares out weights that add up to more than 1; cumulative blending adds them
+			nod.Weight = 1;
+			lean.Enable = true;
+			lean.Weight = 3;
+			Render();
+			AssertNear( new Vec3( 0.25f, 1.5f, 1.5f ), head.GetDerivedPosition() );
+			body.Skeleton.BlendMode = SkeletonAnimationBlendMode.Cumulative;
+			Render();
+			AssertNear( new Vec3( 1, 6, 1.5f ), head.GetDerivedPosition() );
+
+			//a bone's blend mask entry scales what the state does to it
+			lean.CreateBlendMask( 1 );
+			lean.SetBlendMaskEntry( hips.Handle, 0.5f );
+			Render();
+			AssertNear( new Vec3( 1, 3, 1.5f ), head.GetDerivedPosition() );
+			lean.DestroyBlendMask();
+			Assert.False( lean.HasBlendMask() );
+		}
+
+		[Fact]
+		public void MergingTakesTheAnimationsOfASkeletonWhoseBonesMatch()
+		{
+			Skeleton target = MakeSkeleton( "Target" );
+			Skeleton source = SkeletonManager.Instance.Create( "Source" );
+			Bone hips = source.CreateBone( null, "Hips" );
+			Bone tail = source.CreateBone( hips, "Tail" );
+			source.SetBindingPose();
+			source.CreateAnimation( "Wag", 1 ).CreateNodeTrack( tail.Handle, tail ).CreateNodeKeyFrame( 0 );
+
+			string error;
+			Assert.True( target.MergeSkeletonAnimations( source, out error ), error );
+			Assert.True( SkeletonManager.Instance.SaveToFile( target, Path.Combine( directory, "Merged.skeleton" ) ) );
+			Skeleton merged = SkeletonManager.Instance.Load( "Merged.skeleton" );
+			Assert.Equal( new[] { "Hips", "Head", "Tail" }, merged.Bones.Select( b => b.Name ) );
+			Assert.Same( merged.GetBone( "Hips" ), merged.GetBone( "Tail" ).Parent );
+			Assert.Equal( new[] { "Nod", "Wag" }, merged.Animations.Select( a => a.Name ) );
+			Assert.Equal( merged.GetBone( "Tail" ).Handle, merged.GetAnimation( "Wag" ).NodeTracks.Single().Handle );
+
+			//an animation of the same name is there already
+			Assert.False( target.MergeSkeletonAnimations( source, out error ) );
+			Assert.Contains( "'Wag'", error );
+
+			//a bone of the same name under another parent
+			Skeleton other = SkeletonManager.Instance.Create( "Other" );
+			other.CreateBone( null, "Head" );
+			Assert.False( target.MergeSkeletonAnimations( other, out error ) );
+			Assert.Contains( "'Head'", error );
+		}
+
+		[Fact]
+		public void MeshAnimationsHaveVertexTracksAndStatesOfTheirOwn()
+		{
+			Mesh mesh = MeshManager.Instance.CreateManual( "Blob" );
+			mesh.CreateSubMesh().MaterialName = "BaseWhite";
+			mesh.CreatePose( 0, "Puffed" ).AddVertex( 0, new Vec3( 0, 0, 1 ) );
+			Animation breathe = mesh.CreateAnimation( "Breathe", 1 );
+
+			VertexAnimationTrack morph = breathe.CreateVertexTrack( 1, VertexAnimationType.Morph );
+			morph.CreateVertexMorphKeyFrame( 1 ).SetVertexBuffer( HardwareBufferManager.Instance.CreateVertexBuffer( 12, 3, HardwareBuffer.Usage.Static ) );
+			morph.CreateVertexMorphKeyFrame( 0 );
+			Assert.Equal( 1, morph.GetKeyFrame( 1 ).Time );
+			Assert.Equal( 3, morph.GetKeyFrame( 1 ).GetVertexBuffer().VertexCount );
+
+			//optimising drops the middle one of three key frames in a row with the same pose references
+			VertexAnimationTrack poses = breathe.CreateVertexTrack( 2, VertexAnimationType.Pose );
+			for( int n = 0; n < 3; n++ )
+				poses.CreateVertexPoseKeyFrame( n * 0.5f ).AddPoseReference( 0, 1 );
+			poses.CreateVertexPoseKeyFrame( 1 ).AddPoseReference( 0, 0.5f );
+			poses.Optimize();
+			Assert.Equal( 3, poses.GetKeyFramesCount() );
+			Assert.Equal( new[] { VertexAnimationType.Morph, VertexAnimationType.Pose }, breathe.VertexTracks.Select( t => t.AnimationType ).ToArray() );
+
+			MeshObject blob = Show( "Blob", null );
+			Assert.Null( blob.Skeleton );
+			Assert.Equal( 1, blob.GetAnimationState( "Breathe" ).Length );
+		}
+
+		class SwimBlock : AnimationTree.Block
+		{
+		}
+
+		[Fact]
+		public void AnAnimationTreeTemplateNamingAnUnknownBlockTypeDoesNotLoad()
+		{
+			File.WriteAllText( Path.Combine( directory, "Walk.animationTree" ), "Animation Walk\n{\n\tspeed = 1\n}\nOutput\n{\n}\n" );
+			File.WriteAllText( Path.Combine( directory, "Swim.animationTree" ), "Swim\n{\n}\nOutput\n{\n}\n" );
+			AnimationTreeManager manager = AnimationTreeManager.Instance;
+
+			AnimationTree walk = manager.LoadTemplate( "Walk.animationTree", true );
+			Assert.NotNull( walk );
+			Assert.Same( walk, manager.LoadTemplate( "Walk.animationTree", true ) );
+			Assert.NotNull( manager.LoadForMeshObject( "Walk.animationTree", Show( "Body", null ), true ) );
+
+			Assert.Null( manager.LoadTemplate( "Swim.animationTree", true ) );
+			manager.RegisterBlockType( "Swim", typeof( SwimBlock ) );
+			Assert.NotNull( manager.LoadTemplate( "Swim.animationTree", true ) );
+
+			manager.ClearCache();
+			Assert.NotSame( walk, manager.LoadTemplate( "Walk.animationTree", true ) );
+		}
 	}
 }
