@@ -41,6 +41,7 @@ void SceneManager::RenderViewport( Viewport* viewport )
 		node->Update();
 
 	renderQueue.clear();
+	renderedTriangles = renderedBatches = 0;
 	lightsAffectingFrustum.clear();
 	if( callbacks.findLightsAffectingFrustum )
 		callbacks.findLightsAffectingFrustum( camera );
@@ -72,7 +73,7 @@ void SceneManager::RenderViewport( Viewport* viewport )
 	if( callbacks.renderSceneAfter )
 		callbacks.renderSceneAfter( camera, viewport );
 
-	unsigned int triangles = 0, batches = 0;
+	unsigned int triangles = renderedTriangles, batches = renderedBatches;
 	for( const QueuedRenderable& renderable : renderQueue )
 	{
 		triangles += renderable.triangles;
