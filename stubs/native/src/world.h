@@ -205,6 +205,7 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct Texture;
 struct MovableObject;
 
 typedef std::map<std::string, std::string> NameValuePairList;
@@ -254,6 +255,7 @@ struct Root
 	//managers
 	std::map<String16, std::shared_ptr<Mesh>> meshes;
 	std::map<String16, std::shared_ptr<Material>> materials;
+	std::map<String16, std::shared_ptr<Texture>> textures;
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
@@ -375,11 +377,17 @@ struct SceneNode
 	void Update();
 };
 
+struct VertexData;
+
 // An object queued for the frame being rendered.
 struct QueuedRenderable
 {
 	int group;
 	unsigned int triangles, batches;
+	//the geometry of a renderable queued by itself (debug geometry), else NULL
+	VertexData* vertexData = nullptr;
+	int operationType = 0;
+	Mat4 transform = Mat4::Identity();
 };
 
 struct RenderQueueListener
@@ -445,6 +453,7 @@ struct SceneManager
 
 	~SceneManager();
 	void Queue( int group, unsigned int triangles, unsigned int batches );
+	void Queue( const QueuedRenderable& renderable ) { renderQueue.push_back( renderable ); }
 	void RenderViewport( Viewport* viewport );
 };
 
@@ -453,7 +462,7 @@ struct SceneManager
 
 struct HardwareBuffer
 {
-	enum Kinds { Vertex, Index };
+	enum Kinds { Vertex, Index, Pixel };
 
 	Kinds kind;
 	int usage;
@@ -515,6 +524,30 @@ struct BoneAssignment
 	struct { int bone; float weight; } items[ 4 ];
 };
 
+// A morph pose of a mesh: vertex offsets by vertex index.
+struct Pose
+{
+	int target; //0 for the shared vertices, else the submesh index + 1
+	String16 name;
+	std::map<int, Vec3> offsets;
+};
+
+// A mesh animation as the mesh keeps it: a name and a length.
+struct Animation
+{
+	String16 name;
+	float length;
+};
+
+// An edge of a mesh's edge list: two vertices and the one or two triangles that share them.
+struct EdgeListData
+{
+	struct Edge { int vertex0, vertex1, triangle0, triangle1; };
+	int vertexDataIndex = 0; //0 shared, else submesh index + 1
+	std::vector<Edge> edges;
+	std::vector<int> triangles; //three vertex indices a triangle
+};
+
 struct SubMesh
 {
 	Mesh* parent;
@@ -524,6 +557,7 @@ struct SubMesh
 	IndexData* indexData = new IndexData();
 	std::map<int, BoneAssignment> boneAssignments;
 	std::vector<BoneAssignment> boneAssignmentList; //handed out by pointer
+	std::vector<std::unique_ptr<IndexData>> lodFaceList; //index data of LOD levels 1, 2, ...
 
 	~SubMesh() { delete vertexData; delete indexData; }
 };
@@ -543,6 +577,13 @@ struct Mesh
 	bool edgeListBuilt = false;
 	std::map<int, BoneAssignment> sharedBoneAssignments;
 	std::vector<BoneAssignment> sharedBoneAssignmentList;
+	std::vector<std::unique_ptr<Pose>> poses;
+	std::vector<std::unique_ptr<Animation>> animations;
+	struct LodLevel { float fromDepth; String16 manualName; };
+	std::vector<LodLevel> lodLevels; //levels 1, 2, ...; level 0 is the mesh itself
+	bool lodManual = false;
+	std::vector<EdgeListData> edgeLists;
+	String16 fileName; //the file a loaded mesh was read from
 
 	~Mesh() { delete sharedVertexData; }
 };
@@ -589,6 +630,15 @@ struct Entity : MovableObject
 struct Pass
 {
 	bool lighting = true;
+	//Ogre's defaults: blending one/zero, depth check and write on, clockwise culling, solid
+	int sourceBlendFactor = 0, destBlendFactor = 1;
+	bool depthCheck = true, depthWrite = true;
+	int cullingMode = 2, polygonMode = 3;
+	bool fogOverride = false;
+	int fogMode = 0;
+	Colour fogColour = { 1, 1, 1, 1 };
+	float fogDensity = 0.001f, fogStart = 0, fogEnd = 1;
+	bool specialRendering = false;
 };
 
 struct Technique
@@ -601,6 +651,7 @@ struct Material
 	String16 name;
 	std::vector<std::unique_ptr<Technique>> techniques;
 	bool manual = false;
+	bool receiveShadows = true;
 };
 
 int VertexElementTypeSize( int type );
