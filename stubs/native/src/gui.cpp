@@ -1,49 +1,60 @@
 // Stand-in for the native renderer: the renderables of the GUI renderer. Each one holds the vertex
 // data and material that managed code made for a batch, and the renderer's data (the scene node
 // of a GUI drawn in the scene). A batch drawn behind the scene or in the scene is queued in the
-// current camera's render queue; a screen batch is drawn at once through the render system. Nothing
-// is drawn: both count their faces and one batch, as the native render system counts what it draws.
+// current camera's render queue; a screen batch is drawn at once through the render system, over
+// the scene, and goes into the queue's record as part of the overlay group. Nothing is drawn; the
+// queue keeps the geometry and counts the faces and batches.
 #include "world.h"
+
+struct GuiRendererData
+{
+	SceneNode* sceneNodeFor3dInGameGui;
+};
 
 struct GuiRenderable
 {
 	Root* root;
-	void* rendererData; //GuiRendererData, owned by managed code
+	GuiRendererData* rendererData; //owned by managed code
 	VertexData* vertexData;
 	void* material;
 	int operationType = 4; //triangle list
 	float distanceSquaredOffset = 0;
 	bool lightListNeedUpdate = false;
 
-	// The faces of the vertices, counted as the render system counts them per operation type.
-	unsigned int Faces() const
+	void Queue( int group )
 	{
-		unsigned int count = vertexData ? (unsigned int)vertexData->vertexCount : 0;
-		switch( operationType )
-		{
-		case 1: return count; //point list
-		case 2: return count / 2; //line list
-		case 3: return count > 0 ? count - 1 : 0; //line strip
-		case 4: return count / 3; //triangle list
-		default: return count > 2 ? count - 2 : 0; //triangle strip, fan
-		}
+		Viewport* viewport = root->currentViewport;
+		if( !viewport || !viewport->camera || !viewport->camera->creator )
+			return;
+
+		//faces as the render system counts them: triangles only
+		int vertexCount = vertexData->vertexCount;
+		unsigned int triangles = 0;
+		if( operationType == 4 ) //triangle list
+			triangles = vertexCount / 3;
+		else if( operationType == 5 || operationType == 6 ) //strip, fan
+			triangles = vertexCount > 2 ? vertexCount - 2 : 0;
+
+		QueuedRenderable queued;
+		queued.group = group;
+		queued.triangles = triangles;
+		queued.batches = 1;
+		queued.vertexData = vertexData;
+		queued.operationType = operationType;
+		SceneNode* node = rendererData ? rendererData->sceneNodeFor3dInGameGui : nullptr;
+		if( node )
+			queued.transform = node->Transform();
+		viewport->camera->creator->Queue( queued );
 	}
 };
 
 static GuiRenderable* G( void* p ) { return (GuiRenderable*)p; }
 
-// The scene manager of the viewport being rendered.
-static SceneManager* CurrentSceneManager( Root* root )
-{
-	Viewport* viewport = root->currentViewport;
-	return viewport && viewport->camera ? viewport->camera->creator : nullptr;
-}
-
 EXPORT void* GuiRendererItemRenderable_New( void* root, void* guiRendererData, int guiRendererDataSize, void* vertexData, void* material )
 {
 	GuiRenderable* renderable = new GuiRenderable();
 	renderable->root = (Root*)root;
-	renderable->rendererData = guiRendererData;
+	renderable->rendererData = guiRendererDataSize >= (int)sizeof( GuiRendererData ) ? (GuiRendererData*)guiRendererData : nullptr;
 	renderable->vertexData = (VertexData*)vertexData;
 	renderable->material = material;
 	return renderable;
@@ -69,22 +80,16 @@ EXPORT void GuiRendererItemRenderable_SetRenderOperationType( void* renderable, 
 	G( renderable )->operationType = type;
 }
 
-EXPORT void GuiRendererItemRenderable_addToCurrentRenderQueue( void* renderablePointer, int groupId )
+// Queues the renderable for the camera being rendered, if one is.
+EXPORT void GuiRendererItemRenderable_addToCurrentRenderQueue( void* renderable, int groupId )
 {
-	GuiRenderable* renderable = G( renderablePointer );
-	SceneManager* sceneManager = CurrentSceneManager( renderable->root );
-	if( sceneManager )
-		sceneManager->Queue( groupId, renderable->Faces(), 1 );
-	renderable->lightListNeedUpdate = false;
+	G( renderable )->Queue( groupId );
+	G( renderable )->lightListNeedUpdate = false;
 }
 
-EXPORT void GuiRendererItemRenderable_RenderSystem_Render( void* renderablePointer, void* viewport, B8 firstItem )
+// Draws the renderable at once on the viewport being rendered.
+EXPORT void GuiRendererItemRenderable_RenderSystem_Render( void* renderable, void* viewport, B8 firstItem )
 {
-	GuiRenderable* renderable = G( renderablePointer );
-	SceneManager* sceneManager = CurrentSceneManager( renderable->root );
-	if( sceneManager && sceneManager->currentViewport == (Viewport*)viewport )
-	{
-		sceneManager->renderedTriangles += renderable->Faces();
-		sceneManager->renderedBatches++;
-	}
+	if( G( renderable )->root->currentViewport == (Viewport*)viewport )
+		G( renderable )->Queue( 100 /*overlay*/ );
 }

@@ -41,7 +41,6 @@ void SceneManager::RenderViewport( Viewport* viewport )
 		node->Update();
 
 	renderQueue.clear();
-	renderedTriangles = renderedBatches = 0;
 	lightsAffectingFrustum.clear();
 	if( callbacks.findLightsAffectingFrustum )
 		callbacks.findLightsAffectingFrustum( camera );
@@ -73,7 +72,7 @@ void SceneManager::RenderViewport( Viewport* viewport )
 	if( callbacks.renderSceneAfter )
 		callbacks.renderSceneAfter( camera, viewport );
 
-	unsigned int triangles = renderedTriangles, batches = renderedBatches;
+	unsigned int triangles = 0, batches = 0;
 	for( const QueuedRenderable& renderable : renderQueue )
 	{
 		triangles += renderable.triangles;

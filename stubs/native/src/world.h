@@ -457,8 +457,6 @@ struct SceneManager
 	std::vector<void*> lightsAffectingFrustum;
 	std::vector<void*> shadowCasters;
 	std::vector<QueuedRenderable> renderQueue;
-	//faces and batches drawn at once through the render system (GUI)
-	unsigned int renderedTriangles = 0, renderedBatches = 0;
 	Viewport* currentViewport = nullptr;
 	void* currentRenderPass = nullptr;
 	bool lightsDirty = false;
