@@ -509,7 +509,7 @@ namespace Engine.Renderer
 			Log.InvisibleInfo( "Renderer: Shader model 3.0: " + ( hasShaderModel3 ? "yes" : "no" ) );
 		}
 
-		unsafe HardwareOcclusionQuery CreateHardwareOcclusionQuery()
+		public unsafe HardwareOcclusionQuery CreateHardwareOcclusionQuery()
 		{
 			// Returns null when native code creates no query; otherwise the pointer is wrapped.
 			OcclusionQueryNative* result = (OcclusionQueryNative*)RenderSystemNative.createHardwareOcclusionQuery( (void*)RendererWorld.NativeRoot );

@@ -371,6 +371,20 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
+		/// Creates a named sequence of render queue invocations, which a viewport renders in place
+		/// of every queue group once its <see cref="Viewport.RenderQueueInvocationSequenceName"/>
+		/// names it. The native root keeps it until shutdown.
+		/// </summary>
+		/// <returns>The new sequence; null if a sequence of that name exists.</returns>
+		public unsafe RenderQueueInvocationSequence CreateRenderQueueInvocationSequence( string name )
+		{
+			void* sequence = NativeSceneManagerFactory.createRenderQueueInvocationSequence( NativeRoot, name );
+			if( sequence == null )
+				return null;
+			return new RenderQueueInvocationSequence( (RenderQueueInvocationSequenceInterop*)sequence );
+		}
+
+		/// <summary>
 		/// The window the renderer renders into.
 		/// </summary>
 		public RenderWindow RenderWindow

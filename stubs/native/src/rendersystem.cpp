@@ -136,11 +136,6 @@ EXPORT void* OgreRenderSystem_getViewport( void* root )
 	return ( (Root*)root )->currentViewport;
 }
 
-// Nothing is drawn, so a device is never lost.
-EXPORT BOOLRET OgreRenderSystem_isDeviceLost( void* root ) { return RB( false ); }
-EXPORT BOOLRET OgreRenderSystem_isDeviceLostByTestCooperativeLevel( void* root ) { return RB( false ); }
-EXPORT BOOLRET OgreRenderSystem_restoreDeviceAfterLost( void* root ) { return RB( true ); }
-
 // Nothing is drawn: clearing and unbinding have no buffers or programs to act on.
 EXPORT void OgreRenderSystem_clearFrameBuffer( void* root, int buffers, const Colour* colour, float depth, uint16_t stencil ) { }
 EXPORT void OgreRenderSystem_unbindGpuPrograms( void* root ) { }

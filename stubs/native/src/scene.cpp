@@ -49,35 +49,56 @@ void SceneManager::RenderViewport( Viewport* viewport )
 	if( callbacks.findVisibleObjects )
 		callbacks.findVisibleObjects( camera, false );
 
-	//the queue groups, in order; a listener may skip a group or have it repeated (at most once)
-	for( int group : root->renderQueueGroups )
-	{
-		for( int pass = 0; pass < 2; pass++ )
-		{
-			bool skip = false;
-			for( RenderQueueListener* listener : renderQueueListeners )
-				listener->started( listener->handle, group, u"", &skip );
-			bool repeat = false;
-			for( RenderQueueListener* listener : renderQueueListeners )
-				listener->ended( listener->handle, group, u"", &repeat );
-			if( !repeat )
-				break;
-		}
-	}
-
+	//the queue groups the viewport's invocation sequence names, or else every group in order. A
+	//listener may skip an invocation (its objects are not rendered and its end is not told) or
+	//have it repeated.
 	if( callbacks.preRenderVisibleObjects )
 		callbacks.preRenderVisibleObjects( viewport );
+	std::vector<std::pair<int, String16>> invocations;
+	RenderQueueInvocationSequence* sequence = root->GetRenderQueueInvocationSequence( viewport->renderQueueInvocationSequenceName );
+	if( sequence )
+	{
+		for( auto& invocation : sequence->invocations )
+			invocations.push_back( { invocation->groupId, invocation->name } );
+	}
+	else
+	{
+		std::set<int> groups( root->renderQueueGroups );
+		for( const QueuedRenderable& renderable : renderQueue )
+			groups.insert( renderable.group );
+		for( int group : groups )
+			invocations.push_back( { group, String16() } );
+	}
+	unsigned int triangles = 0, batches = 0;
+	for( auto& invocation : invocations )
+	{
+		bool repeat;
+		do
+		{
+			bool skip = false;
+			for( RenderQueueListener* listener : std::vector<RenderQueueListener*>( renderQueueListeners ) )
+				listener->started( listener->handle, invocation.first, invocation.second.c_str(), &skip );
+			if( skip )
+				break;
+			for( const QueuedRenderable& renderable : renderQueue )
+			{
+				if( renderable.group == invocation.first )
+				{
+					triangles += renderable.triangles;
+					batches += renderable.batches;
+				}
+			}
+			repeat = false;
+			for( RenderQueueListener* listener : std::vector<RenderQueueListener*>( renderQueueListeners ) )
+				listener->ended( listener->handle, invocation.first, invocation.second.c_str(), &repeat );
+		}
+		while( repeat );
+	}
 	if( callbacks.postRenderVisibleObjects )
 		callbacks.postRenderVisibleObjects();
 	if( callbacks.renderSceneAfter )
 		callbacks.renderSceneAfter( camera, viewport );
 
-	unsigned int triangles = 0, batches = 0;
-	for( const QueuedRenderable& renderable : renderQueue )
-	{
-		triangles += renderable.triangles;
-		batches += renderable.batches;
-	}
 	camera->renderedFaces = triangles;
 	camera->renderedBatches = batches;
 	viewport->target->lastTriangles += triangles;
@@ -131,11 +152,11 @@ EXPORT BOOLRET OgreRoot_renderOneFrame( void* rootPointer, void* target, B8 newF
 		return RB( true );
 	}
 
-	//render textures before windows
+	//render textures before windows; a lost device presents no window
 	std::vector<RenderTarget*> targets;
 	for( RenderTarget::Kinds kind : { RenderTarget::Texture, RenderTarget::Window } )
 		for( RenderTarget* t : root->renderTargets )
-			if( t->kind == kind && t->active && t->autoUpdated )
+			if( t->kind == kind && t->active && t->autoUpdated && !( kind == RenderTarget::Window && root->deviceLost ) )
 				targets.push_back( t );
 	for( RenderTarget* t : targets )
 		UpdateTarget( t );

@@ -46,9 +46,14 @@ EXPORT void* OgreRenderWindow_castToRenderTarget( void* window )
 }
 
 // The window keeps the size it was created with: the stand-in has no window system to ask.
-EXPORT void OgreRenderWindow_windowMovedOrResized( void* window, B8 fullScreen )
+EXPORT void OgreRenderWindow_windowMovedOrResized( void* windowPointer, B8 fullScreen )
 {
-	( (RenderTarget*)window )->fullScreen = fullScreen != 0;
+	RenderTarget* window = (RenderTarget*)windowPointer;
+	if( window->fullScreen != ( fullScreen != 0 ) )
+	{
+		window->fullScreen = fullScreen != 0;
+		window->root->NotifyWindowModeChanged();
+	}
 }
 
 EXPORT void* OgreRenderTarget_addViewport( void* targetPointer, void* camera, int zOrder )

@@ -240,6 +240,7 @@ struct Root
 	bool scissorTest = false;
 	int scissorRect[ 4 ] = { 0, 0, 0, 0 };
 	Viewport* currentViewport = nullptr;
+	bool deviceLost = false;
 
 	std::vector<RenderTarget*> renderTargets;
 	std::vector<SceneManager*> sceneManagers;
@@ -266,6 +267,9 @@ struct Root
 	std::shared_ptr<Material> GetMaterial( const String16& name );
 	//reads a file through the archive factories; false if none has it
 	bool ReadResource( const String16& name, std::vector<uint8_t>& data );
+	RenderQueueInvocationSequence* GetRenderQueueInvocationSequence( const String16& name );
+	void FireRenderSystemEvent( const char16_t* name );
+	void NotifyWindowModeChanged();
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////

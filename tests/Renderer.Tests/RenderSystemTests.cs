@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Engine.MathEx;
+using Engine.Renderer;
+using Xunit;
+
+namespace Renderer.Tests
+{
+	[Collection( "Renderer" )]
+	public class RenderSystemTests
+	{
+		//what the hooks heard, in order
+		static List<string> heard = new List<string>();
+
+		static string NameOf( RenderTarget target )
+		{
+			return target.GetType().Name;
+		}
+
+		class TargetListener : RenderTargetListener
+		{
+			protected override void OnPreRenderTargetUpdate( RenderTargetEvent evt ) { heard.Add( "pre target " + NameOf( evt.Source ) ); }
+			protected override void OnPostRenderTargetUpdate( RenderTargetEvent evt ) { heard.Add( "post target " + NameOf( evt.Source ) ); }
+			protected override void OnPreViewportUpdate( RenderTargetViewportEvent evt ) { heard.Add( "pre viewport " + evt.Source.ViewportCamera.Name ); }
+			protected override void OnPostViewportUpdate( RenderTargetViewportEvent evt ) { heard.Add( "post viewport " + evt.Source.ViewportCamera.Name ); }
+			protected override void OnViewportAdded( RenderTargetViewportEvent evt ) { heard.Add( "added " + evt.Source.ViewportCamera.Name ); }
+			protected override void OnViewportRemoved( RenderTargetViewportEvent evt ) { heard.Add( "removed " + evt.Source.ViewportCamera.Name ); }
+		}
+
+		class QueueListener : RenderQueueListener
+		{
+			protected override void OnRenderQueueStarted( InternalRenderQueueGroupID queueGroupId, string invocation, ref bool skipThisInvocation )
+			{
+				heard.Add( "started " + queueGroupId + " " + invocation );
+			}
+
+			protected override void OnRenderQueueEnded( InternalRenderQueueGroupID queueGroupId, string invocation, ref bool repeatThisInvocation )
+			{
+				heard.Add( "ended " + queueGroupId + " " + invocation );
+			}
+		}
+
+		//the host gives every camera one light
+		class OneLight : TestRenderer.LowLevelMethods
+		{
+			public RenderLight light;
+
+			public override void OnSceneManagementGetLightsForCamera( Camera camera, List<LightItem> outLights )
+			{
+				outLights.Add( new LightItem( light, false ) );
+			}
+		}
+
+		//the stand-in's record of the render system's scissor test
+		[DllImport( "OgreMain", CallingConvention = CallingConvention.Cdecl )]
+		static extern unsafe int StandIn_RenderSystem_getScissorTest( void* root, int[] rect );
+
+		static unsafe Recti? ScissorTest()
+		{
+			int[] rect = new int[ 4 ];
+			object root = typeof( RendererWorld ).GetField( "NativeRoot", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
+			if( StandIn_RenderSystem_getScissorTest( Pointer.Unbox( root ), rect ) == 0 )
+				return null;
+			return new Recti( rect[ 0 ], rect[ 1 ], rect[ 2 ], rect[ 3 ] );
+		}
+
+		//a node with a mesh object of two triangles
+		static SceneNode CreateQuadNode()
+		{
+			Mesh mesh = MeshManager.Instance.CreateManual( "Quad" );
+			SubMesh subMesh = mesh.CreateSubMesh();
+			subMesh.IndexData = IndexData.CreateFromArray( new int[] { 0, 1, 2, 0, 2, 3 }, 0, 6, false );
+			mesh.SetBoundsAndRadius( new Bounds( -1, -1, -1, 1, 1, 1 ), 2 );
+			SceneNode node = new SceneNode();
+			node.Attach( SceneManager.Instance.CreateMeshObject( "Quad" ) );
+			return node;
+		}
+
+		[Fact]
+		public void AFrameCallsTheHooksOfEachTargetViewportAndQueueAndCountsWhatItRendered()
+		{
+			using( Form form = new Form() )
+			{
+				OneLight lights = new OneLight();
+				Assert.True( RendererWorld.Init( "RenderSystem_GL", form.Handle, new Vec2i( 320, 240 ), lights, new TestRenderer.Timer() ) );
+				try
+				{
+					RendererWorld world = RendererWorld.Instance;
+					RenderWindow window = world.RenderWindow;
+					heard.Clear();
+					lights.light = SceneManager.Instance.CreateLight();
+					CreateQuadNode();
+
+					RenderSystem.Instance.RenderTargetPreUpdate += delegate( RenderTarget target ) { heard.Add( "render system pre update " + NameOf( target ) ); };
+					TargetListener targetListener = new TargetListener();
+					window.AddListener( targetListener );
+					QueueListener queueListener = new QueueListener();
+					SceneManager.Instance.AddRenderQueueListener( queueListener );
+
+					//the scene, and over it a viewport that renders only the overlay group
+					Viewport scene = window.AddViewport( SceneManager.Instance.CreateCamera( "Scene" ) );
+					Viewport overlay = window.AddViewport( SceneManager.Instance.CreateCamera( "Overlay" ), 1 );
+					RenderQueueInvocationSequence sequence = world.CreateRenderQueueInvocationSequence( "OverlayOnly" );
+					sequence.Add( InternalRenderQueueGroupID.Overlay, "gui" ).SuppressShadows = true;
+					overlay.RenderQueueInvocationSequenceName = "OverlayOnly";
+					overlay.SetClearEveryFrame( false );
+					overlay.Dimensions = new Rect( .5f, .5f, .5f, .5f );
+
+					Assert.True( world.RenderFrame() );
+
+					List<string> expected = new List<string>();
+					expected.AddRange( new string[] { "added Scene", "added Overlay", "render system pre update RenderWindow",
+						"pre target RenderWindow", "pre viewport Scene" } );
+					foreach( InternalRenderQueueGroupID group in Enum.GetValues( typeof( InternalRenderQueueGroupID ) ) )
+						expected.AddRange( new string[] { "started " + group + " ", "ended " + group + " " } );
+					expected.AddRange( new string[] { "post viewport Scene", "pre viewport Overlay", "started Overlay gui",
+						"ended Overlay gui", "post viewport Overlay", "post target RenderWindow" } );
+					Assert.Equal( expected, heard );
+
+					//the scene camera rendered the quad; the overlay camera queued it but its sequence has no main group
+					int triangles, batches, lightCount;
+					IList<RenderStatisticsInfo.CameraInfo> cameras;
+					world.perFrameStatistics.GetLastFrameStatistics( out triangles, out batches, out lightCount, out cameras );
+					Assert.Equal( new object[] { 2, 1, 2 }, new object[] { triangles, batches, lightCount } );
+					Assert.Equal( new string[] { "Scene", "Overlay" }, new string[] { cameras[ 0 ].CameraName, cameras[ 1 ].CameraName } );
+					Assert.Equal( new object[] { Camera.Purposes.MainCamera, 1, 2, 1, 1 }, new object[] { cameras[ 0 ].CameraPurpose,
+						cameras[ 0 ].SceneNodes, cameras[ 0 ].Triangles, cameras[ 0 ].Batches, cameras[ 0 ].Lights } );
+					Assert.Equal( new object[] { 1, 0, 0, 1 }, new object[] { cameras[ 1 ].SceneNodes, cameras[ 1 ].Triangles,
+						cameras[ 1 ].Batches, cameras[ 1 ].Lights } );
+
+					//what the viewports were given stays with them
+					Assert.Equal( "OverlayOnly", overlay.RenderQueueInvocationSequenceName );
+					Assert.False( overlay.GetClearEveryFrame() );
+					Assert.True( scene.GetClearEveryFrame() );
+					Assert.Equal( new Recti( 160, 120, 320, 240 ), overlay.DimensionsInPixels );
+					Assert.Equal( 1, overlay.ZOrder );
+
+					window.RemoveListener( targetListener );
+					targetListener.Dispose();
+					SceneManager.Instance.RemoveRenderQueueListener( queueListener );
+					queueListener.Dispose();
+				}
+				finally
+				{
+					RendererWorld.Shutdown();
+				}
+			}
+		}
+	}
+}
