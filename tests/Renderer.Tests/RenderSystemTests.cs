@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Engine.MathEx;
@@ -56,15 +57,20 @@ namespace Renderer.Tests
 
 		//the stand-in's record of the render system's scissor test
 		[DllImport( "OgreMain", CallingConvention = CallingConvention.Cdecl )]
-		static extern unsafe int StandIn_RenderSystem_getScissorTest( void* root, int[] rect );
+		[return: MarshalAs( UnmanagedType.U1 )]
+		static extern bool StandIn_RenderSystem_getScissorTest( IntPtr root, out int left, out int top, out int right, out int bottom );
 
-		static unsafe Recti? ScissorTest()
+		static Recti? ScissorTest()
 		{
-			int[] rect = new int[ 4 ];
-			object root = typeof( RendererWorld ).GetField( "NativeRoot", BindingFlags.NonPublic | BindingFlags.Static ).GetValue( null );
-			if( StandIn_RenderSystem_getScissorTest( Pointer.Unbox( root ), rect ) == 0 )
+			//RendererWorld.NativeRoot, read by a method of the library's own
+			DynamicMethod nativeRoot = new DynamicMethod( "NativeRoot", typeof( IntPtr ), Type.EmptyTypes, typeof( RendererWorld ), true );
+			ILGenerator il = nativeRoot.GetILGenerator();
+			il.Emit( OpCodes.Ldsfld, typeof( RendererWorld ).GetField( "NativeRoot", BindingFlags.NonPublic | BindingFlags.Static ) );
+			il.Emit( OpCodes.Ret );
+			int left, top, right, bottom;
+			if( !StandIn_RenderSystem_getScissorTest( (IntPtr)nativeRoot.Invoke( null, null ), out left, out top, out right, out bottom ) )
 				return null;
-			return new Recti( rect[ 0 ], rect[ 1 ], rect[ 2 ], rect[ 3 ] );
+			return new Recti( left, top, right, bottom );
 		}
 
 		//a node with a mesh object of two triangles
@@ -142,6 +148,154 @@ namespace Renderer.Tests
 					targetListener.Dispose();
 					SceneManager.Instance.RemoveRenderQueueListener( queueListener );
 					queueListener.Dispose();
+				}
+				finally
+				{
+					RendererWorld.Shutdown();
+				}
+			}
+		}
+
+		[Fact]
+		public void ARemovedListenerHearsNothingAndARemovedViewportIsNoLongerRendered()
+		{
+			using( Form form = new Form() )
+			{
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+				try
+				{
+					RenderWindow window = RendererWorld.Instance.RenderWindow;
+					heard.Clear();
+					TargetListener kept = new TargetListener();
+					TargetListener removed = new TargetListener();
+					window.AddListener( kept );
+					window.AddListener( removed );
+					window.RemoveListener( removed );
+					removed.Dispose();
+
+					//the active viewport is the one being rendered, and none between frames
+					Viewport scene = window.AddViewport( SceneManager.Instance.CreateCamera( "Scene" ) );
+					Viewport overlay = window.AddViewport( SceneManager.Instance.CreateCamera( "Overlay" ), 1 );
+					List<Viewport> active = new List<Viewport>();
+					QueueListener queueListener = new QueueListener();
+					RenderSystem.Instance.RenderTargetPreUpdate += delegate( RenderTarget target ) { active.Add( RenderSystem.Instance.GetActiveViewport() ); };
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Equal( new string[] { "added Scene", "added Overlay", "pre target RenderWindow", "pre viewport Scene", "post viewport Scene",
+						"pre viewport Overlay", "post viewport Overlay", "post target RenderWindow" }, heard );
+					Assert.Equal( new Viewport[] { null }, active );
+					Assert.Null( RenderSystem.Instance.GetActiveViewport() );
+
+					//a viewport with the z-order of another is refused
+					Assert.Null( window.AddViewport( SceneManager.Instance.CreateCamera( "Third" ), 1 ) );
+
+					heard.Clear();
+					overlay.Dispose();
+					Assert.Null( overlay.ParentRenderTarget );
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Equal( new string[] { "removed Overlay", "pre target RenderWindow", "pre viewport Scene", "post viewport Scene",
+						"post target RenderWindow" }, heard );
+
+					window.RemoveListener( kept );
+					kept.Dispose();
+				}
+				finally
+				{
+					RendererWorld.Shutdown();
+				}
+			}
+		}
+
+		[Fact]
+		public void TheScissorRectangleOfATargetHoldsOnlyWhileItsViewportsRender()
+		{
+			using( Form form = new Form() )
+			{
+				Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+				try
+				{
+					RenderWindow window = RendererWorld.Instance.RenderWindow;
+					window.AddViewport( SceneManager.Instance.CreateCamera( "Scene" ) );
+					List<Recti?> duringFrame = new List<Recti?>();
+					ScissorProbe probe = new ScissorProbe( duringFrame );
+					SceneManager.Instance.AddRenderQueueListener( probe );
+
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					window.UseScissorTest = true;
+					window.ScissorRectangle = new Recti( 10, 20, 110, 120 );
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+
+					Assert.Equal( new Recti?[] { null, new Recti( 10, 20, 110, 120 ) }, duringFrame );
+					Assert.Null( ScissorTest() );
+
+					SceneManager.Instance.RemoveRenderQueueListener( probe );
+					probe.Dispose();
+				}
+				finally
+				{
+					RendererWorld.Shutdown();
+				}
+			}
+		}
+
+		//reads the scissor test when the main queue group starts
+		class ScissorProbe : RenderQueueListener
+		{
+			List<Recti?> duringFrame;
+
+			public ScissorProbe( List<Recti?> duringFrame )
+			{
+				this.duringFrame = duringFrame;
+			}
+
+			protected override void OnRenderQueueStarted( InternalRenderQueueGroupID queueGroupId, string invocation, ref bool skipThisInvocation )
+			{
+				if( queueGroupId == InternalRenderQueueGroupID.Main )
+					duringFrame.Add( ScissorTest() );
+			}
+		}
+
+		[Fact]
+		public void ADirect3DDeviceLostWithTheWindowModeRendersNothingUntilRestored()
+		{
+			using( Form form = new Form() )
+			{
+				Assert.True( RendererWorld.Init( "RenderSystem_Direct3D9", form.Handle, new Vec2i( 320, 240 ), new TestRenderer.LowLevelMethods(),
+					new TestRenderer.Timer() ) );
+				try
+				{
+					RenderSystem renderSystem = RenderSystem.Instance;
+					Assert.Contains( "Direct3D", renderSystem.Name );
+					Assert.True( renderSystem.IsDirect3D() && !renderSystem.IsOpenGL() );
+					Assert.True( renderSystem.HasShaderModel2() && renderSystem.HasShaderModel3() );
+					Assert.NotNull( renderSystem.GPUDescription );
+					renderSystem.ClearFrameBuffer( FrameBufferType.Color | FrameBufferType.Depth );
+
+					RenderWindow window = RendererWorld.Instance.RenderWindow;
+					window.AddViewport( SceneManager.Instance.CreateCamera( "Scene" ) );
+					heard.Clear();
+					renderSystem.RenderSystemEvent += delegate( RenderSystemEvents name ) { heard.Add( name.ToString() ); };
+					renderSystem.RenderTargetPreUpdate += delegate( RenderTarget target ) { heard.Add( "pre update" ); };
+
+					window.WindowMovedOrResized( false );
+					Assert.False( renderSystem.IsDeviceLost() );
+					window.WindowMovedOrResized( true );
+					Assert.True( renderSystem.IsDeviceLost() );
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.True( renderSystem.RestoreDeviceAfterLost() );
+					Assert.False( renderSystem.IsDeviceLost() );
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Equal( new string[] { "DeviceLost", "DeviceRestored", "pre update" }, heard );
+
+					//an occlusion query has its result once it ends
+					HardwareOcclusionQuery query = renderSystem.CreateHardwareOcclusionQuery();
+					query.BeginOcclusionQuery();
+					Assert.True( query.IsStillOutstanding() );
+					query.EndOcclusionQuery();
+					Assert.False( query.IsStillOutstanding() );
+					uint fragments;
+					Assert.True( query.PullOcclusionQuery( out fragments ) );
+					Assert.Equal( 0u, fragments );
+					query.Dispose();
 				}
 				finally
 				{

@@ -131,9 +131,12 @@ EXPORT BOOLRET OgreRenderSystem_restoreDeviceAfterLost( void* rootPointer )
 
 // For tests: the scissor test the render system was last given (not an entry point of the native
 // renderer).
-EXPORT BOOLRET StandIn_RenderSystem_getScissorTest( void* rootPointer, int* rect )
+EXPORT BOOLRET StandIn_RenderSystem_getScissorTest( void* rootPointer, int* left, int* top, int* right, int* bottom )
 {
 	Root* root = (Root*)rootPointer;
-	memcpy( rect, root->scissorRect, sizeof( root->scissorRect ) );
+	*left = root->scissorRect[ 0 ];
+	*top = root->scissorRect[ 1 ];
+	*right = root->scissorRect[ 2 ];
+	*bottom = root->scissorRect[ 3 ];
 	return RB( root->scissorTest );
 }
