@@ -96,6 +96,8 @@ namespace Renderer.Tests
 				{
 					RendererWorld world = RendererWorld.Instance;
 					RenderWindow window = world.RenderWindow;
+					//OpenGL has shader model 3 by its program instruction limit
+					Assert.True( RenderSystem.Instance.IsOpenGL() && RenderSystem.Instance.HasShaderModel3() );
 					heard.Clear();
 					lights.light = SceneManager.Instance.CreateLight();
 					CreateQuadNode();
