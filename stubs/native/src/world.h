@@ -205,6 +205,7 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct Texture;
 struct MovableObject;
 
 typedef std::map<std::string, std::string> NameValuePairList;
@@ -255,6 +256,7 @@ struct Root
 	//managers
 	std::map<String16, std::shared_ptr<Mesh>> meshes;
 	std::map<String16, std::shared_ptr<Material>> materials;
+	std::map<String16, std::shared_ptr<Texture>> textures;
 	int defaultNumMipmaps = 0;
 	int defaultTextureFiltering = 0;
 	int defaultAnisotropy = 1;
@@ -455,7 +457,7 @@ struct SceneManager
 
 struct HardwareBuffer
 {
-	enum Kinds { Vertex, Index };
+	enum Kinds { Vertex, Index, Pixel };
 
 	Kinds kind;
 	int usage;
