@@ -116,11 +116,17 @@ namespace Renderer.Tests
 					overlay.RenderQueueInvocationSequenceName = "OverlayOnly";
 					overlay.SetClearEveryFrame( false );
 					overlay.Dimensions = new Rect( .5f, .5f, .5f, .5f );
+					//a texture rendered to with the same sequence, before the window
+					Texture texture = TextureManager.Instance.Create( "Reflection", Texture.Type.Type2D, new Vec2i( 64, 32 ), 1, 0,
+						PixelFormat.A8R8G8B8, Texture.Usage.RenderTarget );
+					RenderTexture reflection = texture.GetBuffer().GetRenderTarget();
+					reflection.AddViewport( SceneManager.Instance.CreateCamera( "Reflection" ) ).RenderQueueInvocationSequenceName = "OverlayOnly";
 
 					Assert.True( world.RenderFrame() );
 
 					List<string> expected = new List<string>();
-					expected.AddRange( new string[] { "added Scene", "added Overlay", "render system pre update RenderWindow",
+					expected.AddRange( new string[] { "render system pre update RenderTexture", "started Overlay gui", "ended Overlay gui",
+						"added Scene", "added Overlay", "render system pre update RenderWindow",
 						"pre target RenderWindow", "pre viewport Scene" } );
 					foreach( InternalRenderQueueGroupID group in Enum.GetValues( typeof( InternalRenderQueueGroupID ) ) )
 						expected.AddRange( new string[] { "started " + group + " ", "ended " + group + " " } );
@@ -128,16 +134,17 @@ namespace Renderer.Tests
 						"ended Overlay gui", "post viewport Overlay", "post target RenderWindow" } );
 					Assert.Equal( expected, heard );
 
-					//the scene camera rendered the quad; the overlay camera queued it but its sequence has no main group
+					//the scene camera rendered the quad; the other cameras queued it but their sequence has no main group
 					int triangles, batches, lightCount;
 					IList<RenderStatisticsInfo.CameraInfo> cameras;
 					world.perFrameStatistics.GetLastFrameStatistics( out triangles, out batches, out lightCount, out cameras );
-					Assert.Equal( new object[] { 2, 1, 2 }, new object[] { triangles, batches, lightCount } );
-					Assert.Equal( new string[] { "Scene", "Overlay" }, new string[] { cameras[ 0 ].CameraName, cameras[ 1 ].CameraName } );
-					Assert.Equal( new object[] { Camera.Purposes.MainCamera, 1, 2, 1, 1 }, new object[] { cameras[ 0 ].CameraPurpose,
-						cameras[ 0 ].SceneNodes, cameras[ 0 ].Triangles, cameras[ 0 ].Batches, cameras[ 0 ].Lights } );
-					Assert.Equal( new object[] { 1, 0, 0, 1 }, new object[] { cameras[ 1 ].SceneNodes, cameras[ 1 ].Triangles,
-						cameras[ 1 ].Batches, cameras[ 1 ].Lights } );
+					Assert.Equal( new object[] { 2, 1, 3 }, new object[] { triangles, batches, lightCount } );
+					Assert.Equal( new string[] { "Reflection", "Scene", "Overlay" }, new string[] { cameras[ 0 ].CameraName,
+						cameras[ 1 ].CameraName, cameras[ 2 ].CameraName } );
+					Assert.Equal( new object[] { Camera.Purposes.MainCamera, 1, 2, 1, 1 }, new object[] { cameras[ 1 ].CameraPurpose,
+						cameras[ 1 ].SceneNodes, cameras[ 1 ].Triangles, cameras[ 1 ].Batches, cameras[ 1 ].Lights } );
+					Assert.Equal( new object[] { 1, 0, 0, 1 }, new object[] { cameras[ 2 ].SceneNodes, cameras[ 2 ].Triangles,
+						cameras[ 2 ].Batches, cameras[ 2 ].Lights } );
 
 					//what the viewports were given stays with them
 					Assert.Equal( "OverlayOnly", overlay.RenderQueueInvocationSequenceName );
