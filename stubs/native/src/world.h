@@ -207,11 +207,13 @@ struct Mesh;
 struct Material;
 struct Texture;
 struct MovableObject;
+struct Skeleton;
+struct AnimationStateSet;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
 // An object whose parameters are read and written by name as text (the native renderer's
-// StringInterface): particle systems, their emitters, affectors and renderers.
+// StringInterface): particle systems, their emitters, affectors and renderers, and GPU programs.
 struct StringInterface
 {
 	virtual ~StringInterface() {}
@@ -221,6 +223,8 @@ struct StringInterface
 	//false when the object has no parameter of that name or the value does not read
 	virtual bool SetParameter( const std::string& name, const std::string& value ) = 0;
 };
+
+struct GpuProgram;
 
 struct Root
 {
@@ -262,11 +266,15 @@ struct Root
 	int defaultAnisotropy = 1;
 	//particle system templates by name (ParticleSystem objects)
 	std::map<String16, std::shared_ptr<MovableObject>> particleTemplates;
+	//skeletons by lower-case name
+	std::map<String16, std::shared_ptr<Skeleton>> skeletons;
 	struct GpuProgramCallbacks
 	{
 		void* getCompiled;
 		void* addCompiled;
 	} gpuProgramCallbacks = { nullptr, nullptr };
+	//the programs of the GPU program and high-level GPU program managers
+	std::map<String16, std::shared_ptr<GpuProgram>> gpuPrograms;
 
 	Root();
 	~Root();
@@ -306,6 +314,8 @@ struct MovableObject
 	//triangles and batches this object adds when it is rendered
 	virtual void CountRendered( unsigned int& triangles, unsigned int& batches ) const { }
 	virtual bool HasPassWithEnabledLighting() const { return false; }
+	//brings the object up to date for the frame it is queued in
+	virtual void UpdateForRendering() { }
 	Mat4 ParentTransform() const;
 };
 
@@ -380,12 +390,20 @@ struct SceneNode
 	Mat4 Transform() const { return Mat4::FromTransform( position, scale, orientation ); }
 	void Update();
 };
+// Drops a destroyed node from the ribbon trails that follow it.
+void ForgetTrailNode( SceneNode* node );
+
+struct VertexData;
 
 // An object queued for the frame being rendered.
 struct QueuedRenderable
 {
 	int group;
 	unsigned int triangles, batches;
+	//the geometry of a renderable queued by itself (debug geometry), else NULL
+	VertexData* vertexData = nullptr;
+	int operationType = 0;
+	Mat4 transform = Mat4::Identity();
 };
 
 struct RenderQueueListener
@@ -449,6 +467,7 @@ struct SceneManager
 
 	~SceneManager();
 	void Queue( int group, unsigned int triangles, unsigned int batches );
+	void Queue( const QueuedRenderable& renderable ) { renderQueue.push_back( renderable ); }
 	void RenderViewport( Viewport* viewport );
 };
 
@@ -527,11 +546,73 @@ struct Pose
 	std::map<int, Vec3> offsets;
 };
 
-// A mesh animation as the mesh keeps it: a name and a length.
+// Key frames of animation tracks, kept in time order.
+struct KeyFrame
+{
+	float time;
+	explicit KeyFrame( float time ) : time( time ) {}
+	virtual ~KeyFrame() {}
+};
+
+struct TransformKeyFrame : KeyFrame
+{
+	Vec3 translate = { 0, 0, 0 };
+	Quat rotation = Quat::Identity();
+	Vec3 scale = { 1, 1, 1 };
+	explicit TransformKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct VertexMorphKeyFrame : KeyFrame
+{
+	HardwareBufferPtr buffer;
+	explicit VertexMorphKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct VertexPoseKeyFrame : KeyFrame
+{
+	struct PoseReference { int poseIndex; float influence; };
+	std::vector<PoseReference> poseReferences;
+	explicit VertexPoseKeyFrame( float time ) : KeyFrame( time ) {}
+};
+
+struct Animation;
+struct Bone;
+
+struct AnimationTrack
+{
+	Animation* parent;
+	int handle;
+	std::vector<std::unique_ptr<KeyFrame>> keyFrames;
+
+	AnimationTrack( Animation* parent, int handle ) : parent( parent ), handle( handle ) {}
+	virtual ~AnimationTrack() {}
+	virtual KeyFrame* NewKeyFrame( float time ) = 0;
+	//a new key frame after those at or before its time
+	KeyFrame* CreateKeyFrame( float time );
+};
+
+struct NodeAnimationTrack : AnimationTrack
+{
+	Bone* associatedNode = nullptr;
+	NodeAnimationTrack( Animation* parent, int handle ) : AnimationTrack( parent, handle ) {}
+	KeyFrame* NewKeyFrame( float time ) override { return new TransformKeyFrame( time ); }
+};
+
+struct VertexAnimationTrack : AnimationTrack
+{
+	int animationType; //none, morph, pose
+	VertexData* targetData = nullptr;
+	VertexAnimationTrack( Animation* parent, int handle, int animationType ) : AnimationTrack( parent, handle ), animationType( animationType ) {}
+	KeyFrame* NewKeyFrame( float time ) override;
+};
+
+// A mesh or skeleton animation: a name, a length and tracks by handle.
 struct Animation
 {
 	String16 name;
 	float length;
+	std::map<int, std::unique_ptr<NodeAnimationTrack>> nodeTracks;
+	std::map<int, std::unique_ptr<VertexAnimationTrack>> vertexTracks;
 };
 
 // An edge of a mesh's edge list: two vertices and the one or two triangles that share them.
@@ -611,32 +692,238 @@ struct Entity : MovableObject
 	int meshLodMax = 0, meshLodMin = 99;
 	bool customBounds = false;
 	Entity* sharedSkeletonEntity = nullptr;
+	//the skeleton instance and animation states, made when first asked for; shared entities share them
+	bool animationInitialised = false;
+	std::shared_ptr<Skeleton> skeletonInstance;
+	std::shared_ptr<AnimationStateSet> animationStates;
 
 	Entity() : MovableObject( MovableObject::Entity ) {}
 	Box GetBoundingBox() const override;
 	float GetBoundingRadius() const override;
 	void CountRendered( unsigned int& triangles, unsigned int& batches ) const override;
 	bool HasPassWithEnabledLighting() const override;
+	void UpdateForRendering() override;
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
-// materials
+// skeletons and animation states
+
+struct Bone
+{
+	Skeleton* skeleton;
+	String16 name;
+	uint16_t handle;
+	Bone* parent = nullptr;
+	std::vector<Bone*> children;
+	Vec3 position = { 0, 0, 0 };
+	Quat orientation = Quat::Identity();
+	Vec3 scale = { 1, 1, 1 };
+	bool manuallyControlled = false;
+	//the binding pose
+	Vec3 initialPosition = { 0, 0, 0 };
+	Quat initialOrientation = Quat::Identity();
+	Vec3 initialScale = { 1, 1, 1 };
+	//handed out by pointer, filled on each read
+	Vec3 derivedPosition, derivedScale;
+
+	void Derived( Vec3& position, Quat& orientation, Vec3& scale ) const;
+};
+
+struct Skeleton
+{
+	Root* root;
+	String16 name;
+	String16 fileName; //the file a loaded skeleton was read from
+	std::vector<std::unique_ptr<Bone>> bones; //by handle
+	std::vector<std::unique_ptr<Animation>> animations;
+	int blendMode = 0; //average
+	//a skeleton instance: its own bones, the animations of the skeleton it was made from
+	std::shared_ptr<Skeleton> master;
+
+	std::vector<std::unique_ptr<Animation>>& Animations() { return master ? master->Animations() : animations; }
+};
+
+// A SkeletonPtr handle: managed code deletes each one it is given.
+struct SkeletonHolder
+{
+	std::shared_ptr<Skeleton> skeleton;
+};
+
+struct AnimationState
+{
+	String16 animationName;
+	float timePosition = 0, length = 0, weight = 1;
+	bool enabled = false, loop = true;
+	bool hasBlendMask = false;
+	std::vector<float> blendMask; //weights by bone handle
+};
+
+struct AnimationStateSet
+{
+	std::vector<std::unique_ptr<AnimationState>> states;
+};
+
+/////////////////////////////////////////////////////////////////////////////////////////////////
+// materials and GPU programs
+
+// The constants of a program: the names it defines and the values set to them.
+struct GpuProgramParameters
+{
+	//names of the constants the program defines, shared with the program
+	std::shared_ptr<std::vector<std::string>> constantNames = std::make_shared<std::vector<std::string>>();
+	std::map<std::string, std::vector<float>> values;
+	struct AutoConstant { int type; float extra; };
+	std::map<std::string, AutoConstant> autoConstants;
+	bool ignoreMissingParams = false;
+	Root* root = nullptr; //where a constant the program lacks is reported
+};
+typedef std::shared_ptr<GpuProgramParameters> GpuProgramParametersPtr;
+
+// A GpuProgramParametersSharedPtr handle: managed code deletes each one it is given.
+struct GpuProgramParametersHolder
+{
+	GpuProgramParametersPtr parameters;
+};
+
+struct GpuProgram : StringInterface
+{
+	Root* root;
+	String16 name;
+	String16 language; //empty for a low-level program
+	int type = 0; //vertex
+	String16 origin, source, sourceFile, syntaxCode;
+	std::vector<std::pair<std::string, std::string>> parameters; //those the language takes
+	bool loaded = false, compileError = false, loadedFromShaderCache = false;
+	GpuProgramParametersPtr defaultParameters = std::make_shared<GpuProgramParameters>();
+
+	bool HighLevel() const { return !language.empty(); }
+	std::string Parameter( const std::string& name ) const;
+	//compiles the program, or takes it from the shader cache; false if it has a compile error
+	bool Load();
+	GpuProgramParametersPtr CreateParameters();
+
+	std::vector<std::string> ParameterNames() const override;
+	bool GetParameter( const std::string& name, std::string& value ) const override;
+	bool SetParameter( const std::string& name, const std::string& value ) override;
+};
+typedef std::shared_ptr<GpuProgram> GpuProgramPtr;
+
+// A GpuProgramPtr handle: managed code deletes each one it is given.
+struct GpuProgramHolder
+{
+	GpuProgramPtr program;
+};
+
+GpuProgramPtr CreateGpuProgram( Root* root, const String16& name, const String16& language, int type );
+// Sets a constant of program parameters; a name the program does not define is reported unless
+// missing names are ignored.
+void SetNamedConstant( GpuProgramParameters& parameters, const std::string& name, const float* values, int count );
+
+// A program a pass uses, with the pass's own parameters.
+struct GpuProgramUsage
+{
+	GpuProgramPtr program;
+	GpuProgramParametersPtr parameters;
+};
+
+struct TextureUnitState
+{
+	String16 name, textureName, textureNameAlias;
+	int textureType = 2; //2D
+	int numMipmaps = -1; //the default of the texture manager
+	bool isAlpha = false;
+	int addressingMode[ 3 ] = { 0, 0, 0 }; //u, v, w: wrap
+	Colour borderColour = { 0, 0, 0, 1 };
+	bool projectiveTexturing = false;
+	void* projectionFrustum = nullptr;
+	int colourOperation = 2; //modulate
+	int alphaOperation = 2; //modulate
+	int colourOpMultipassFallback[ 2 ] = { 0, 1 }; //one, zero
+	int filtering[ 3 ] = { 2, 2, 2 }; //min, mag, mip: trilinear
+	int textureCoordSet = 0;
+	Vec2 scrollAnimation = { 0, 0 };
+	float rotateAnimation = 0;
+	Vec2 scroll = { 0, 0 };
+	float rotate = 0;
+	Vec2 scale = { 1, 1 };
+	int contentType = 0; //named
+	bool fetch4 = false;
+	int additionalMRTIndex = 0;
+	std::vector<String16> animationFrames;
+	float animationDuration = 0;
+};
 
 struct Pass
 {
+	Root* root = nullptr;
+	String16 name;
 	bool lighting = true;
+	Colour ambient = { 1, 1, 1, 1 }, diffuse = { 1, 1, 1, 1 }, specular = { 0, 0, 0, 0 }, selfIllumination = { 0, 0, 0, 0 };
+	float shininess = 0;
+	int sourceBlendFactor = 0, destBlendFactor = 1; //one, zero
+	bool depthCheck = true, depthWrite = true;
+	bool iteratePerLight = false, runOnlyForOneLightType = false;
+	int onlyLightType = 0; //point
+	bool fogOverride = false;
+	int fogMode = 0;
+	Colour fogColour = { 1, 1, 1, 1 };
+	float fogDensity = 0.001f, fogStart = 0, fogEnd = 1;
+	int renderObjectPassEventCounter = 0;
+	int cullingMode = 2; //clockwise
+	int alphaRejectFunction = 1; //always pass
+	uint8_t alphaRejectValue = 0;
+	bool alphaToCoverage = false;
+	int polygonMode = 3; //solid
+	bool specialRendering = false;
+	int specialRenderingLightType = 0;
+	int specialRenderingMaxLightCount = 0;
+	bool specialRenderingIteratePerLight = false;
+	int specialRenderingSkipLightCount = 0;
+	bool specialRenderingAllowOnlyExistsSpecificLights = false;
+	bool specialRenderingAllowOnlyNotExistsSpecificLights = false;
+	std::map<int, Vec4> customGpuParameters;
+	float depthBiasConstant = 0, depthBiasSlopeScale = 0;
+	bool normaliseNormals = false;
+	bool supportHardwareInstancing = false;
+	bool colourWrite = true;
+	int illuminationStage = 3; //unknown
+	std::vector<std::shared_ptr<TextureUnitState>> textureUnitStates;
+	std::shared_ptr<GpuProgramUsage> vertexProgram, fragmentProgram;
+
+	TextureUnitState* AddTextureUnitState();
+	bool IsTransparent() const;
+	//a copy of the pass with copies of its texture units and program parameters
+	std::shared_ptr<Pass> Clone() const;
 };
+
+// Sets the program a pass uses by name; an empty name takes it away. A name no program has is
+// reported and leaves the pass without a program of that type.
+void SetPassProgram( Pass& pass, std::shared_ptr<GpuProgramUsage>& usage, const String16& name, bool resetParams,
+	const char16_t* typeName );
 
 struct Technique
 {
-	std::vector<std::unique_ptr<Pass>> passes;
+	Root* root = nullptr;
+	String16 name, schemeName = u"Default";
+	std::vector<std::shared_ptr<Pass>> passes;
 };
 
 struct Material
 {
+	Root* root = nullptr;
 	String16 name;
-	std::vector<std::unique_ptr<Technique>> techniques;
+	std::vector<std::shared_ptr<Technique>> techniques;
 	bool manual = false;
+	String16 origin; //the script that defined it
+	bool loaded = false;
+	bool receiveShadows = true;
+	String16 shadowTextureCasterMaterials[ 3 ];
+};
+
+// A MaterialPtr handle: managed code deletes each one it is given.
+struct MaterialHolder
+{
+	std::shared_ptr<Material> material;
 };
 
 int VertexElementTypeSize( int type );
