@@ -41,6 +41,7 @@ void SceneManager::RenderViewport( Viewport* viewport )
 		node->Update();
 
 	renderQueue.clear();
+	renderedTriangles = renderedBatches = 0;
 	lightsAffectingFrustum.clear();
 	if( callbacks.findLightsAffectingFrustum )
 		callbacks.findLightsAffectingFrustum( camera );
@@ -99,6 +100,9 @@ void SceneManager::RenderViewport( Viewport* viewport )
 	if( callbacks.renderSceneAfter )
 		callbacks.renderSceneAfter( camera, viewport );
 
+	//and what was drawn at once through the render system
+	triangles += renderedTriangles;
+	batches += renderedBatches;
 	if( callbacks.endCameraStatisticsCounting )
 		callbacks.endCameraStatisticsCounting( (int)triangles, (int)batches, (int)lightsAffectingFrustum.size() );
 
