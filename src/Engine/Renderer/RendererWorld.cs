@@ -506,7 +506,12 @@ namespace Engine.Renderer
 			return (int)archiveStreams[ (IntPtr)stream ].Position;
 		}
 
-		//tells whether any file (or directory) matches the pattern
+		//hands a file found for the native side to its list of found files
+		[DllImport( "OgreMain", EntryPoint = "MyOgreVirtualArchiveFactory_addFoundFile", CallingConvention = CallingConvention.Cdecl )]
+		static extern unsafe void ArchiveAddFoundFile( void* list, [MarshalAs( UnmanagedType.LPWStr )] string fileName );
+
+		//tells whether any file (or directory) matches the pattern; the files found go to the native
+		//list userData, when one is given
 		unsafe bool ArchiveFind( string pattern, bool recursive, bool dirs, void* userData )
 		{
 			string directory = Path.GetDirectoryName( pattern ) ?? "";
@@ -517,7 +522,13 @@ namespace Engine.Renderer
 			SearchOption option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
 			if( dirs )
 				return Directory.GetDirectories( realDirectory, namePattern, option ).Length != 0;
-			return VirtualDirectory.GetFiles( directory, namePattern, option ).Length != 0;
+			string[] files = VirtualDirectory.GetFiles( directory, namePattern, option );
+			if( userData != null )
+			{
+				foreach( string file in files )
+					ArchiveAddFoundFile( userData, file );
+			}
+			return files.Length != 0;
 		}
 
 		bool ArchiveFileExists( string fileName )

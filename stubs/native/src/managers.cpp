@@ -1,5 +1,5 @@
-// Stand-in for the native renderer: what the root's texture, material, GPU program and compositor
-// managers do when the renderer starts.
+// Stand-in for the native renderer: what the root's texture, material and GPU program managers do
+// when the renderer starts.
 #include "world.h"
 
 EXPORT void OgreTextureManager_setDefaultNumMipmaps( void* root, int count )
@@ -35,15 +35,4 @@ EXPORT void OgreGpuProgramManager_getSupportedSyntax( void* rootPointer, void ( 
 	else if( name.find( "Direct3D" ) != std::string::npos )
 		for( const char16_t* syntax : direct3D )
 			callback( syntax );
-}
-
-// Compositors come from compositor scripts; the stand-in parses none, so there are none to list.
-EXPORT void OgreCompositorManager_getCompositors( void* root, void ( *callback )( const char16_t* name ) )
-{
-}
-
-// Removes the compositor chain of a viewport. The stand-in makes a chain only when a compositor is
-// added to the viewport, so a viewport without compositors has none to remove.
-EXPORT void OgreCompositorManager_removeCompositorChain( void* root, void* viewport )
-{
 }

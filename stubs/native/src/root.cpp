@@ -215,6 +215,23 @@ bool Root::ReadResource( const String16& name, std::vector<uint8_t>& data )
 	return false;
 }
 
+// Lists the files the archive factories find for a pattern: each factory's find hands the names it
+// finds to the list it is given.
+std::vector<String16> Root::FindResources( const String16& pattern )
+{
+	std::vector<String16> names;
+	if( resourceLocations.empty() )
+		return names;
+	for( ArchiveFactory* factory : archiveFactories )
+		factory->find( pattern.c_str(), true, false, &names );
+	return names;
+}
+
+EXPORT void MyOgreVirtualArchiveFactory_addFoundFile( void* list, const char16_t* name )
+{
+	( (std::vector<String16>*)list )->push_back( ToString16( name ) );
+}
+
 EXPORT void OgreResourceGroupManager_initialiseAllResourceGroups( void* rootPointer, void** error )
 {
 	Root* root = (Root*)rootPointer;
@@ -225,6 +242,7 @@ EXPORT void OgreResourceGroupManager_initialiseAllResourceGroups( void* rootPoin
 	}
 	root->resourceGroupsInitialised = true;
 	root->Log( u"Initialising resource groups" );
+	ParseCompositorScripts( root );
 	SetError( error, String16() );
 }
 

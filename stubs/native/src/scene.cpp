@@ -106,6 +106,7 @@ static void UpdateTarget( RenderTarget* target )
 			listener->preViewportUpdate( listener->handle, viewport );
 		if( viewport->camera && viewport->camera->creator )
 			viewport->camera->creator->RenderViewport( viewport );
+		RenderCompositorChain( viewport );
 		for( RenderTargetListener* listener : target->listeners )
 			listener->postViewportUpdate( listener->handle, viewport );
 	}

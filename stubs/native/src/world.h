@@ -207,6 +207,8 @@ struct Mesh;
 struct Material;
 struct Texture;
 struct MovableObject;
+struct Compositor;
+struct CompositorChain;
 
 typedef std::map<std::string, std::string> NameValuePairList;
 
@@ -267,6 +269,10 @@ struct Root
 		void* addCompiled;
 	} gpuProgramCallbacks = { nullptr, nullptr };
 
+	//compositors by name, and the compositor chains of viewports
+	std::map<String16, std::shared_ptr<Compositor>> compositors;
+	std::map<Viewport*, std::shared_ptr<CompositorChain>> compositorChains;
+
 	Root();
 	~Root();
 	void Log( const String16& message, int level = 2 );
@@ -275,6 +281,8 @@ struct Root
 	std::shared_ptr<Material> GetMaterial( const String16& name );
 	//reads a file through the archive factories; false if none has it
 	bool ReadResource( const String16& name, std::vector<uint8_t>& data );
+	//the names of the files the archive factories find for a pattern
+	std::vector<String16> FindResources( const String16& pattern );
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
@@ -654,3 +662,8 @@ struct Material
 
 int VertexElementTypeSize( int type );
 int IndexSize( int indexType );
+
+// Compositors: the scripts are parsed when the resource groups are initialised; a viewport's chain
+// runs after its scene is rendered.
+void ParseCompositorScripts( Root* root );
+void RenderCompositorChain( Viewport* viewport );

@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Engine.FileSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.Utils;
+using Xunit;
+
+namespace Renderer.Tests
+{
+	//Compositors from a compositor script of a data folder made by the test, on the main viewport;
+	//their instance and parameter classes are the test's own, named in Definitions/Renderer.config.
+	[Collection( "Renderer" )]
+	public class CompositorTests : IDisposable
+	{
+		const string script = @"// the scene into a texture, a half size copy made once, both laid over the scene
+compositor Test/Glow
+{
+	technique
+	{
+		texture scene target_width target_height PF_A8R8G8B8
+		texture blur target_width_scaled 0.5 128 PF_A8R8G8B8 PF_R8G8B8
+
+		target scene
+		{
+			input previous
+		}
+
+		target blur
+		{
+			input none
+			only_initial on
+			pass render_quad
+			{
+				material BaseWhiteNoLighting
+				input 0 scene
+				identifier 1
+			}
+		}
+
+		target_output
+		{
+			input previous
+			pass render_quad
+			{
+				material BaseWhite
+				input 0 blur
+				identifier 2
+			}
+		}
+	}
+}
+
+compositor Test/Tint
+{
+	technique
+	{
+		target_output
+		{
+			input previous
+			pass render_quad
+			{
+				material BaseWhite
+				identifier 3
+			}
+		}
+	}
+}
+
+compositor Test/Missing
+{
+	technique
+	{
+		target_output
+		{
+			pass render_quad
+			{
+				material NoSuchMaterial
+			}
+		}
+	}
+}
+";
+
+		//what the instances of the test's compositors hear, in order
+		public static List<string> calls = new List<string>();
+
+		public class RecordingInstance : CompositorInstance
+		{
+			public float intensity;
+
+			void Record( string text ) { calls.Add( Compositor.Name + " " + text ); }
+
+			protected override void OnCreate() { Record( "create" ); }
+			protected override void OnDestroy() { Record( "destroy" ); }
+			protected override void OnCreateTexture( string definitionName, ref Vec2i size ) { Record( "texture " + definitionName + " " + size.X + "x" + size.Y ); }
+			protected override void OnMaterialSetup( uint passId, Material material ) { Record( "setup " + passId + " " + material.Name ); }
+			protected override void OnMaterialRender( uint passId, Material material, ref bool skipPass ) { Record( "render " + passId + " " + material.Name ); }
+			protected override void OnUpdateParameters( CompositorParameters parameters ) { intensity = ( (GlowParameters)parameters ).Intensity; }
+		}
+
+		[CompositorName( "Test/Glow" )]
+		public class GlowInstance : RecordingInstance
+		{
+		}
+
+		[CompositorName( "Test/Tint" )]
+		public class TintInstance : RecordingInstance
+		{
+		}
+
+		[CompositorName( "Test/Glow" )]
+		public class GlowParameters : CompositorParameters
+		{
+			public float Intensity { get; set; }
+		}
+
+		string directory = Path.Combine( Path.GetTempPath(), "CompositorTests_" + Guid.NewGuid().ToString( "N" ) );
+		Form form = new Form();
+		Viewport viewport;
+
+		public CompositorTests()
+		{
+			calls.Clear();
+			Directory.CreateDirectory( Path.Combine( directory, "Compositors" ) );
+			File.WriteAllText( Path.Combine( directory, "Compositors", "Test.compositor" ), script );
+			Directory.CreateDirectory( Path.Combine( directory, "Definitions" ) );
+			TextBlock config = new TextBlock();
+			config.AddChild( "compositorInstanceClassAssemblies" ).AddChild( "assembly" ).SetAttribute( "file",
+				typeof( CompositorTests ).Assembly.Location );
+			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ), config.DumpToString() );
+			VirtualFileSystem.ResourceDirectoryPath = directory;
+
+			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			viewport = RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
+		}
+
+		public void Dispose()
+		{
+			RendererWorld.Shutdown();
+			form.Dispose();
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			Directory.Delete( directory, true );
+		}
+
+		[Fact]
+		public void ScriptCompositorOnTheMainViewportIsSetUpRenderedAndRemoved()
+		{
+			CompositorManager manager = CompositorManager.Instance;
+			Compositor glow = manager.GetByName( "Test/Glow" );
+			Assert.Contains( glow, manager.Compositors );
+			Assert.True( glow.IsSupported() );
+			CompositionTechnique technique = Assert.Single( glow.Techniques );
+			Assert.Equal( new[] { "scene", "blur" }, technique.TextureDefinitions.Select( t => t.Name ) );
+			CompositionTechnique.TextureDefinition blur = technique.GetTextureDefinition( "blur" );
+			Assert.Equal( new Vec2i( 0, 128 ), blur.Size );
+			Assert.Equal( new[] { PixelFormat.A8R8G8B8, PixelFormat.R8G8B8 }, blur.FormatList );
+			Assert.Equal( new[] { "scene", "blur" }, technique.TargetPasses.Select( t => t.OutputName ) );
+			CompositionTargetPass blurTarget = technique.TargetPasses[ 1 ];
+			Assert.Equal( CompositionTargetPass.PassInputMode.None, blurTarget.InputMode );
+			Assert.True( blurTarget.OnlyInitial );
+			CompositionPass quad = Assert.Single( blurTarget.Passes );
+			Assert.Equal( CompositionPass.PassType.RenderQuad, quad.Type );
+			Assert.Equal( "BaseWhiteNoLighting", quad.MaterialName );
+			Assert.Equal( 1u, quad.Identifier );
+			Assert.Equal( CompositionTargetPass.PassInputMode.Previous, technique.OutputTargetPass.InputMode );
+
+			GlowInstance instance = Assert.IsType<GlowInstance>( viewport.AddCompositor( "Test/Glow" ) );
+			Assert.Same( glow, instance.Compositor );
+			Assert.Same( technique, instance.Technique );
+			Assert.Same( instance, Assert.Single( viewport.CompositorInstances ) );
+
+			//parameters of the class the compositor names, read from a block
+			CompositorParameters parameters = (CompositorParameters)Activator.CreateInstance( manager.GetCompositorParametersType( "Test/Glow" ) );
+			TextBlock block = new TextBlock();
+			block.SetAttribute( "Intensity", "0.75" );
+			Assert.True( parameters.Load( block ) );
+			instance.UpdateParameters( parameters );
+			Assert.Equal( 0.75f, instance.intensity );
+
+			//the textures are made when it is enabled, the quad passes set up at the next frame; the
+			//only initial target renders in the first frame alone
+			viewport.SetCompositorEnabled( "Test/Glow", true );
+			Assert.True( instance.RealEnabled );
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.Equal( new[] { "create", "texture scene 320x240", "texture blur 160x128", "setup 1 BaseWhiteNoLighting",
+				"setup 2 BaseWhite", "render 1 BaseWhiteNoLighting", "render 2 BaseWhite", "render 2 BaseWhite" },
+				calls.Select( c => c.Substring( "Test/Glow ".Length ) ) );
+
+			calls.Clear();
+			viewport.RemoveCompositor( "Test/Glow" );
+			Assert.Empty( viewport.CompositorInstances );
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.Equal( new[] { "Test/Glow destroy" }, calls );
+		}
+	}
+}
