@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Engine.FileSystem;
 using Engine.MathEx;
@@ -58,12 +59,17 @@ compositor Test/Tint
 {
 	technique
 	{
-		target_output
+		texture scene target_width target_height PF_R8G8B8
+		target scene
 		{
 			input previous
+		}
+		target_output
+		{
 			pass render_quad
 			{
 				material BaseWhite
+				input 0 scene
 				identifier 3
 			}
 		}
@@ -97,8 +103,11 @@ compositor Test/Missing
 			protected override void OnCreate() { Record( "create" ); }
 			protected override void OnDestroy() { Record( "destroy" ); }
 			protected override void OnCreateTexture( string definitionName, ref Vec2i size ) { Record( "texture " + definitionName + " " + size.X + "x" + size.Y ); }
-			protected override void OnMaterialSetup( uint passId, Material material ) { Record( "setup " + passId + " " + material.Name ); }
-			protected override void OnMaterialRender( uint passId, Material material, ref bool skipPass ) { Record( "render " + passId + " " + material.Name ); }
+			//a pass with inputs has a material of its own, a copy named "c<number>/<material>"
+			static string Local( Material material ) { return Regex.Replace( material.Name, @"^c\d+/", "local " ); }
+
+			protected override void OnMaterialSetup( uint passId, Material material ) { Record( "setup " + passId + " " + Local( material ) ); }
+			protected override void OnMaterialRender( uint passId, Material material, ref bool skipPass ) { Record( "render " + passId + " " + Local( material ) ); }
 			protected override void OnUpdateParameters( CompositorParameters parameters ) { intensity = ( (GlowParameters)parameters ).Intensity; }
 		}
 
@@ -187,8 +196,8 @@ compositor Test/Missing
 			Assert.True( instance.RealEnabled );
 			Assert.True( RendererWorld.Instance.RenderFrame() );
 			Assert.True( RendererWorld.Instance.RenderFrame() );
-			Assert.Equal( new[] { "create", "texture scene 320x240", "texture blur 160x128", "setup 1 BaseWhiteNoLighting",
-				"setup 2 BaseWhite", "render 1 BaseWhiteNoLighting", "render 2 BaseWhite", "render 2 BaseWhite" },
+			Assert.Equal( new[] { "create", "texture scene 320x240", "texture blur 160x128", "setup 1 local BaseWhiteNoLighting",
+				"setup 2 local BaseWhite", "render 1 local BaseWhiteNoLighting", "render 2 local BaseWhite", "render 2 local BaseWhite" },
 				calls.Select( c => c.Substring( "Test/Glow ".Length ) ) );
 
 			calls.Clear();
@@ -196,6 +205,54 @@ compositor Test/Missing
 			Assert.Empty( viewport.CompositorInstances );
 			Assert.True( RendererWorld.Instance.RenderFrame() );
 			Assert.Equal( new[] { "Test/Glow destroy" }, calls );
+		}
+
+		[Fact]
+		public void UnknownAndUnsupportedCompositorsAreNotAdded()
+		{
+			CompositorManager manager = CompositorManager.Instance;
+			Assert.Null( manager.GetByName( "NoSuch" ) );
+			Assert.Null( viewport.AddCompositor( "NoSuch" ) );
+
+			//a quad pass whose material nobody has leaves the compositor without a supported technique
+			Assert.False( manager.GetByName( "Test/Missing" ).IsSupported() );
+			Assert.Null( viewport.AddCompositor( "Test/Missing" ) );
+			Assert.True( manager.compositorNameMap.ContainsKey( "Test/Missing" ) );
+
+			//one made in code is loaded while it has no technique; a name in use makes none
+			Compositor made = manager.Create( "Test/Code" );
+			made.CreateTechnique().OutputTargetPass.CreatePass().MaterialName = "BaseWhite";
+			Assert.False( made.IsSupported() );
+			Assert.Null( viewport.AddCompositor( "Test/Code" ) );
+			Assert.Null( manager.Create( "Test/Glow" ) );
+			Assert.Empty( viewport.CompositorInstances );
+		}
+
+		[Fact]
+		public void ChainRunsItsInstancesInTheOrderOfTheirPositions()
+		{
+			viewport.AddCompositor( "Test/Glow" );
+			viewport.AddCompositor( "Test/Tint", 0 );
+			Assert.Equal( new[] { "Test/Tint", "Test/Glow" }, viewport.CompositorInstances.Select( i => i.Compositor.Name ) );
+			viewport.SetCompositorEnabled( "Test/Glow", true );
+			viewport.SetCompositorEnabled( "Test/Tint", true );
+			calls.Clear();
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.Equal( new[] { "Test/Tint setup 3", "Test/Glow setup 1", "Test/Glow setup 2", "Test/Tint render 3", "Test/Glow render 1",
+				"Test/Glow render 2" }, calls.Select( c => string.Join( " ", c.Split( ' ' ).Take( 3 ) ) ) );
+		}
+
+		[Fact]
+		public void EnabledInstanceStaysOffWhileCompositorsAreNotForcedOn()
+		{
+			RendererWorld.Instance.ForceEnableCompositors = false;
+			CompositorInstance instance = viewport.AddCompositor( "Test/Glow" );
+			instance.Enabled = true;
+			Assert.True( instance.Enabled );
+			Assert.False( instance.RealEnabled );
+			calls.Clear();
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.Empty( calls );
 		}
 	}
 }

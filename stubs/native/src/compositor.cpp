@@ -650,6 +650,7 @@ struct CompositorChain
 		CompositorInstance* instance;
 		const CompositionPass* pass;
 		bool onlyInitial;
+		std::shared_ptr<Material> material;
 	};
 	std::vector<Operation> operations;
 	bool initialDone = false;
@@ -658,21 +659,24 @@ struct CompositorChain
 	void Run();
 };
 
-// A MaterialPtr handle, as the material manager hands them out: managed code deletes each one it
-// is given.
-struct MaterialHolder
+// The material of a quad pass: one of its own, not kept by the material manager, for a pass that
+// has inputs (named "c<number>/<material>"), else the material the pass names. Null if there is no
+// such material.
+static std::shared_ptr<Material> PassMaterial( Root* root, const CompositionPass& pass )
 {
-	std::shared_ptr<Material> material;
-};
+	static size_t localMaterialCounter = 0;
+	std::shared_ptr<Material> material = root->GetMaterial( pass.materialName );
+	if( !material || pass.inputs.empty() )
+		return material;
+	String16 name = Utf8To16( "c" + std::to_string( localMaterialCounter++ ) + "/" ) + material->name;
+	return CloneMaterial( *material, name );
+}
 
-// Every listener of the instance with the pass's material: a new MaterialPtr handle for each call,
-// which managed code deletes.
+// Every listener of the instance with the material: a new MaterialPtr handle for each call, which
+// managed code deletes.
 template<typename Call>
-static void FireListeners( CompositorInstance* instance, const CompositionPass* pass, Call call )
+static void FireListeners( CompositorInstance* instance, const std::shared_ptr<Material>& material, Call call )
 {
-	std::shared_ptr<Material> material = instance->compositor->root->GetMaterial( pass->materialName );
-	if( !material )
-		return;
 	for( CompositorInstanceListener* listener : std::vector<CompositorInstanceListener*>( instance->listeners ) )
 		call( listener, new MaterialHolder{ material } );
 }
@@ -694,9 +698,12 @@ void CompositorChain::Build()
 			{
 				if( pass->type != CompositionPass::RenderQuad )
 					continue;
-				operations.push_back( { instance.get(), pass.get(), target->onlyInitial } );
-				FireListeners( instance.get(), pass.get(), [&]( CompositorInstanceListener* listener, void* material ) {
-					listener->materialSetup( listener->handle, pass->identifier, material ); } );
+				std::shared_ptr<Material> material = PassMaterial( instance->compositor->root, *pass );
+				if( !material )
+					continue;
+				operations.push_back( { instance.get(), pass.get(), target->onlyInitial, material } );
+				FireListeners( instance.get(), material, [&]( CompositorInstanceListener* listener, void* holder ) {
+					listener->materialSetup( listener->handle, pass->identifier, holder ); } );
 			}
 		}
 	}
@@ -711,9 +718,9 @@ void CompositorChain::Run()
 	{
 		if( operation.onlyInitial && initialDone )
 			continue;
-		FireListeners( operation.instance, operation.pass, [&]( CompositorInstanceListener* listener, void* material ) {
+		FireListeners( operation.instance, operation.material, [&]( CompositorInstanceListener* listener, void* holder ) {
 			bool skip = false;
-			listener->materialRender( listener->handle, operation.pass->identifier, material, &skip ); } );
+			listener->materialRender( listener->handle, operation.pass->identifier, holder, &skip ); } );
 	}
 	initialDone = true;
 }
