@@ -46,7 +46,7 @@ std::shared_ptr<Pass> Pass::Clone() const
 	return copy;
 }
 
-static std::shared_ptr<Material> CloneMaterial( const Material& source, const String16& name )
+std::shared_ptr<Material> CloneMaterial( const Material& source, const String16& name )
 {
 	auto copy = std::make_shared<Material>( source );
 	copy->name = name;
