@@ -1,0 +1,173 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Design;
+using System.IO;
+using System.Windows.Forms;
+using Engine.FileSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.Utils;
+using Xunit;
+
+namespace Renderer.Tests
+{
+	//The pickers of a host editor's property grid: each hands the choice to the host's resource dialog.
+	[Collection( "Renderer" )]
+	public class EditorPickerTests : IDisposable
+	{
+		//an object of the host's game with resource properties, as the editor shows it
+		public class Entity
+		{
+			[Editor( typeof( EditorMaterialUITypeEditor ), typeof( UITypeEditor ) )]
+			public string Material { get; set; }
+
+			[Editor( typeof( EditorTextureUITypeEditor ), typeof( UITypeEditor ) )]
+			public Texture Texture { get; set; }
+
+			[Editor( typeof( EditorTextureUITypeEditor ), typeof( UITypeEditor ) )]
+			[EditorTextureType( Texture.Type.CubeMap )]
+			public string Sky { get; set; }
+
+			[Editor( typeof( EditorParticleUITypeEditor ), typeof( UITypeEditor ) )]
+			public string Particle { get; set; }
+
+			[Editor( typeof( EditorSkeletonUITypeEditor ), typeof( UITypeEditor ) )]
+			public string Skeleton { get; set; }
+
+			[Editor( typeof( EditorAnimationTreeUITypeEditor ), typeof( UITypeEditor ) )]
+			public string AnimationTree { get; set; }
+
+			[Editor( typeof( EditorTrueTypeFontUITypeEditor ), typeof( UITypeEditor ) )]
+			public string Font { get; set; }
+		}
+
+		//the host editor's resource dialog: offers what it is handed, answers with the user's choice
+		class Dialog
+		{
+			public string type;
+			public string offered;
+			public Predicate<string> filter;
+			public string choice;
+			public bool chosen = true;
+
+			public bool Show( string resourceType, ref string resourceName, Predicate<string> filter )
+			{
+				type = resourceType;
+				offered = resourceName;
+				this.filter = filter;
+				if( !chosen )
+					return false;
+				resourceName = choice;
+				return true;
+			}
+		}
+
+		string directory = Path.Combine( Path.GetTempPath(), "EditorPickerTests_" + Guid.NewGuid().ToString( "N" ) );
+		Form form = new Form();
+		PropertyGrid grid = new PropertyGrid();
+		Entity entity = new Entity();
+		Dialog dialog = new Dialog();
+
+		public EditorPickerTests()
+		{
+			foreach( string folder in new[] { "Materials", "Textures", "Particles" } )
+				Directory.CreateDirectory( Path.Combine( directory, folder ) );
+			File.WriteAllText( Path.Combine( directory, "Materials", "Rocks.material" ),
+				"// rocks\nmaterial Rock\n{\n}\n\nmaterial\tMoss\n{\n}\n" );
+			File.WriteAllText( Path.Combine( directory, "Particles", "Effects.particle" ),
+				"// fire\nFire\n{\n\temitter Point\n\t{\n\t}\n}\n" );
+			using( Bitmap bitmap = new Bitmap( 2, 2 ) )
+			{
+				bitmap.Save( Path.Combine( directory, "Textures", "Grass.png" ), System.Drawing.Imaging.ImageFormat.Png );
+				foreach( string face in new[] { "rt", "lf", "up", "dn", "fr", "bk" } )
+					bitmap.Save( Path.Combine( directory, "Textures", "Sky_" + face + ".png" ), System.Drawing.Imaging.ImageFormat.Png );
+			}
+			VirtualFileSystem.ResourceDirectoryPath = directory;
+			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			ParticleSystemManager.Instance.ParseFile( "Particles/Effects.particle" );
+			//made after the start, so the renderer has not loaded it
+			File.WriteAllText( Path.Combine( directory, "Materials", "Shiny.highMaterial" ),
+				"highLevelMaterial Shiny\n{\n\ttemplate = ShaderBaseMaterial\n}\n" );
+
+			ResourceUtils.DoUITypeEditorEditValueDelegate = dialog.Show;
+			grid.Parent = form;
+			grid.SelectedObject = entity;
+		}
+
+		public void Dispose()
+		{
+			ResourceUtils.DoUITypeEditorEditValueDelegate = null;
+			RendererWorld.Shutdown();
+			form.Dispose();
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			Directory.Delete( directory, true );
+		}
+
+		static GridItem Find( GridItem item, string name )
+		{
+			if( item.PropertyDescriptor != null && item.PropertyDescriptor.Name == name )
+				return item;
+			foreach( GridItem child in item.GridItems )
+			{
+				GridItem found = Find( child, name );
+				if( found != null )
+					return found;
+			}
+			return null;
+		}
+
+		//the "..." button of a row: the row's editor edits its value, the grid stores the result
+		object Pick( string property, string choice )
+		{
+			GridItem root = grid.SelectedGridItem;
+			while( root.Parent != null )
+				root = root.Parent;
+			GridItem item = Find( root, property );
+			ITypeDescriptorContext context = (ITypeDescriptorContext)item;
+			UITypeEditor editor = (UITypeEditor)item.PropertyDescriptor.GetEditor( typeof( UITypeEditor ) );
+			Assert.Equal( UITypeEditorEditStyle.Modal, editor.GetEditStyle( context ) );
+
+			dialog.choice = choice;
+			object value = editor.EditValue( context, (IServiceProvider)context, item.Value );
+			item.PropertyDescriptor.SetValue( context.Instance, value );
+			return value;
+		}
+
+		[Fact]
+		public void PickersOfAPropertyGridTurnTheHostsChoiceIntoTheValue()
+		{
+			//a material file gives the first material it defines; a high-level material file its name
+			Assert.Equal( "Rock", Pick( "Material", "Materials\\Rocks.material" ) );
+			Assert.Equal( "Material", dialog.type );
+			Assert.Equal( "", dialog.offered );
+			entity.Material = "";
+			Assert.Equal( "Shiny", Pick( "Material", "Materials\\Shiny.highMaterial" ) );
+			Assert.Equal( "Shiny", entity.Material );
+
+			//a texture property gets the texture loaded from the chosen file
+			Texture grass = (Texture)Pick( "Texture", "Textures\\Grass.png" );
+			Assert.Equal( "Texture", dialog.type );
+			Assert.Null( dialog.filter );
+			Assert.Same( TextureManager.Instance.GetByName( "Textures\\Grass.png" ), grass );
+			Assert.Same( grass, entity.Texture );
+			Pick( "Texture", "Textures\\Grass.png" );
+			Assert.Equal( "Textures\\Grass.png", dialog.offered );
+
+			//a particle file gives its template; the file of the current template is offered next time
+			Assert.Equal( "Fire", Pick( "Particle", "Particles\\Effects.particle" ) );
+			Assert.Equal( "ParticleSystem", dialog.type );
+			Pick( "Particle", "Particles\\Effects.particle" );
+			Assert.Equal( "Particles\\Effects.particle", dialog.offered );
+
+			//skeletons, animation trees and fonts take the chosen path
+			Assert.Equal( "Models\\Man.skeleton", Pick( "Skeleton", "Models\\Man.skeleton" ) );
+			Assert.Equal( "Skeleton", dialog.type );
+			Assert.Equal( "Models\\Man.animationTree", Pick( "AnimationTree", "Models\\Man.animationTree" ) );
+			Assert.Equal( "AnimationTree", dialog.type );
+			Assert.Equal( "Fonts\\Sans.ttf", Pick( "Font", "Fonts\\Sans.ttf" ) );
+			Assert.Equal( "TrueTypeFont", dialog.type );
+		}
+	}
+}
