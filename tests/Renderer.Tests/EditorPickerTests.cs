@@ -86,6 +86,8 @@ namespace Renderer.Tests
 			}
 			VirtualFileSystem.ResourceDirectoryPath = directory;
 			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			//the host loads its scripts
+			MaterialManager.Instance.ParseFile( "Materials/Rocks.material" );
 			ParticleSystemManager.Instance.ParseFile( "Particles/Effects.particle" );
 			//made after the start, so the renderer has not loaded it
 			File.WriteAllText( Path.Combine( directory, "Materials", "Shiny.highMaterial" ),
@@ -142,8 +144,8 @@ namespace Renderer.Tests
 			Assert.Equal( "Rock", Pick( "Material", "Materials\\Rocks.material" ) );
 			Assert.Equal( "Material", dialog.type );
 			Assert.Equal( "", dialog.offered );
-			entity.Material = "";
 			Assert.Equal( "Shiny", Pick( "Material", "Materials\\Shiny.highMaterial" ) );
+			Assert.Equal( "Materials\\Rocks.material", dialog.offered );
 			Assert.Equal( "Shiny", entity.Material );
 
 			//a texture property gets the texture loaded from the chosen file
