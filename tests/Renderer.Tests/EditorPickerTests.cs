@@ -43,6 +43,20 @@ namespace Renderer.Tests
 			public string Font { get; set; }
 		}
 
+		//a high-level material class and a compositor's parameters of the host, named in Renderer.config
+		public class PickerTestMaterial : HighLevelMaterial
+		{
+		}
+
+		[CompositorName( "PickerBlur" )]
+		public class BlurParameters : CompositorParameters
+		{
+		}
+
+		public class UnnamedParameters : CompositorParameters
+		{
+		}
+
 		//the host editor's resource dialog: offers what it is handed, answers with the user's choice
 		class Dialog
 		{
@@ -72,7 +86,7 @@ namespace Renderer.Tests
 
 		public EditorPickerTests()
 		{
-			foreach( string folder in new[] { "Materials", "Textures", "Particles" } )
+			foreach( string folder in new[] { "Definitions", "Materials", "Textures", "Particles" } )
 				Directory.CreateDirectory( Path.Combine( directory, folder ) );
 			File.WriteAllText( Path.Combine( directory, "Materials", "Rocks.material" ),
 				"// rocks\nmaterial Rock\n{\n}\n\nmaterial\tMoss\n{\n}\n" );
@@ -84,14 +98,16 @@ namespace Renderer.Tests
 				foreach( string face in new[] { "rt", "lf", "up", "dn", "fr", "bk" } )
 					bitmap.Save( Path.Combine( directory, "Textures", "Sky_" + face + ".png" ), System.Drawing.Imaging.ImageFormat.Png );
 			}
+			string assembly = "\tassembly\n\t{\n\t\tfile = \"" + typeof( Entity ).Assembly.Location + "\"\n\t}\n";
+			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ),
+				"highLevelMaterialClassAssemblies\n{\n" + assembly + "}\ncompositorInstanceClassAssemblies\n{\n" + assembly + "}\n" );
+			File.WriteAllText( Path.Combine( directory, "Materials", "Shiny.highMaterial" ),
+				"highLevelMaterial Shiny\n{\n\ttemplate = PickerTestMaterial\n}\n" );
 			VirtualFileSystem.ResourceDirectoryPath = directory;
 			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
 			//the host loads its scripts
 			MaterialManager.Instance.ParseFile( "Materials/Rocks.material" );
 			ParticleSystemManager.Instance.ParseFile( "Particles/Effects.particle" );
-			//made after the start, so the renderer has not loaded it
-			File.WriteAllText( Path.Combine( directory, "Materials", "Shiny.highMaterial" ),
-				"highLevelMaterial Shiny\n{\n\ttemplate = ShaderBaseMaterial\n}\n" );
 
 			ResourceUtils.DoUITypeEditorEditValueDelegate = dialog.Show;
 			grid.Parent = form;
@@ -147,6 +163,9 @@ namespace Renderer.Tests
 			Assert.Equal( "Shiny", Pick( "Material", "Materials\\Shiny.highMaterial" ) );
 			Assert.Equal( "Materials\\Rocks.material", dialog.offered );
 			Assert.Equal( "Shiny", entity.Material );
+			//the material of a high-level material offers the high-level material's file
+			Pick( "Material", "Materials\\Shiny.highMaterial" );
+			Assert.Equal( "Materials\\Shiny.highMaterial", dialog.offered );
 
 			//a texture property gets the texture loaded from the chosen file
 			Texture grass = (Texture)Pick( "Texture", "Textures\\Grass.png" );
