@@ -71,10 +71,9 @@ namespace Renderer.Tests
 				type = resourceType;
 				offered = resourceName;
 				this.filter = filter;
-				if( !chosen )
-					return false;
+				//a cancelled dialog may have moved its selection
 				resourceName = choice;
-				return true;
+				return chosen;
 			}
 		}
 
@@ -189,6 +188,106 @@ namespace Renderer.Tests
 			Assert.Equal( "AnimationTree", dialog.type );
 			Assert.Equal( "Fonts\\Sans.ttf", Pick( "Font", "Fonts\\Sans.ttf" ) );
 			Assert.Equal( "TrueTypeFont", dialog.type );
+		}
+	
+		[Fact]
+		public void CancellingTheDialogKeepsTheOldValue()
+		{
+			entity.Material = "Rock";
+			entity.Texture = TextureManager.Instance.Load( "Textures\\Grass.png" );
+			entity.Sky = "Textures\\Sky.png";
+			entity.Particle = "Fire";
+			entity.Skeleton = "Models\\Man.skeleton";
+			entity.AnimationTree = "Models\\Man.animationTree";
+			entity.Font = "Fonts\\Sans.ttf";
+			dialog.chosen = false;
+			foreach( PropertyDescriptor property in TypeDescriptor.GetProperties( entity ) )
+			{
+				object old = property.GetValue( entity );
+				Assert.Same( old, Pick( property.Name, "Other" ) );
+			}
+		}
+
+		[Fact]
+		public void AChoiceOfNothingGivesNoResource()
+		{
+			File.WriteAllText( Path.Combine( directory, "Materials", "Empty.material" ), "// no materials yet\n" );
+			foreach( string choice in new[] { "", "Materials\\Empty.material" } )
+			{
+				entity.Material = "Rock";
+				Assert.Equal( "", Pick( "Material", choice ) );
+			}
+			entity.Particle = "Fire";
+			Assert.Equal( "", Pick( "Particle", "" ) );
+			entity.Texture = TextureManager.Instance.Load( "Textures\\Grass.png" );
+			Assert.Null( Pick( "Texture", "" ) );
+			entity.Sky = "Textures\\Sky.png";
+			Assert.Equal( "", Pick( "Sky", null ) );
+		}
+
+		[Fact]
+		public void ACubeMapPickerOffersAFaceAndTakesTheCubeMapOfTheChosenFace()
+		{
+			entity.Sky = "Textures/Sky.png";
+			Assert.Equal( "Textures\\Sky.png", Pick( "Sky", "Textures\\Sky_bk.png" ) );
+			Assert.Equal( "Textures\\Sky_fr.png", dialog.offered );
+			Assert.True( dialog.filter( "Textures\\Sky_UP.png" ) );
+			Assert.False( dialog.filter( "Textures\\Grass.png" ) );
+
+			//a face is offered as it is
+			entity.Sky = "Textures\\Sky_dn.png";
+			Pick( "Sky", "Textures\\Sky_dn.png" );
+			Assert.Equal( "Textures\\Sky_dn.png", dialog.offered );
+		}
+
+		[Fact]
+		public void ATextureConverterGivesNoTextureForAnUnknownNameAndWarnsOnce()
+		{
+			TypeConverter converter = TypeDescriptor.GetProperties( entity )[ "Texture" ].Converter;
+			Assert.IsType<TextureConverter>( converter );
+
+			//a conversion made while the warning is logged adds no warning of its own
+			Warnings warnings = new Warnings { converter = converter };
+			Trace.Listeners.Add( warnings );
+			try
+			{
+				Assert.Null( converter.ConvertFrom( "Textures\\Missing.png" ) );
+			}
+			finally
+			{
+				Trace.Listeners.Remove( warnings );
+			}
+			Assert.True( warnings.converted );
+			Assert.Equal( 1, warnings.count );
+		}
+
+		//counts the failed loads the log tells of; converts again while the first is logged
+		class Warnings : TraceListener
+		{
+			public TypeConverter converter;
+			public int count;
+			public bool converted;
+
+			public override void Write( string message ) { }
+
+			public override void WriteLine( string message )
+			{
+				if( !message.Contains( "Loading failed \"Textures\\Missing.png\"" ) )
+					return;
+				count++;
+				if( !converted )
+				{
+					converted = true;
+					Assert.Null( converter.ConvertFrom( "Textures\\Missing.png" ) );
+				}
+			}
+		}
+
+		[Fact]
+		public void ACompositorClassOfAnAssemblyOfTheConfigIsFoundByItsCompositorName()
+		{
+			Assert.Equal( typeof( BlurParameters ), CompositorManager.Instance.GetCompositorParametersType( "PickerBlur" ) );
+			Assert.Equal( typeof( CompositorParameters ), CompositorManager.Instance.GetCompositorParametersType( "UnnamedParameters" ) );
 		}
 	}
 }
