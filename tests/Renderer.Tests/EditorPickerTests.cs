@@ -38,9 +38,6 @@ namespace Renderer.Tests
 
 			[Editor( typeof( EditorAnimationTreeUITypeEditor ), typeof( UITypeEditor ) )]
 			public string AnimationTree { get; set; }
-
-			[Editor( typeof( EditorTrueTypeFontUITypeEditor ), typeof( UITypeEditor ) )]
-			public string Font { get; set; }
 		}
 
 		//a high-level material class and a compositor's parameters of the host, named in Renderer.config
@@ -181,15 +178,20 @@ namespace Renderer.Tests
 			Pick( "Particle", "Particles\\Effects.particle" );
 			Assert.Equal( "Particles\\Effects.particle", dialog.offered );
 
-			//skeletons, animation trees and fonts take the chosen path
+			//skeletons and animation trees take the chosen path
 			Assert.Equal( "Models\\Man.skeleton", Pick( "Skeleton", "Models\\Man.skeleton" ) );
 			Assert.Equal( "Skeleton", dialog.type );
 			Assert.Equal( "Models\\Man.animationTree", Pick( "AnimationTree", "Models\\Man.animationTree" ) );
 			Assert.Equal( "AnimationTree", dialog.type );
-			Assert.Equal( "Fonts\\Sans.ttf", Pick( "Font", "Fonts\\Sans.ttf" ) );
+
+			//so does the font of a font definition
+			TrueTypeFontDefinition font = new TrueTypeFontDefinition( "Fonts\\Sans.fontDefinition" );
+			grid.SelectedObject = font;
+			Pick( "TrueTypeFontName", "Fonts\\Sans.ttf" );
 			Assert.Equal( "TrueTypeFont", dialog.type );
+			Assert.Equal( "Fonts\\Sans.ttf", font.TrueTypeFontName );
 		}
-	
+
 		[Fact]
 		public void CancellingTheDialogKeepsTheOldValue()
 		{
@@ -199,13 +201,16 @@ namespace Renderer.Tests
 			entity.Particle = "Fire";
 			entity.Skeleton = "Models\\Man.skeleton";
 			entity.AnimationTree = "Models\\Man.animationTree";
-			entity.Font = "Fonts\\Sans.ttf";
 			dialog.chosen = false;
 			foreach( PropertyDescriptor property in TypeDescriptor.GetProperties( entity ) )
 			{
 				object old = property.GetValue( entity );
 				Assert.Same( old, Pick( property.Name, "Other" ) );
 			}
+			TrueTypeFontDefinition font = new TrueTypeFontDefinition( "Fonts\\Sans.fontDefinition" );
+			font.TrueTypeFontName = "Fonts\\Sans.ttf";
+			grid.SelectedObject = font;
+			Assert.Equal( "Fonts\\Sans.ttf", Pick( "TrueTypeFontName", "Other" ) );
 		}
 
 		[Fact]
