@@ -422,43 +422,6 @@ namespace
 		return lastError.c_str();
 	}
 
-	std::string ToUtf8( const char16_t* s )
-	{
-		std::string result;
-		if( !s )
-			return result;
-		for( ; *s; s++ )
-		{
-			uint32_t c = *s;
-			if( c >= 0xD800 && c < 0xDC00 && s[ 1 ] >= 0xDC00 && s[ 1 ] < 0xE000 )
-			{
-				c = 0x10000 + ( ( c - 0xD800 ) << 10 ) + ( s[ 1 ] - 0xDC00 );
-				s++;
-			}
-			if( c < 0x80 )
-				result += (char)c;
-			else if( c < 0x800 )
-			{
-				result += (char)( 0xC0 | ( c >> 6 ) );
-				result += (char)( 0x80 | ( c & 0x3F ) );
-			}
-			else if( c < 0x10000 )
-			{
-				result += (char)( 0xE0 | ( c >> 12 ) );
-				result += (char)( 0x80 | ( ( c >> 6 ) & 0x3F ) );
-				result += (char)( 0x80 | ( c & 0x3F ) );
-			}
-			else
-			{
-				result += (char)( 0xF0 | ( c >> 18 ) );
-				result += (char)( 0x80 | ( ( c >> 12 ) & 0x3F ) );
-				result += (char)( 0x80 | ( ( c >> 6 ) & 0x3F ) );
-				result += (char)( 0x80 | ( c & 0x3F ) );
-			}
-		}
-		return result;
-	}
-
 	// Hands a decoded image out: a malloc'ed copy of the pixels, returned through freeData.
 	int32_t GiveImage( const image::Image& image, void** outData, int* outWidth, int* outHeight, int* outNumMipmaps,
 		int* outFSAA, int* outFormat, int* outFaceCount, int* outBpp, const char16_t** outStaticString )
@@ -496,7 +459,7 @@ EXPORT int32_t OgreImageManager_loadFromFile( void* /*root*/, const char16_t* fi
 	int* outHeight, int* outNumMipmaps, int* outFSAA, int* outFormat, int* outFaceCount, int* outBpp,
 	const char16_t** outStaticString )
 {
-	std::string path = ToUtf8( filePath );
+	std::string path = Utf16To8( ToString16( filePath ) );
 	std::ifstream file( path, std::ios::binary );
 	if( !file )
 		return Fail( "Unable to open file \"" + path + "\".", outData, outWidth, outHeight, outNumMipmaps, outFSAA, outFormat,
@@ -555,7 +518,7 @@ EXPORT int32_t OgreImageManager_save( void* /*root*/, const char16_t* fileName, 
 		image.pixels.assign( data, data + (size_t)width * height * layout.bytes );
 
 	std::string error;
-	if( !image::Save( ToUtf8( fileName ), image, error ) )
+	if( !image::Save( Utf16To8( ToString16( fileName ) ), image, error ) )
 	{
 		*outStaticString = StaticError( error );
 		return 0;

@@ -15,27 +15,6 @@ static String16 Key( const String16& name )
 
 static Mesh* ME( void* holder ) { return ( (MeshHolder*)holder )->mesh.get(); }
 
-static std::string Utf16To8( const String16& s )
-{
-	std::string result;
-	for( size_t i = 0; i < s.size(); i++ )
-	{
-		uint32_t c = s[ i ];
-		if( c >= 0xd800 && c < 0xdc00 && i + 1 < s.size() )
-			c = 0x10000 + ( ( c - 0xd800 ) << 10 ) + ( s[ ++i ] - 0xdc00 );
-		if( c < 0x80 )
-			result += (char)c;
-		else if( c < 0x800 )
-			result += { (char)( 0xc0 | ( c >> 6 ) ), (char)( 0x80 | ( c & 0x3f ) ) };
-		else if( c < 0x10000 )
-			result += { (char)( 0xe0 | ( c >> 12 ) ), (char)( 0x80 | ( ( c >> 6 ) & 0x3f ) ), (char)( 0x80 | ( c & 0x3f ) ) };
-		else
-			result += { (char)( 0xf0 | ( c >> 18 ) ), (char)( 0x80 | ( ( c >> 12 ) & 0x3f ) ),
-				(char)( 0x80 | ( ( c >> 6 ) & 0x3f ) ), (char)( 0x80 | ( c & 0x3f ) ) };
-	}
-	return result;
-}
-
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // reading and writing vertex and index data
 

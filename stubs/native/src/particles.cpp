@@ -10,38 +10,6 @@
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // text values of parameters
 
-static std::string ToUtf8( const String16& s )
-{
-	std::string result;
-	for( size_t i = 0; i < s.size(); i++ )
-	{
-		uint32_t c = s[ i ];
-		if( c >= 0xD800 && c < 0xDC00 && i + 1 < s.size() )
-			c = 0x10000 + ( ( c - 0xD800 ) << 10 ) + ( s[ ++i ] - 0xDC00 );
-		if( c < 0x80 )
-			result += (char)c;
-		else if( c < 0x800 )
-		{
-			result += (char)( 0xC0 | ( c >> 6 ) );
-			result += (char)( 0x80 | ( c & 0x3F ) );
-		}
-		else if( c < 0x10000 )
-		{
-			result += (char)( 0xE0 | ( c >> 12 ) );
-			result += (char)( 0x80 | ( ( c >> 6 ) & 0x3F ) );
-			result += (char)( 0x80 | ( c & 0x3F ) );
-		}
-		else
-		{
-			result += (char)( 0xF0 | ( c >> 18 ) );
-			result += (char)( 0x80 | ( ( c >> 12 ) & 0x3F ) );
-			result += (char)( 0x80 | ( ( c >> 6 ) & 0x3F ) );
-			result += (char)( 0x80 | ( c & 0x3F ) );
-		}
-	}
-	return result;
-}
-
 static std::string Trim( const std::string& s )
 {
 	size_t begin = s.find_first_not_of( " \t\r\n" );
@@ -509,7 +477,7 @@ const std::vector<Param<PS>>& ParticleSystem::Params() const
 	static const std::vector<Param<PS>> params = {
 		{ "quota", []( const PS& s ) { return std::to_string( s.quota ); },
 			[]( PS& s, const std::string& v ) { float f; if( !ReadFloat( v, f ) ) return false; s.quota = (int)f; return true; } },
-		{ "material", []( const PS& s ) { return ToUtf8( s.materialName ); },
+		{ "material", []( const PS& s ) { return Utf16To8( s.materialName ); },
 			[]( PS& s, const std::string& v ) { s.materialName = Utf8To16( Trim( v ) ); return true; } },
 		{ "particle_width", []( const PS& s ) { return FloatText( s.defaultDimensions.x ); },
 			[]( PS& s, const std::string& v ) { return ReadFloat( v, s.defaultDimensions.x ); } },
@@ -648,7 +616,7 @@ struct ScriptParser
 			else if( !system->SetAttribute( word, rest ) )
 				return Fail( "bad attribute \"" + line + "\"" );
 		}
-		return Fail( "unexpected end of file in particle system " + ToUtf8( system->name ) );
+		return Fail( "unexpected end of file in particle system " + Utf16To8( system->name ) );
 	}
 
 	//skips to the end of a system whose body starts at the line
@@ -819,7 +787,7 @@ EXPORT void* OgreStringInterface_getParameter( void* object, const char* name )
 
 EXPORT BOOLRET OgreStringInterface_setParameter( void* object, const char* name, const char16_t* value )
 {
-	return RB( SI( object )->SetParameter( ToString8( name ), ToUtf8( ToString16( value ) ) ) );
+	return RB( SI( object )->SetParameter( ToString8( name ), Utf16To8( ToString16( value ) ) ) );
 }
 
 /////////////////////////////////////////////////////////////////////////////////////////////////

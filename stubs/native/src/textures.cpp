@@ -487,28 +487,6 @@ namespace
 		}
 	}
 
-	std::string ToUtf8( const String16& s )
-	{
-		std::string result;
-		for( char16_t c : s )
-		{
-			if( c < 0x80 )
-				result += (char)c;
-			else if( c < 0x800 )
-			{
-				result += (char)( 0xC0 | ( c >> 6 ) );
-				result += (char)( 0x80 | ( c & 0x3F ) );
-			}
-			else
-			{
-				result += (char)( 0xE0 | ( c >> 12 ) );
-				result += (char)( 0x80 | ( ( c >> 6 ) & 0x3F ) );
-				result += (char)( 0x80 | ( c & 0x3F ) );
-			}
-		}
-		return result;
-	}
-
 	std::string Extension( const std::string& name )
 	{
 		size_t dot = name.find_last_of( '.' );
@@ -530,7 +508,7 @@ bool Texture::Load( std::string& error )
 	}
 
 	//a cube map other than a DDS file is six files: name_rt.ext, _lf, _up, _dn, _fr, _bk
-	std::string fileName = ToUtf8( name );
+	std::string fileName = Utf16To8( name );
 	std::string extension = Extension( fileName );
 	std::vector<std::string> files;
 	if( type == CubeMap && extension != "dds" )
