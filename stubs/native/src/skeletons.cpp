@@ -945,6 +945,7 @@ static void UpdateAnimation( Entity* entity )
 			}
 		}
 	}
+	SkinEntity( entity );
 }
 
 void Entity::UpdateForRendering()

@@ -678,6 +678,8 @@ struct SubEntity
 	std::map<int, Vec4> customParameters;
 	void* lightmapTextureUnit = nullptr;
 	Vec4 lightmapUVTransform = { 0, 0, 1, 1 };
+	//the subentity's own vertices moved by the bones, once it has been posed
+	std::unique_ptr<VertexData> skinnedVertexData;
 };
 
 struct Entity : MovableObject
@@ -692,6 +694,8 @@ struct Entity : MovableObject
 	bool animationInitialised = false;
 	std::shared_ptr<Skeleton> skeletonInstance;
 	std::shared_ptr<AnimationStateSet> animationStates;
+	//the shared vertices moved by the bones, once the entity has been posed
+	std::unique_ptr<VertexData> skinnedSharedVertexData;
 
 	Entity() : MovableObject( MovableObject::Entity ) {}
 	Box GetBoundingBox() const override;
@@ -700,6 +704,9 @@ struct Entity : MovableObject
 	bool HasPassWithEnabledLighting() const override;
 	void UpdateForRendering() override;
 };
+
+// Moves the vertices of a posed entity by its bones into its own vertex data (skinning.cpp).
+void SkinEntity( Entity* entity );
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // skeletons and animation states

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Engine.FileSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.Renderer.ModelImporting;
+using Engine.Utils;
+using Xunit;
+
+namespace Renderer.Tests
+{
+	//The model loader of a host: a ".box" file holds the height of a quad; the scene has the quad as a
+	//mesh "Quad" with a textured material "Paint" and a bone "Root" that lifts it to that height in
+	//frames 0 to 10. MeshManager finds it in the assemblies that Definitions/Renderer.config names.
+	[ModelImportLoaderExtensions( new string[] { "box" } )]
+	public class BoxModelImportLoader : ModelImportLoader
+	{
+		public override ModelImportSceneSource Load( string virtualFileName, out string errorString )
+		{
+			TextBlock block = TextBlockUtils.LoadFromVirtualFile( virtualFileName, out errorString );
+			if( block == null )
+				return null;
+			float height = float.Parse( block.GetAttribute( "height" ), CultureInfo.InvariantCulture );
+
+			ModelImportSceneSource scene = new ModelImportSceneSource();
+
+			ModelImportSceneSource.MaterialSource material = new ModelImportSceneSource.MaterialSource( "Paint" );
+			material.MaterialParametersBlock = new TextBlock();
+			material.MaterialParametersBlock.SetAttribute( "template", "PaintMaterial" );
+			material.MaterialParametersBlock.SetAttribute( "diffuseMap", "<BASE_MAP>Paint.png" );
+			scene.AddMaterial( material );
+
+			ModelImportSceneSource.BoneSource bone = new ModelImportSceneSource.BoneSource( "Root", null, Vec3.Zero,
+				Quat.Identity, new Vec3( 1, 1, 1 ) );
+			bone.AddPositionKey( 0, Vec3.Zero );
+			bone.AddPositionKey( 10, new Vec3( 0, 0, height ) );
+			scene.AddBone( bone );
+			scene.HasAnimations = true;
+
+			ModelImportSceneSource.MeshSource.Vertex[] vertices = new ModelImportSceneSource.MeshSource.Vertex[ 4 ];
+			for( int n = 0; n < 4; n++ )
+			{
+				vertices[ n ].position = new Vec3( n % 2, n / 2, 0 );
+				vertices[ n ].normal = new Vec3( 0, 0, 1 );
+				vertices[ n ].texCoord0 = new Vec2( n % 2, n / 2 );
+			}
+			scene.AddMesh( new ModelImportSceneSource.MeshSource( "Quad", vertices, 1, false, false,
+				new int[] { 0, 1, 2, 2, 1, 3 }, material, Vec3.Zero, Quat.Identity, new Vec3( 1, 1, 1 ), null ) );
+			return scene;
+		}
+
+		public override bool IsSupportedExportToFormat( string extension )
+		{
+			return false;
+		}
+
+		public override bool Save( Mesh mesh, string realFileName )
+		{
+			return false;
+		}
+	}
+
+	//The high-level material template of the generated material files.
+	public class PaintMaterial : HighLevelMaterial
+	{
+		public string diffuseMap = "";
+
+		protected internal override bool OnLoad( TextBlock block )
+		{
+			if( !base.OnLoad( block ) )
+				return false;
+			diffuseMap = block.GetAttribute( "diffuseMap" );
+			return true;
+		}
+	}
+
+	//Model import configurations: the files they generate from a loaded model through meshes,
+	//skeletons, high-level materials and DDS textures.
+	[Collection( "Renderer" )]
+	public class ModelImportTests : IDisposable
+	{
+		string directory = Path.Combine( Path.GetTempPath(), "ModelImportTests_" + Guid.NewGuid().ToString( "N" ) );
+		Form form = new Form();
+
+		const string configurationText =
+			"sourceFile = Models/Crate.box\n" +
+			"generateTextures = True\n" +
+			"baseMapFormat = DDS_DXT1\n" +
+			"objects\n" +
+			"{\n" +
+			"	mesh\n" +
+			"	{\n" +
+			"		name = Crate\n" +
+			"		createSkeleton = True\n" +
+			"		sources { item { name = Quad } }\n" +
+			"		animations { item { name = Lift\n frameBegin = 0\n frameEnd = 10 } }\n" +
+			"	}\n" +
+			"}\n";
+
+		public ModelImportTests()
+		{
+			Directory.CreateDirectory( Path.Combine( directory, "Definitions" ) );
+			Directory.CreateDirectory( Path.Combine( directory, "Models" ) );
+			string assembly = Path.GetFileName( typeof( ModelImportTests ).Assembly.Location );
+			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ),
+				"modelImportLoaderClassAssemblies { item { file = " + assembly + " } }\n" +
+				"highLevelMaterialClassAssemblies { item { file = " + assembly + " } }\n" );
+			File.WriteAllText( Path.Combine( directory, "Models", "Crate.box" ), "height = 2\n" );
+			File.WriteAllText( Path.Combine( directory, "Models", "Crate.modelImport" ), configurationText );
+			VirtualFileSystem.ResourceDirectoryPath = directory;
+			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
+
+			//the texture of the model: 4x4 of red
+			byte[] pixels = new byte[ 4 * 4 * 3 ];
+			for( int n = 0; n < 16; n++ )
+				pixels[ n * 3 + 2 ] = 255;
+			string error;
+			Assert.True( ImageManager.Save( Path.Combine( directory, "Models", "Paint.png" ), pixels, new Vec2i( 4, 4 ), 1,
+				PixelFormat.R8G8B8, 1, 0, out error ) );
+		}
+
+		public void Dispose()
+		{
+			RendererWorld.Shutdown();
+			form.Dispose();
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			Directory.Delete( directory, true );
+		}
+
+		string Real( string virtualFileName )
+		{
+			return Path.Combine( directory, virtualFileName );
+		}
+
+		static void AssertNear( Vec3 expected, Vec3 actual )
+		{
+			Assert.True( expected.Equals( actual, 0.0001f ), string.Format( "expected {0}, got {1}", expected, actual ) );
+		}
+
+		static ModelImportSceneSource LoadSource( ModelImportConfiguration configuration )
+		{
+			ModelImportLoader loader = MeshManager.Instance.GetModeImportLoaderByExtension(
+				Path.GetExtension( configuration.SourceFile ) );
+			string error;
+			ModelImportSceneSource source = loader.Load( configuration.SourceFile, out error );
+			Assert.Null( error );
+			return source;
+		}
+
+		[Fact]
+		public void AConfigurationGeneratesTheMeshSkeletonMaterialAndTextureOfAModel()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true );
+			Assert.Same( configuration, ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true ) );
+			Assert.IsType<BoxModelImportLoader>( MeshManager.Instance.ModelImportLoaders.Single() );
+			ModelImportSceneSource source = LoadSource( configuration );
+
+			List<ModelImportConfiguration.CreatedFileItem> createdFiles = new List<ModelImportConfiguration.CreatedFileItem>();
+			Assert.True( configuration.GenerateFiles( source, true, createdFiles ) );
+			Assert.Equal( new[] { "Models/Crate.skeleton", "Models/Crate.mesh", "Models/Paint.highMaterial", "Models/Paint.dds" }
+				.Select( Real ), createdFiles.Select( f => f.RealPath ) );
+			Assert.All( createdFiles, f => Assert.False( f.Changed ) );
+
+			//the mesh: the quad on the skeleton, with the material and the data source
+			Mesh mesh = MeshManager.Instance.Load( "Models/Crate.mesh" );
+			Assert.Equal( "Models/Crate.modelImport", mesh.DataSource );
+			Assert.Equal( "Models/Crate.skeleton", mesh.SkeletonName );
+			SubMesh subMesh = mesh.SubMeshes.Single();
+			Assert.Equal( "Paint", subMesh.MaterialName );
+			Vec3[] positions;
+			int[] indices;
+			mesh.GetSomeGeometry( out positions, out indices );
+			Assert.Equal( new[] { new Vec3( 0, 0, 0 ), new Vec3( 1, 0, 0 ), new Vec3( 0, 1, 0 ), new Vec3( 1, 1, 0 ) }, positions );
+			Assert.Equal( new[] { 0, 1, 2, 2, 1, 3 }, indices );
+			Assert.All( subMesh.GetBoneAssignments(), a => Assert.Equal( 0, a.Single().BoneIndex ) );
+			//the bounds take in the quad as the animation lifts it, sampled 40 times up to its end
+			Assert.Equal( new Vec3( 0, 0, 0 ), mesh.Bounds.Minimum );
+			AssertNear( new Vec3( 1, 1, 1.95f ), mesh.Bounds.Maximum );
+
+			//the skeleton: the bone and the animation of frames 0 to 10 at 25 frames a second, lifting it by 2, halfway at 0.2
+			Skeleton skeleton = SkeletonManager.Instance.Load( "Models/Crate.skeleton" );
+			Assert.Equal( "Root", skeleton.Bones.Single().Name );
+			Assert.Equal( 0.4f, skeleton.GetAnimation( "Lift" ).Length, 4 );
+			MeshObject meshObject = SceneManager.Instance.CreateMeshObject( "Models/Crate.mesh" );
+			new SceneNode().Attach( meshObject );
+			MeshObject.AnimationState state = meshObject.GetAnimationState( "Lift" );
+			state.Enable = true;
+			state.TimePosition = 0.2f;
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			AssertNear( new Vec3( 0, 0, 1 ), meshObject.Skeleton.GetBone( "Root" ).GetDerivedPosition() );
+
+			//the material names its source and the generated texture
+			Assert.Equal( "Models/Crate.modelImport",
+				HighLevelMaterialManager.Instance.ReadMaterialDataSourceFromFile( "Models/Paint.highMaterial" ) );
+			PaintMaterial material = (PaintMaterial)HighLevelMaterialManager.Instance.LoadMaterial( "Models/Paint.highMaterial" );
+			Assert.Equal( "Models/Paint.dds", material.diffuseMap );
+
+			//the texture: the PNG as DXT1 with mipmaps
+			Texture texture = TextureManager.Instance.Load( "Models/Paint.dds" );
+			Assert.Equal( new Vec2i( 4, 4 ), texture.Size );
+			Assert.True( PixelFormatUtils.IsCompressed( texture.Format ) );
+			Assert.Equal( 2, texture.MipmapCount );
+
+			//generating again tells which files were there before
+			createdFiles.Clear();
+			Assert.True( configuration.GenerateFiles( source, true, createdFiles ) );
+			Assert.All( createdFiles, f => Assert.True( f.Changed ) );
+		}
+	}
+}
