@@ -13,9 +13,8 @@ using Xunit;
 
 namespace Renderer.Tests
 {
-	//The model loader of a host: a ".box" file holds the height of a quad; the scene has the quad as a
-	//mesh "Quad" with a textured material "Paint" and a bone "Root" that lifts it to that height in
-	//frames 0 to 10. MeshManager finds it in the assemblies that Definitions/Renderer.config names.
+	//The model loader of a host: a ".box" file holds the size of a quad; the scene has the quad as a
+	//mesh "Quad" with a textured material "Paint" and a bone "Root" that lifts it by 2 in frames 0 to 10. MeshManager finds it in the assemblies that Definitions/Renderer.config names.
 	[ModelImportLoaderExtensions( new string[] { "box" } )]
 	public class BoxModelImportLoader : ModelImportLoader
 	{
@@ -24,7 +23,7 @@ namespace Renderer.Tests
 			TextBlock block = TextBlockUtils.LoadFromVirtualFile( virtualFileName, out errorString );
 			if( block == null )
 				return null;
-			float height = float.Parse( block.GetAttribute( "height" ), CultureInfo.InvariantCulture );
+			float size = float.Parse( block.GetAttribute( "size" ), CultureInfo.InvariantCulture );
 
 			ModelImportSceneSource scene = new ModelImportSceneSource();
 
@@ -37,14 +36,14 @@ namespace Renderer.Tests
 			ModelImportSceneSource.BoneSource bone = new ModelImportSceneSource.BoneSource( "Root", null, Vec3.Zero,
 				Quat.Identity, new Vec3( 1, 1, 1 ) );
 			bone.AddPositionKey( 0, Vec3.Zero );
-			bone.AddPositionKey( 10, new Vec3( 0, 0, height ) );
+			bone.AddPositionKey( 10, new Vec3( 0, 0, 2 ) );
 			scene.AddBone( bone );
 			scene.HasAnimations = true;
 
 			ModelImportSceneSource.MeshSource.Vertex[] vertices = new ModelImportSceneSource.MeshSource.Vertex[ 4 ];
 			for( int n = 0; n < 4; n++ )
 			{
-				vertices[ n ].position = new Vec3( n % 2, n / 2, 0 );
+				vertices[ n ].position = new Vec3( n % 2, n / 2, 0 ) * size;
 				vertices[ n ].normal = new Vec3( 0, 0, 1 );
 				vertices[ n ].texCoord0 = new Vec2( n % 2, n / 2 );
 			}
@@ -109,7 +108,7 @@ namespace Renderer.Tests
 			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ),
 				"modelImportLoaderClassAssemblies { item { file = " + assembly + " } }\n" +
 				"highLevelMaterialClassAssemblies { item { file = " + assembly + " } }\n" );
-			File.WriteAllText( Path.Combine( directory, "Models", "Crate.box" ), "height = 2\n" );
+			File.WriteAllText( Path.Combine( directory, "Models", "Crate.box" ), "size = 1\n" );
 			File.WriteAllText( Path.Combine( directory, "Models", "Crate.modelImport" ), configurationText );
 			VirtualFileSystem.ResourceDirectoryPath = directory;
 			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
@@ -210,6 +209,160 @@ namespace Renderer.Tests
 			createdFiles.Clear();
 			Assert.True( configuration.GenerateFiles( source, true, createdFiles ) );
 			Assert.All( createdFiles, f => Assert.True( f.Changed ) );
+		}
+
+		static List<ModelImportConfiguration.CreatedFileItem> Generate( ModelImportConfiguration configuration,
+			ModelImportSceneSource source, bool overwrite )
+		{
+			List<ModelImportConfiguration.CreatedFileItem> createdFiles = new List<ModelImportConfiguration.CreatedFileItem>();
+			Assert.True( configuration.GenerateFiles( source, overwrite, createdFiles ) );
+			return createdFiles;
+		}
+
+		[Fact]
+		public void AnInvalidConfigurationGeneratesNothing()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", false );
+			ModelImportSceneSource source = LoadSource( configuration );
+			ModelImportConfiguration.ImportMesh mesh = (ModelImportConfiguration.ImportMesh)configuration.Objects.Single();
+			List<ModelImportConfiguration.CreatedFileItem> createdFiles = new List<ModelImportConfiguration.CreatedFileItem>();
+			string error;
+			Func<bool> generate = () => configuration.GenerateFiles( source, true, createdFiles );
+
+			//a source the scene does not have
+			mesh.AddSource( "Lid" );
+			Assert.False( configuration.IsValid( source, out error ) );
+			Assert.Equal( "Source \"Lid\" is not available.", error );
+			Assert.False( generate() );
+
+			//a mesh with no sources
+			foreach( ModelImportConfiguration.ImportMesh.Source item in mesh.Sources.ToArray() )
+				mesh.RemoveSource( item );
+			Assert.False( configuration.IsValid( source, out error ) );
+			Assert.Equal( "Mesh \"Crate\" has no sources.", error );
+
+			//a skeleton of a scene without bones
+			mesh.AddSource( "Quad" );
+			Assert.True( configuration.IsValid( source, out error ) );
+			ModelImportSceneSource boneless = new ModelImportSceneSource();
+			boneless.AddMesh( source.Meshes.Single() );
+			Assert.False( configuration.IsValid( boneless, out error ) );
+			Assert.False( configuration.GenerateFiles( boneless, true, createdFiles ) );
+
+			//no objects
+			configuration.RemoveAllObjects();
+			Assert.False( configuration.IsValid( source, out error ) );
+			Assert.False( generate() );
+
+			//an output directory that is not there
+			configuration.CreateMeshObject().Name = "Crate";
+			( (ModelImportConfiguration.ImportMesh)configuration.Objects.Single() ).AddSource( "Quad" );
+			configuration.OverrideMeshDirectory = "Meshes";
+			Assert.True( configuration.IsValid( source, out error ) );
+			Assert.False( generate() );
+
+			Assert.Empty( createdFiles );
+			Assert.Equal( new[] { "Crate.box", "Crate.modelImport", "Paint.png" },
+				Directory.GetFiles( Real( "Models" ) ).Select( Path.GetFileName ).OrderBy( f => f ) );
+
+			//a configuration file that is not there
+			Assert.Null( ModelImportConfigurationManager.Instance.Load( "Models/Barrel.modelImport", true ) );
+		}
+
+		[Fact]
+		public void WithoutOverwritingFilesMadeByHandAreKeptAndGeneratedOnesMadeAgain()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true );
+			ModelImportSceneSource source = LoadSource( configuration );
+
+			//a mesh and a material made by hand where the configuration puts its own
+			Mesh handMesh = MeshManager.Instance.CreateManual( "Hand" );
+			handMesh.CreateSubMesh().MaterialName = "Paint";
+			handMesh.SetBoundsAndRadius( new Bounds( -1, -1, -1, 1, 1, 1 ), 2 );
+			Assert.True( handMesh.Save( Real( "Models/Crate.mesh" ) ) );
+			handMesh.Dispose();
+			string handMaterial = "highLevelMaterial Paint\n{\n\ttemplate = PaintMaterial\n\tdiffuseMap = Hand.png\n}\n";
+			File.WriteAllText( Real( "Models/Paint.highMaterial" ), handMaterial );
+			byte[] handMeshFile = File.ReadAllBytes( Real( "Models/Crate.mesh" ) );
+
+			Assert.Empty( Generate( configuration, source, false ) );
+			Assert.Equal( handMeshFile, File.ReadAllBytes( Real( "Models/Crate.mesh" ) ) );
+			Assert.False( File.Exists( Real( "Models/Paint.dds" ) ) );
+
+			//overwriting replaces them; then the generated mesh is made again, the material made by hand is kept
+			Assert.Equal( 4, Generate( configuration, source, true ).Count );
+			File.WriteAllText( Real( "Models/Paint.highMaterial" ), handMaterial );
+			Assert.Equal( new[] { "Models/Crate.skeleton", "Models/Crate.mesh" }.Select( Real ),
+				Generate( configuration, source, false ).Select( f => f.RealPath ) );
+			Assert.Equal( handMaterial, File.ReadAllText( Real( "Models/Paint.highMaterial" ) ) );
+		}
+
+		[Fact]
+		public void OutputNamesAreTheFilesGenerated()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true );
+			ModelImportSceneSource source = LoadSource( configuration );
+			Assert.Equal( new[] { "Models/Crate.mesh", "Models/Crate.skeleton", "Models/Paint.highMaterial", "Models/Paint.dds" },
+				configuration.GetOutputVirtualFileNames( source ) );
+
+			//directories of their own, a renamed material and a texture kept in its format
+			configuration.OverrideMeshDirectory = "Meshes";
+			configuration.OverrideMaterialDirectory = "Materials";
+			configuration.OverrideTextureDirectory = "Textures";
+			configuration.RenameMaterials.Add( new ModelImportConfiguration.RenameMaterialItem { OriginalName = "Paint", NewName = "Coat" } );
+			configuration.BaseMapFormat = ModelImportConfiguration.MapFormats.Original;
+			foreach( string folder in new[] { "Meshes", "Materials", "Textures" } )
+				Directory.CreateDirectory( Real( folder ) );
+			List<string> names = configuration.GetOutputVirtualFileNames( source );
+			Assert.Equal( new[] { "Meshes/Crate.mesh", "Meshes/Crate.skeleton", "Materials/Coat.highMaterial", "Textures/Paint.png" }, names );
+			Assert.Equal( names.Select( Real ).OrderBy( f => f ), Generate( configuration, source, true ).Select( f => f.RealPath ).OrderBy( f => f ) );
+			Assert.Equal( File.ReadAllBytes( Real( "Models/Paint.png" ) ), File.ReadAllBytes( Real( "Textures/Paint.png" ) ) );
+			Assert.Equal( "Coat", MeshManager.Instance.Load( "Meshes/Crate.mesh" ).SubMeshes.Single().MaterialName );
+
+			//no texture files, no material files, a source with a material of its own
+			configuration.GenerateTextures = false;
+			Assert.Equal( 3, configuration.GetOutputVirtualFileNames( source ).Count );
+			( (ModelImportConfiguration.ImportMesh)configuration.Objects.Single() ).Sources.Single().OverrideMaterial = "Steel";
+			Assert.Equal( new[] { "Meshes/Crate.mesh", "Meshes/Crate.skeleton" }, configuration.GetOutputVirtualFileNames( source ) );
+			configuration.GenerateMaterials = false;
+			Assert.Equal( 2, configuration.GetOutputVirtualFileNames( source ).Count );
+		}
+
+		[Fact]
+		public void AConfigurationSavedToTextLoadsBackTheSame()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true );
+			ModelImportConfiguration.ImportMesh mesh = (ModelImportConfiguration.ImportMesh)configuration.Objects.Single();
+			mesh.Sources.Single().SetTextUserValue( "surface", "wood" );
+			mesh.Sources.Single().Position = new Vec3( 1, 2, 3 );
+			configuration.RenameMaterials.Add( new ModelImportConfiguration.RenameMaterialItem { OriginalName = "Paint", NewName = "Coat" } );
+			TextBlock saved = new TextBlock();
+			configuration.SaveToTextBlock( saved );
+
+			File.WriteAllText( Real( "Models/Copy.modelImport" ), saved.DumpToString() );
+			ModelImportConfiguration copy = ModelImportConfigurationManager.Instance.Load( "Models/Copy.modelImport", true );
+			TextBlock savedAgain = new TextBlock();
+			copy.SaveToTextBlock( savedAgain );
+			Assert.Equal( saved.DumpToString(), savedAgain.DumpToString() );
+			ModelImportConfiguration.ImportMesh.Source source = ( (ModelImportConfiguration.ImportMesh)copy.Objects.Single() ).Sources.Single();
+			Assert.Equal( "wood", source.GetTextUserValue( "surface" ) );
+			Assert.Equal( "Lift", ( (ModelImportConfiguration.ImportMesh)copy.Objects.Single() ).Animations.Single().Name );
+			Assert.Equal( "Coat", copy.RenameMaterials.Single().NewName );
+			//a source of a mesh with a skeleton keeps no transform of its own
+			Assert.Equal( Vec3.Zero, source.Position );
+		}
+
+		[Fact]
+		public void LoadingAMeshMadeFromASourceFileThatChangedSinceMakesItAgain()
+		{
+			ModelImportConfiguration configuration = ModelImportConfigurationManager.Instance.Load( "Models/Crate.modelImport", true );
+			Generate( configuration, LoadSource( configuration ), true );
+
+			File.WriteAllText( Real( "Models/Crate.box" ), "size = 3\n" );
+			File.SetLastWriteTime( Real( "Models/Crate.box" ), DateTime.Now.AddMinutes( 1 ) );
+			Mesh mesh = MeshManager.Instance.Load( "Models/Crate.mesh" );
+			AssertNear( new Vec3( 3, 3, 1.95f ), mesh.Bounds.Maximum );
+			Assert.Equal( "Models/Crate.modelImport", mesh.DataSource );
 		}
 	}
 }
