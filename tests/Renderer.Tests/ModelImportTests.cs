@@ -199,7 +199,8 @@ namespace Renderer.Tests
 			PaintMaterial material = (PaintMaterial)HighLevelMaterialManager.Instance.LoadMaterial( "Models/Paint.highMaterial" );
 			Assert.Equal( "Models/Paint.dds", material.diffuseMap );
 
-			//the texture: the PNG as DXT1 with mipmaps
+			//the texture: the PNG as DXT1 with mipmaps, still red (a first 5:6:5 end colour of red)
+			Assert.Equal( 0xF800, BitConverter.ToUInt16( File.ReadAllBytes( Real( "Models/Paint.dds" ) ), 128 ) );
 			Texture texture = TextureManager.Instance.Load( "Models/Paint.dds" );
 			Assert.Equal( new Vec2i( 4, 4 ), texture.Size );
 			Assert.True( PixelFormatUtils.IsCompressed( texture.Format ) );
