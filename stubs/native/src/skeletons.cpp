@@ -3,9 +3,7 @@
 // loading it back, and the skeleton instances and animation states of entities, which pose the
 // instance's bones from the enabled animations.
 #include "world.h"
-#include <codecvt>
 #include <cstdio>
-#include <locale>
 
 static String16 Key( const String16& name )
 {
@@ -14,11 +12,6 @@ static String16 Key( const String16& name )
 		if( c >= u'A' && c <= u'Z' )
 			c = (char16_t)( c - u'A' + u'a' );
 	return key;
-}
-
-static std::string FileName8( const String16& name )
-{
-	return std::wstring_convert<std::codecvt_utf8_utf16<char16_t>, char16_t>().to_bytes( name );
 }
 
 static Skeleton* SK( void* p ) { return (Skeleton*)p; }
@@ -414,7 +407,7 @@ static bool ReadSkeletonFile( Skeleton* skeleton, const std::vector<uint8_t>& da
 static bool SaveSkeleton( Skeleton* skeleton, const char16_t* fileName, void** error )
 {
 	std::vector<uint8_t> data = WriteSkeletonFile( skeleton );
-	FILE* file = fopen( FileName8( ToString16( fileName ) ).c_str(), "wb" );
+	FILE* file = fopen( Utf16To8( ToString16( fileName ) ).c_str(), "wb" );
 	bool written = file && fwrite( data.data(), 1, data.size(), file ) == data.size();
 	if( file && fclose( file ) != 0 )
 		written = false;
