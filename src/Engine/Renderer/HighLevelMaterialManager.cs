@@ -457,7 +457,10 @@ namespace Engine.Renderer
 		{
 			HighLevelMaterialTemplate template = GetTemplateByName( templateName );
 			if( template == null )
+			{
 				Log.Fatal( "HighLevelMaterialManager: Template \"{0}\" not exists", templateName );
+				return null;
+			}
 
 			return CreateMaterial( name, template );
 		}
