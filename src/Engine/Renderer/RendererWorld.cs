@@ -371,6 +371,20 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
+		/// Creates a named sequence of render queue invocations, which a viewport renders in place
+		/// of every queue group once its <see cref="Viewport.RenderQueueInvocationSequenceName"/>
+		/// names it. The native root keeps it until shutdown.
+		/// </summary>
+		/// <returns>The new sequence; null if a sequence of that name exists.</returns>
+		public unsafe RenderQueueInvocationSequence CreateRenderQueueInvocationSequence( string name )
+		{
+			void* sequence = NativeSceneManagerFactory.createRenderQueueInvocationSequence( NativeRoot, name );
+			if( sequence == null )
+				return null;
+			return new RenderQueueInvocationSequence( (RenderQueueInvocationSequenceInterop*)sequence );
+		}
+
+		/// <summary>
 		/// The window the renderer renders into.
 		/// </summary>
 		public RenderWindow RenderWindow
@@ -506,7 +520,12 @@ namespace Engine.Renderer
 			return (int)archiveStreams[ (IntPtr)stream ].Position;
 		}
 
-		//tells whether any file (or directory) matches the pattern
+		//hands a file found for the native side to its list of found files
+		[DllImport( "OgreMain", EntryPoint = "MyOgreVirtualArchiveFactory_addFoundFile", CallingConvention = CallingConvention.Cdecl )]
+		static extern unsafe void ArchiveAddFoundFile( void* list, [MarshalAs( UnmanagedType.LPWStr )] string fileName );
+
+		//tells whether any file (or directory) matches the pattern; the files found go to the native
+		//list userData, when one is given
 		unsafe bool ArchiveFind( string pattern, bool recursive, bool dirs, void* userData )
 		{
 			string directory = Path.GetDirectoryName( pattern ) ?? "";
@@ -517,7 +536,13 @@ namespace Engine.Renderer
 			SearchOption option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
 			if( dirs )
 				return Directory.GetDirectories( realDirectory, namePattern, option ).Length != 0;
-			return VirtualDirectory.GetFiles( directory, namePattern, option ).Length != 0;
+			string[] files = VirtualDirectory.GetFiles( directory, namePattern, option );
+			if( userData != null )
+			{
+				foreach( string file in files )
+					ArchiveAddFoundFile( userData, file );
+			}
+			return files.Length != 0;
 		}
 
 		bool ArchiveFileExists( string fileName )

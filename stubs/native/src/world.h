@@ -207,6 +207,8 @@ struct Mesh;
 struct Material;
 struct Texture;
 struct MovableObject;
+struct Compositor;
+struct CompositorChain;
 struct Skeleton;
 struct AnimationStateSet;
 
@@ -250,6 +252,7 @@ struct Root
 	bool scissorTest = false;
 	int scissorRect[ 4 ] = { 0, 0, 0, 0 };
 	Viewport* currentViewport = nullptr;
+	bool deviceLost = false;
 
 	std::vector<RenderTarget*> renderTargets;
 	std::vector<SceneManager*> sceneManagers;
@@ -275,6 +278,10 @@ struct Root
 	//the programs of the GPU program and high-level GPU program managers
 	std::map<String16, std::shared_ptr<GpuProgram>> gpuPrograms;
 
+	//compositors by name, and the compositor chains of viewports
+	std::map<String16, std::shared_ptr<Compositor>> compositors;
+	std::map<Viewport*, std::shared_ptr<CompositorChain>> compositorChains;
+
 	Root();
 	~Root();
 	void Log( const String16& message, int level = 2 );
@@ -283,6 +290,11 @@ struct Root
 	std::shared_ptr<Material> GetMaterial( const String16& name );
 	//reads a file through the archive factories; false if none has it
 	bool ReadResource( const String16& name, std::vector<uint8_t>& data );
+	RenderQueueInvocationSequence* GetRenderQueueInvocationSequence( const String16& name );
+	void FireRenderSystemEvent( const char16_t* name );
+	void NotifyWindowModeChanged();
+	//the names of the files the archive factories find for a pattern
+	std::vector<String16> FindResources( const String16& pattern );
 };
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
@@ -922,5 +934,13 @@ struct MaterialHolder
 	std::shared_ptr<Material> material;
 };
 
+// A copy of a material under another name, with copies of its techniques and passes.
+std::shared_ptr<Material> CloneMaterial( const Material& source, const String16& name );
+
 int VertexElementTypeSize( int type );
 int IndexSize( int indexType );
+
+// Compositors: the scripts are parsed when the resource groups are initialised; a viewport's chain
+// runs after its scene is rendered.
+void ParseCompositorScripts( Root* root );
+void RenderCompositorChain( Viewport* viewport );
