@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.Utils;
@@ -127,32 +125,22 @@ compositor Test/Missing
 			public float Intensity { get; set; }
 		}
 
-		string directory = Path.Combine( Path.GetTempPath(), "CompositorTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( CompositorTests ), "Compositors" );
 		Viewport viewport;
 
 		public CompositorTests()
 		{
 			calls.Clear();
-			Directory.CreateDirectory( Path.Combine( directory, "Compositors" ) );
-			File.WriteAllText( Path.Combine( directory, "Compositors", "Test.compositor" ), script );
-			Directory.CreateDirectory( Path.Combine( directory, "Definitions" ) );
-			TextBlock config = new TextBlock();
-			config.AddChild( "compositorInstanceClassAssemblies" ).AddChild( "assembly" ).SetAttribute( "file",
-				typeof( CompositorTests ).Assembly.Location );
-			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ), config.DumpToString() );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
+			File.WriteAllText( Path.Combine( dataFolder.path, "Compositors", "Test.compositor" ), script );
+			dataFolder.WriteRendererConfig( typeof( CompositorTests ).Assembly.Location, "compositorInstanceClassAssemblies" );
 
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 			viewport = RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		[Fact]

@@ -1,12 +1,9 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Design;
 using System.IO;
 using System.Windows.Forms;
-using Engine.FileSystem;
-using Engine.MathEx;
 using Engine.Renderer;
 using Engine.Utils;
 using Xunit;
@@ -74,49 +71,41 @@ namespace Renderer.Tests
 			}
 		}
 
-		string directory = Path.Combine( Path.GetTempPath(), "EditorPickerTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( EditorPickerTests ), "Materials", "Textures", "Particles" );
 		PropertyGrid grid = new PropertyGrid();
 		Entity entity = new Entity();
 		Dialog dialog = new Dialog();
 
 		public EditorPickerTests()
 		{
-			foreach( string folder in new[] { "Definitions", "Materials", "Textures", "Particles" } )
-				Directory.CreateDirectory( Path.Combine( directory, folder ) );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Rocks.material" ),
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Rocks.material" ),
 				"// rocks\nmaterial Rock\n{\n}\n\nmaterial\tMoss\n{\n}\n" );
-			File.WriteAllText( Path.Combine( directory, "Particles", "Effects.particle" ),
+			File.WriteAllText( Path.Combine( dataFolder.path, "Particles", "Effects.particle" ),
 				"// fire\nFire\n{\n\temitter Point\n\t{\n\t}\n}\n" );
 			using( Bitmap bitmap = new Bitmap( 2, 2 ) )
 			{
-				bitmap.Save( Path.Combine( directory, "Textures", "Grass.png" ), System.Drawing.Imaging.ImageFormat.Png );
+				bitmap.Save( Path.Combine( dataFolder.path, "Textures", "Grass.png" ), System.Drawing.Imaging.ImageFormat.Png );
 				foreach( string face in new[] { "rt", "lf", "up", "dn", "fr", "bk" } )
-					bitmap.Save( Path.Combine( directory, "Textures", "Sky_" + face + ".png" ), System.Drawing.Imaging.ImageFormat.Png );
+					bitmap.Save( Path.Combine( dataFolder.path, "Textures", "Sky_" + face + ".png" ), System.Drawing.Imaging.ImageFormat.Png );
 			}
-			string assembly = "\tassembly\n\t{\n\t\tfile = \"" + typeof( Entity ).Assembly.Location + "\"\n\t}\n";
-			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ),
-				"highLevelMaterialClassAssemblies\n{\n" + assembly + "}\ncompositorInstanceClassAssemblies\n{\n" + assembly + "}\n" );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Shiny.highMaterial" ),
+			dataFolder.WriteRendererConfig( typeof( Entity ).Assembly.Location, "highLevelMaterialClassAssemblies",
+				"compositorInstanceClassAssemblies" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Shiny.highMaterial" ),
 				"highLevelMaterial Shiny\n{\n\ttemplate = PickerTestMaterial\n}\n" );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 			//the host loads its scripts
 			MaterialManager.Instance.ParseFile( "Materials/Rocks.material" );
 			ParticleSystemManager.Instance.ParseFile( "Particles/Effects.particle" );
 
 			ResourceUtils.DoUITypeEditorEditValueDelegate = dialog.Show;
-			grid.Parent = form;
+			grid.Parent = dataFolder.Form;
 			grid.SelectedObject = entity;
 		}
 
 		public void Dispose()
 		{
 			ResourceUtils.DoUITypeEditorEditValueDelegate = null;
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		static GridItem Find( GridItem item, string name )
@@ -216,7 +205,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void AChoiceOfNothingGivesNoResource()
 		{
-			File.WriteAllText( Path.Combine( directory, "Materials", "Empty.material" ), "// no materials yet\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Empty.material" ), "// no materials yet\n" );
 			foreach( string choice in new[] { "", "Materials\\Empty.material" } )
 			{
 				entity.Material = "Rock";
@@ -253,27 +242,18 @@ namespace Renderer.Tests
 
 			//a conversion made while the warning is logged adds no warning of its own
 			Warnings warnings = new Warnings { converter = converter };
-			Trace.Listeners.Add( warnings );
-			try
-			{
+			using( warnings )
 				Assert.Null( converter.ConvertFrom( "Textures\\Missing.png" ) );
-			}
-			finally
-			{
-				Trace.Listeners.Remove( warnings );
-			}
 			Assert.True( warnings.converted );
 			Assert.Equal( 1, warnings.count );
 		}
 
 		//counts the failed loads the log tells of; converts again while the first is logged
-		class Warnings : TraceListener
+		class Warnings : LogCapture
 		{
 			public TypeConverter converter;
 			public int count;
 			public bool converted;
-
-			public override void Write( string message ) { }
 
 			public override void WriteLine( string message )
 			{

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 using Engine;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Xunit;
@@ -17,30 +15,26 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class GuiRendererTests : IDisposable
 	{
+		//the window the data folder starts the renderer in
 		const int width = 320;
 		const int height = 240;
 
-		string directory = Path.Combine( Path.GetTempPath(), "GuiRendererTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( GuiRendererTests ) );
 		TestRenderer.Timer timer = new TestRenderer.Timer();
 		Viewport viewport;
 		GuiRenderer renderer;
 
 		public GuiRendererTests()
 		{
-			CopyDirectory( FindExampleData(), directory );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( width, height ), timer ) );
+			CopyDirectory( FindExampleData(), dataFolder.path );
+			Assert.True( dataFolder.StartRenderer( timer ) );
 			viewport = RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 			renderer = new GuiRenderer( viewport );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		static string FindExampleData()

@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Xunit;
@@ -16,44 +12,28 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class HighLevelMaterialTests : IDisposable
 	{
-		const string config =
-			"highLevelMaterialClassAssemblies\n" +
-			"{\n" +
-			"\titem\n" +
-			"\t{\n" +
-			"\t\tfile = Renderer.dll\n" +
-			"\t}\n" +
-			"}\n";
-
 		//the shader the stencil shadows material builds its programs from
 		const string shadowShader =
 			"void main_vp( float4 position : POSITION, uniform float4x4 worldViewProjMatrix,\n" +
 			"\tuniform float4 lightPositionObjectSpace, out float4 oPosition : POSITION ) { oPosition = position; }\n" +
 			"float4 main_fp( uniform float4x4 worldViewProjMatrix ) : COLOR { return 0; }\n";
 
-		string directory = Path.Combine( Path.GetTempPath(), "HighLevelMaterialTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( HighLevelMaterialTests ), Path.Combine( "Materials", "Common" ) );
 
 		public HighLevelMaterialTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Definitions" ) );
-			Directory.CreateDirectory( Path.Combine( directory, "Materials", "Common" ) );
-			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ), config );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Common", "StencilShadows.cg_hlsl" ), shadowShader );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
+			dataFolder.WriteRendererConfig( "Renderer.dll", "highLevelMaterialClassAssemblies" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Common", "StencilShadows.cg_hlsl" ), shadowShader );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		void Start()
 		{
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 		}
 
 		void Restart()
@@ -64,30 +44,13 @@ namespace Renderer.Tests
 
 		string RealPath( string name )
 		{
-			return Path.Combine( directory, "Materials", name );
+			return Path.Combine( dataFolder.path, "Materials", name );
 		}
 
 		//the messages the engine logs while the action runs
-		class LogCapture : TraceListener
-		{
-			public List<string> lines = new List<string>();
-			public override void Write( string message ) { lines.Add( message ); }
-			public override void WriteLine( string message ) { lines.Add( message ); }
-		}
-
 		static string CaptureLog( Action action )
 		{
-			LogCapture capture = new LogCapture();
-			Trace.Listeners.Add( capture );
-			try
-			{
-				action();
-			}
-			finally
-			{
-				Trace.Listeners.Remove( capture );
-			}
-			return string.Join( "\n", capture.lines );
+			return string.Join( "\n", LogCapture.Lines( action ) );
 		}
 
 		static void AssertShadowProgramsBuilt( HighLevelMaterial material )
@@ -167,7 +130,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void FogModeChangeRebuildsTheGuiMaterialsThatCheckDepth()
 		{
-			File.WriteAllText( Path.Combine( directory, "Gui.cg_hlsl" ),
+			File.WriteAllText( Path.Combine( dataFolder.path, "Gui.cg_hlsl" ),
 				"void main_vp( uniform float4x4 worldViewProjMatrix, uniform float4 fogParams ) { }\n" +
 				"float4 main_fp( uniform float4 fogParams ) : COLOR { return 0; }\n" );
 			Start();
@@ -237,7 +200,7 @@ namespace Renderer.Tests
 
 			//a bad material file in the data folder fails the start
 			RendererWorld.Shutdown();
-			Assert.False( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.False( dataFolder.StartRenderer() );
 			Assert.Null( RendererWorld.Instance );
 		}
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Xunit;
@@ -44,27 +42,17 @@ namespace Renderer.Tests
 
 		const string programSource = "float4 main( uniform float4 tint ) : COLOR { return tint; }";
 
-		string directory = Path.Combine( Path.GetTempPath(), "MaterialTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
-
-		public MaterialTests()
-		{
-			Directory.CreateDirectory( Path.Combine( directory, "Materials" ) );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-		}
+		DataFolder dataFolder = new DataFolder( nameof( MaterialTests ), "Materials" );
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
+			dataFolder.Dispose();
 			RendererWorld.ShaderCacheManager = null;
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
 		}
 
 		void Start()
 		{
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 		}
 
 		static GpuProgram CreateProgram( string name, string source, string entryPoint )
@@ -80,8 +68,8 @@ namespace Renderer.Tests
 		[Fact]
 		public void ScriptMaterialIsClonedAndGivenAProgramWithAConstant()
 		{
-			File.WriteAllText( Path.Combine( directory, "Materials", "Stone.material" ), script );
-			File.WriteAllText( Path.Combine( directory, "Tint.cg" ), programSource );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Stone.material" ), script );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Tint.cg" ), programSource );
 			Start();
 
 			MaterialManager.Instance.ParseFile( "Materials/Stone.material" );
@@ -127,7 +115,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void NamesAreReadFromDeclarationsOnlyNotFromCommentsOrNestedBlocks()
 		{
-			File.WriteAllText( Path.Combine( directory, "Materials", "Two.material" ),
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Two.material" ),
 				"// material Old\n" +
 				"vertex_program TestVP cg\n{\n\tentry_point main\n}\n" +
 				"material First\n{\n\ttechnique\n\t{\n\t\tpass\n\t\t{\n" +
@@ -143,7 +131,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void ProgramWithoutItsEntryPointReportsItsError()
 		{
-			File.WriteAllText( Path.Combine( directory, "Tint.cg" ), programSource );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Tint.cg" ), programSource );
 			Start();
 
 			string error;
@@ -182,8 +170,8 @@ namespace Renderer.Tests
 			Marshal.Copy( compiled, 0, data, compiled.Length );
 			cache.AddShaderProgram( programSource, "arbfp1", "", "main", data, compiled.Length );
 			Marshal.FreeHGlobal( data );
-			Directory.CreateDirectory( Path.Combine( directory, "Caches", "ShaderCache" ) );
-			cache.Save( Path.Combine( directory, "Caches", "ShaderCache", "OpenGL_ShaderModel3_General.shaderCache" ), true );
+			Directory.CreateDirectory( Path.Combine( dataFolder.path, "Caches", "ShaderCache" ) );
+			cache.Save( Path.Combine( dataFolder.path, "Caches", "ShaderCache", "OpenGL_ShaderModel3_General.shaderCache" ), true );
 
 			Cache cacheManager = new Cache();
 			RendererWorld.ShaderCacheManager = cacheManager;

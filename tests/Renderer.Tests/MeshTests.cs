@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.Utils;
@@ -15,24 +13,18 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class MeshTests : IDisposable
 	{
-		Form form = new Form();
-		string directory = Path.Combine( Path.GetTempPath(), "MeshTests_" + Guid.NewGuid().ToString( "N" ) );
+		DataFolder dataFolder = new DataFolder( nameof( MeshTests ) );
 
 		static readonly Vec3[] corners = { new Vec3( 0, 0, 0 ), new Vec3( 1, 0, 0 ), new Vec3( 0, 1, 0 ), new Vec3( 1, 1, 0 ) };
 
 		public MeshTests()
 		{
-			Directory.CreateDirectory( directory );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		//position, normal and texture coordinates of a corner of the unit square
@@ -85,7 +77,7 @@ namespace Renderer.Tests
 			Assert.Equal( new[] { corners[ 0 ], corners[ 1 ], corners[ 2 ], corners[ 2 ], corners[ 1 ], corners[ 3 ] }, positions );
 			Assert.Equal( new[] { 0, 1, 2, 3, 4, 5 }, indices );
 
-			Assert.True( mesh.Save( Path.Combine( directory, "Saved.mesh" ) ) );
+			Assert.True( mesh.Save( Path.Combine( dataFolder.path, "Saved.mesh" ) ) );
 
 			//other engine parts read the file's geometry, which loads it
 			Vec3[] loadedPositions;
@@ -111,7 +103,7 @@ namespace Renderer.Tests
 		{
 			Mesh mesh = MakeSquare( "Square" );
 			mesh.SubMeshes[ 0 ].AllowCollision = false;
-			Assert.True( mesh.Save( Path.Combine( directory, "Wall.mesh" ) ) );
+			Assert.True( mesh.Save( Path.Combine( dataFolder.path, "Wall.mesh" ) ) );
 
 			List<Vec3> positions = null;
 			List<int> indices = null;
@@ -127,12 +119,12 @@ namespace Renderer.Tests
 		[Fact]
 		public void MissingOrForeignFilesLoadNoMesh()
 		{
-			File.WriteAllText( Path.Combine( directory, "Notes.mesh" ), "not a mesh" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Notes.mesh" ), "not a mesh" );
 			Vec3[] positions;
 			int[] indices;
 			Assert.False( MeshGeometryReceiver.Instance.GetData( "Notes.mesh", out positions, out indices ) );
 			Assert.Null( MeshManager.Instance.Load( "Missing.mesh" ) );
-			Assert.False( MakeSquare( "Square" ).Save( Path.Combine( directory, "NoSuchFolder", "Square.mesh" ) ) );
+			Assert.False( MakeSquare( "Square" ).Save( Path.Combine( dataFolder.path, "NoSuchFolder", "Square.mesh" ) ) );
 		}
 
 		[Fact]
@@ -141,7 +133,7 @@ namespace Renderer.Tests
 			uint count, size, countBefore;
 			MeshManager.Instance.GetStatistics( out countBefore, out size );
 			Mesh created = MakeSquare( "Box0" );
-			Assert.True( created.Save( Path.Combine( directory, "Box1" ) ) );
+			Assert.True( created.Save( Path.Combine( dataFolder.path, "Box1" ) ) );
 			Mesh loaded = MeshManager.Instance.Load( "Box1" );
 			MeshManager.Instance.GetStatistics( out count, out size );
 			Assert.Equal( countBefore + 2, count );

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.Renderer.ModelImporting;
@@ -82,8 +80,7 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class ModelImportTests : IDisposable
 	{
-		string directory = Path.Combine( Path.GetTempPath(), "ModelImportTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( ModelImportTests ), "Models" );
 
 		const string configurationText =
 			"sourceFile = Models/Crate.box\n" +
@@ -102,16 +99,11 @@ namespace Renderer.Tests
 
 		public ModelImportTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Definitions" ) );
-			Directory.CreateDirectory( Path.Combine( directory, "Models" ) );
-			string assembly = Path.GetFileName( typeof( ModelImportTests ).Assembly.Location );
-			File.WriteAllText( Path.Combine( directory, "Definitions", "Renderer.config" ),
-				"modelImportLoaderClassAssemblies { item { file = " + assembly + " } }\n" +
-				"highLevelMaterialClassAssemblies { item { file = " + assembly + " } }\n" );
-			File.WriteAllText( Path.Combine( directory, "Models", "Crate.box" ), "size = 1\n" );
-			File.WriteAllText( Path.Combine( directory, "Models", "Crate.modelImport" ), configurationText );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			dataFolder.WriteRendererConfig( Path.GetFileName( typeof( ModelImportTests ).Assembly.Location ),
+				"modelImportLoaderClassAssemblies", "highLevelMaterialClassAssemblies" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Models", "Crate.box" ), "size = 1\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Models", "Crate.modelImport" ), configurationText );
+			Assert.True( dataFolder.StartRenderer() );
 			RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 
 			//the texture of the model: 4x4 of red
@@ -119,21 +111,18 @@ namespace Renderer.Tests
 			for( int n = 0; n < 16; n++ )
 				pixels[ n * 3 + 2 ] = 255;
 			string error;
-			Assert.True( ImageManager.Save( Path.Combine( directory, "Models", "Paint.png" ), pixels, new Vec2i( 4, 4 ), 1,
+			Assert.True( ImageManager.Save( Path.Combine( dataFolder.path, "Models", "Paint.png" ), pixels, new Vec2i( 4, 4 ), 1,
 				PixelFormat.R8G8B8, 1, 0, out error ) );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		string Real( string virtualFileName )
 		{
-			return Path.Combine( directory, virtualFileName );
+			return Path.Combine( dataFolder.path, virtualFileName );
 		}
 
 		static void AssertNear( Vec3 expected, Vec3 actual )

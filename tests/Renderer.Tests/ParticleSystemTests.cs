@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
@@ -105,46 +103,17 @@ particle_system Sparks
 }
 ";
 
-		string directory = Path.Combine( Path.GetTempPath(), "ParticleSystemTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( ParticleSystemTests ), "Particles" );
 
 		public ParticleSystemTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Particles" ) );
-			File.WriteAllText( Path.Combine( directory, "Particles", "Effects.particle" ), script );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Particles", "Effects.particle" ), script );
+			Assert.True( dataFolder.StartRenderer() );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
-		}
-
-		//the messages the engine logs while the action runs
-		class LogCapture : TraceListener
-		{
-			public List<string> lines = new List<string>();
-			public override void Write( string message ) { lines.Add( message ); }
-			public override void WriteLine( string message ) { lines.Add( message ); }
-		}
-
-		static List<string> CaptureLog( Action action )
-		{
-			LogCapture capture = new LogCapture();
-			Trace.Listeners.Add( capture );
-			try
-			{
-				action();
-			}
-			finally
-			{
-				Trace.Listeners.Remove( capture );
-			}
-			return capture.lines;
+			dataFolder.Dispose();
 		}
 
 		static ParticleSystem Save( ParticleSystem system, string name )
@@ -275,24 +244,24 @@ particle_system Sparks
 			Assert.False( manager.Exists( "Fire" ) );
 			Assert.Null( SceneManager.Instance.CreateParticleSystem( "Fire" ) );
 			Assert.Equal( "", manager.GetTemplateFileName( "Fire" ) );
-			Assert.Contains( CaptureLog( () => manager.UnloadTemplate( "Fire" ) ), line => line.Contains( "Unloading template \"Fire\" failed" ) );
+			Assert.Contains( LogCapture.Lines( () => manager.UnloadTemplate( "Fire" ) ), line => line.Contains( "Unloading template \"Fire\" failed" ) );
 		}
 
 		//a template with a bad block is left out, with the line named; the others are kept
 		[Fact]
 		public void AScriptWithABadBlockKeepsItsGoodTemplates()
 		{
-			File.WriteAllText( Path.Combine( directory, "Particles", "Bad.particle" ),
+			File.WriteAllText( Path.Combine( dataFolder.path, "Particles", "Bad.particle" ),
 				"Good\n{\n\temitter Point\n\t{\n\t}\n}\nBad\n{\n\taffector Gravity\n\t{\n\t}\n}\nAfter\n{\n\tquota 5\n}\n" +
 				"Broken\n{\n\temitter Box\n\t{\n\t\twidth wide\n\t}\n}\n" );
-			List<string> log = CaptureLog( () => ParticleSystemManager.Instance.ParseFile( "Particles\\Bad.particle" ) );
+			List<string> log = LogCapture.Lines( () => ParticleSystemManager.Instance.ParseFile( "Particles\\Bad.particle" ) );
 
 			Assert.Contains( log, line => line.Contains( "Parsing file failed \"Particles\\Bad.particle\"" ) && line.Contains( "line 9" ) );
 			Assert.Equal( new[] { "After", "Good" }, ParticleSystemManager.Instance.TemplateNames.OrderBy( n => n ).ToArray() );
 			Assert.Equal( 5, SceneManager.Instance.CreateParticleSystem( "After" ).Quota );
 
 			//a template that exists already is not made again
-			log = CaptureLog( () => ParticleSystemManager.Instance.ParseFile( "Particles\\Bad.particle" ) );
+			log = LogCapture.Lines( () => ParticleSystemManager.Instance.ParseFile( "Particles\\Bad.particle" ) );
 			Assert.Contains( log, line => line.Contains( "\"Good\" already exists" ) );
 		}
 
@@ -301,7 +270,7 @@ particle_system Sparks
 		{
 			ParticleSystemManager manager = ParticleSystemManager.Instance;
 			Assert.Equal( "Smoke", manager.ReadTemplateNameFromFile( "Particles\\Effects.particle" ) );
-			File.WriteAllText( Path.Combine( directory, "Particles", "Spaced.particle" ), "\n// one\n  // two\n\nFog\n{\n}\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Particles", "Spaced.particle" ), "\n// one\n  // two\n\nFog\n{\n}\n" );
 			Assert.Equal( "Fog", manager.ReadTemplateNameFromFile( "Particles\\Spaced.particle" ) );
 			Assert.Equal( "", manager.ReadTemplateNameFromFile( "Particles\\Missing.particle" ) );
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Engine.FileSystem;
 using Engine.Renderer;
 using Engine.Utils;
 using ICSharpCode.SharpZipLib.Zip;
@@ -23,16 +22,11 @@ namespace Renderer.Tests
 			new object[] { otherSource, "ps_2_0", "", "main", new byte[] { 1, 2, 3, 4, 5 } },
 		};
 
-		string directory = Path.Combine( Path.GetTempPath(), "ShaderCacheFileTests_" + Guid.NewGuid().ToString( "N" ) );
-
-		public ShaderCacheFileTests()
-		{
-			Directory.CreateDirectory( directory );
-		}
+		TempFolder tempFolder = new TempFolder( nameof( ShaderCacheFileTests ) );
 
 		public void Dispose()
 		{
-			Directory.Delete( directory, true );
+			tempFolder.Dispose();
 		}
 
 		internal static void Add( _ShaderCacheFile cache, object[] program )
@@ -82,7 +76,7 @@ namespace Renderer.Tests
 			foreach( object[] program in programs )
 				Add( cache, program );
 
-			string fileName = Path.Combine( directory, "test.shaderCache" );
+			string fileName = Path.Combine( tempFolder.path, "test.shaderCache" );
 			cache.Save( fileName, compress );
 
 			_ShaderCacheFile loaded = _ShaderCacheFile.Load( fileName, true );
@@ -99,7 +93,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void WritableLoadedCacheTakesMoreProgramsAndSavesAll()
 		{
-			string fileName = Path.Combine( directory, "test.shaderCache" );
+			string fileName = Path.Combine( tempFolder.path, "test.shaderCache" );
 			_ShaderCacheFile cache = _ShaderCacheFile.Create();
 			Add( cache, programs[ 0 ] );
 			Add( cache, programs[ 1 ] );
@@ -109,7 +103,7 @@ namespace Renderer.Tests
 			Add( writable, programs[ 2 ] );
 			object[] extra = { otherSource, "vs_2_0", "", "main", new byte[] { 42 } };
 			Add( writable, extra );
-			string fileName2 = Path.Combine( directory, "test2.shaderCache" );
+			string fileName2 = Path.Combine( tempFolder.path, "test2.shaderCache" );
 			writable.Save( fileName2, false );
 
 			_ShaderCacheFile loaded = _ShaderCacheFile.Load( fileName2, true );
@@ -122,7 +116,7 @@ namespace Renderer.Tests
 		[Fact]
 		public void LoadFailsForFileThatIsNoShaderCache()
 		{
-			string fileName = Path.Combine( directory, "empty.shaderCache" );
+			string fileName = Path.Combine( tempFolder.path, "empty.shaderCache" );
 			using( var zip = new ZipOutputStream( File.Create( fileName ) ) )
 			{
 				zip.PutNextEntry( new ZipEntry( "index" ) );
@@ -136,20 +130,17 @@ namespace Renderer.Tests
 	[Collection( "VirtualFileSystem" )]
 	public class ShaderCacheFileIncludeTests : IDisposable
 	{
-		string directory = Path.Combine( Path.GetTempPath(), "ShaderCacheFileIncludeTests_" + Guid.NewGuid().ToString( "N" ) );
+		DataFolder dataFolder = new DataFolder( nameof( ShaderCacheFileIncludeTests ), Path.Combine( "Materials", "Common" ) );
 
 		public ShaderCacheFileIncludeTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Materials", "Common" ) );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Common", "Lighting.h" ), "#include \"Fog.h\"\nfloat3 light;" );
-			File.WriteAllText( Path.Combine( directory, "Fog.h" ), "float fog;" );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Common", "Lighting.h" ), "#include \"Fog.h\"\nfloat3 light;" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Fog.h" ), "float fog;" );
 		}
 
 		public void Dispose()
 		{
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		static DataBlock ReadSources( string fileName )
@@ -176,11 +167,11 @@ namespace Renderer.Tests
 			_ShaderCacheFile cache = _ShaderCacheFile.Create();
 			ShaderCacheFileTests.Add( cache, new object[] { "#include \"Materials/Common/Lighting.h\"\nfloat4 main() : COLOR { return 1; }",
 				"ps_2_0", "", "main", new byte[] { 1 } } );
-			string fileName = Path.Combine( directory, "first.shaderCache" );
+			string fileName = Path.Combine( dataFolder.path, "first.shaderCache" );
 			cache.Save( fileName, true );
 
 			//a writable load keeps them for the next save
-			string fileName2 = Path.Combine( directory, "second.shaderCache" );
+			string fileName2 = Path.Combine( dataFolder.path, "second.shaderCache" );
 			_ShaderCacheFile.Load( "first.shaderCache", false ).Save( fileName2, true );
 
 			DataBlock sources = ReadSources( fileName2 );

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Xunit;
@@ -13,23 +11,17 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class SkeletonAnimationTests : IDisposable
 	{
-		string directory = Path.Combine( Path.GetTempPath(), "SkeletonAnimationTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( SkeletonAnimationTests ) );
 
 		public SkeletonAnimationTests()
 		{
-			Directory.CreateDirectory( directory );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 			RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		//Hips at (0,0,1) with Head 0.5 above it, and "Nod" of 2 seconds that moves the head by 1 along X
@@ -80,7 +72,7 @@ namespace Renderer.Tests
 		public void ASkeletonMadeInCodeIsSavedLoadedAndAnimatesMeshObjectsInTheScene()
 		{
 			Skeleton made = MakeSkeleton( "Made" );
-			Assert.True( made.Save( Path.Combine( directory, "Walker.skeleton" ) ) );
+			Assert.True( made.Save( Path.Combine( dataFolder.path, "Walker.skeleton" ) ) );
 			made.Dispose();
 
 			Skeleton skeleton = SkeletonManager.Instance.Load( "Walker.skeleton" );
@@ -214,7 +206,7 @@ namespace Renderer.Tests
 
 			string error;
 			Assert.True( target.MergeSkeletonAnimations( source, out error ), error );
-			Assert.True( SkeletonManager.Instance.SaveToFile( target, Path.Combine( directory, "Merged.skeleton" ) ) );
+			Assert.True( SkeletonManager.Instance.SaveToFile( target, Path.Combine( dataFolder.path, "Merged.skeleton" ) ) );
 			Skeleton merged = SkeletonManager.Instance.Load( "Merged.skeleton" );
 			Assert.Equal( new[] { "Hips", "Head", "Tail" }, merged.Bones.Select( b => b.Name ) );
 			Assert.Same( merged.GetBone( "Hips" ), merged.GetBone( "Tail" ).Parent );
@@ -267,8 +259,8 @@ namespace Renderer.Tests
 		[Fact]
 		public void AnAnimationTreeTemplateNamingAnUnknownBlockTypeDoesNotLoad()
 		{
-			File.WriteAllText( Path.Combine( directory, "Walk.animationTree" ), "Animation Walk\n{\n\tspeed = 1\n}\nOutput\n{\n}\n" );
-			File.WriteAllText( Path.Combine( directory, "Swim.animationTree" ), "Swim\n{\n}\nOutput\n{\n}\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Walk.animationTree" ), "Animation Walk\n{\n\tspeed = 1\n}\nOutput\n{\n}\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Swim.animationTree" ), "Swim\n{\n}\nOutput\n{\n}\n" );
 			AnimationTreeManager manager = AnimationTreeManager.Instance;
 
 			AnimationTree walk = manager.LoadTemplate( "Walk.animationTree", true );

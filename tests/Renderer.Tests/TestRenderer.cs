@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
+using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
+using Engine.Utils;
 
 namespace Renderer.Tests
 {
@@ -42,6 +46,103 @@ namespace Renderer.Tests
 		public static bool Start( Form form, Vec2i size, Timer timer, RenderingLowLevelMethods lowLevelMethods = null )
 		{
 			return RendererWorld.Init( "RenderSystem_GL", form.Handle, size, lowLevelMethods ?? new LowLevelMethods(), timer );
+		}
+	}
+
+	//A folder of the test's own in the temp folder, with the folders named made in it; disposing deletes
+	//it with all it holds.
+	class TempFolder : IDisposable
+	{
+		public readonly string path;
+
+		public TempFolder( string name, params string[] folders )
+		{
+			path = Path.Combine( Path.GetTempPath(), name + "_" + Guid.NewGuid().ToString( "N" ) );
+			Directory.CreateDirectory( path );
+			foreach( string folder in folders )
+				Directory.CreateDirectory( Path.Combine( path, folder ) );
+		}
+
+		public virtual void Dispose()
+		{
+			Directory.Delete( path, true );
+		}
+	}
+
+	//A temp folder that is the resource directory until it is disposed, and the form the test starts
+	//the renderer on; disposing shuts a started renderer down first.
+	class DataFolder : TempFolder
+	{
+		Form form;
+
+		public DataFolder( string name, params string[] folders )
+			: base( name, folders )
+		{
+			VirtualFileSystem.ResourceDirectoryPath = path;
+		}
+
+		public Form Form
+		{
+			get { return form; }
+		}
+
+		//starts the renderer in a window of 320x240, on the same form each time
+		public bool StartRenderer( TestRenderer.Timer timer = null )
+		{
+			if( form == null )
+				form = new Form();
+			return TestRenderer.Start( form, new Vec2i( 320, 240 ), timer ?? new TestRenderer.Timer() );
+		}
+
+		//Definitions/Renderer.config naming the assembly file in each of the lists
+		public void WriteRendererConfig( string assemblyFile, params string[] lists )
+		{
+			TextBlock config = new TextBlock();
+			foreach( string list in lists )
+				config.AddChild( list ).AddChild( "item" ).SetAttribute( "file", assemblyFile );
+			Directory.CreateDirectory( Path.Combine( path, "Definitions" ) );
+			File.WriteAllText( Path.Combine( path, "Definitions", "Renderer.config" ), config.DumpToString() );
+		}
+
+		public override void Dispose()
+		{
+			if( form != null )
+			{
+				RendererWorld.Shutdown();
+				form.Dispose();
+			}
+			VirtualFileSystem.ResourceDirectoryPath = null;
+			base.Dispose();
+		}
+	}
+
+	//Collects the lines the log writes from its making until it is disposed.
+	class LogCapture : TraceListener
+	{
+		public readonly List<string> lines = new List<string>();
+
+		public LogCapture()
+		{
+			Trace.Listeners.Add( this );
+		}
+
+		//the lines logged while the action runs
+		public static List<string> Lines( Action action )
+		{
+			using( LogCapture capture = new LogCapture() )
+			{
+				action();
+				return capture.lines;
+			}
+		}
+
+		public override void Write( string message ) { lines.Add( message ); }
+		public override void WriteLine( string message ) { lines.Add( message ); }
+
+		protected override void Dispose( bool disposing )
+		{
+			Trace.Listeners.Remove( this );
+			base.Dispose( disposing );
 		}
 	}
 }

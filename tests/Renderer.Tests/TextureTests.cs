@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.Renderer.DDSFormat;
@@ -15,22 +13,16 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class TextureTests : IDisposable
 	{
-		string directory = Path.Combine( Path.GetTempPath(), "TextureTests_" + Guid.NewGuid().ToString( "N" ) );
-		Form form = new Form();
+		DataFolder dataFolder = new DataFolder( nameof( TextureTests ), "Textures" );
 
 		public TextureTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Textures" ) );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
-			Assert.True( TestRenderer.Start( form, new Vec2i( 320, 240 ), new TestRenderer.Timer() ) );
+			Assert.True( dataFolder.StartRenderer() );
 		}
 
 		public void Dispose()
 		{
-			RendererWorld.Shutdown();
-			form.Dispose();
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		//a 4x2 image: opaque red at (1,0), a transparent pixel so the file keeps its alpha
@@ -43,7 +35,7 @@ namespace Renderer.Tests
 						bitmap.SetPixel( x, y, Color.FromArgb( 255, 10, 20, 30 ) );
 				bitmap.SetPixel( 1, 0, color );
 				bitmap.SetPixel( 3, 1, Color.FromArgb( 0, 0, 0, 0 ) );
-				bitmap.Save( Path.Combine( directory, fileName ), System.Drawing.Imaging.ImageFormat.Png );
+				bitmap.Save( Path.Combine( dataFolder.path, fileName ), System.Drawing.Imaging.ImageFormat.Png );
 			}
 		}
 
@@ -140,14 +132,14 @@ namespace Renderer.Tests
 				DDSImage image = DDSImageManager.Instance.Generate( rgba, new Vec2i( 8, 8 ), DDSImage.FormatTypes.DXT5, true );
 				Assert.Equal( DDSImage.FormatTypes.DXT5, image.Format );
 				Assert.Equal( 4, image.Surfaces.Length );
-				using( FileStream stream = File.Create( Path.Combine( directory, "Textures", "Generated.dds" ) ) )
+				using( FileStream stream = File.Create( Path.Combine( dataFolder.path, "Textures", "Generated.dds" ) ) )
 					DDSImageManager.WriteFile( stream, image );
 			}
 			finally
 			{
 				DDSImageManager.Shutdown();
 			}
-			byte[] file = File.ReadAllBytes( Path.Combine( directory, "Textures", "Generated.dds" ) );
+			byte[] file = File.ReadAllBytes( Path.Combine( dataFolder.path, "Textures", "Generated.dds" ) );
 			Func<int, uint> field = offset => BitConverter.ToUInt32( file, offset );
 			Assert.Equal( 0x20534444u, field( 0 ) );
 			Assert.Equal( 124u, field( 4 ) );

@@ -14,27 +14,24 @@ namespace Renderer.Tests
 	[Collection( "VirtualFileSystem" )]
 	public class VirtualFileSystemTests : IDisposable
 	{
-		string directory = Path.Combine( Path.GetTempPath(), "VirtualFileSystemTests_" + Guid.NewGuid().ToString( "N" ) );
+		DataFolder dataFolder = new DataFolder( nameof( VirtualFileSystemTests ), Path.Combine( "Materials", "Common" ) );
 
 		public VirtualFileSystemTests()
 		{
-			Directory.CreateDirectory( Path.Combine( directory, "Materials", "Common" ) );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Common", "Red.highMaterial" ), "red" );
-			File.WriteAllText( Path.Combine( directory, "Materials", "Blue.HIGHMATERIAL" ), "blue" );
-			File.WriteAllText( Path.Combine( directory, "Materials", "notes.txt" ), "" );
-			VirtualFileSystem.ResourceDirectoryPath = directory;
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Common", "Red.highMaterial" ), "red" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Blue.HIGHMATERIAL" ), "blue" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "notes.txt" ), "" );
 		}
 
 		public void Dispose()
 		{
-			VirtualFileSystem.ResourceDirectoryPath = null;
-			Directory.Delete( directory, true );
+			dataFolder.Dispose();
 		}
 
 		[Fact]
 		public void VirtualPathsResolveIgnoringCaseAndSeparator()
 		{
-			string real = Path.Combine( directory, "Materials", "Common", "Red.highMaterial" );
+			string real = Path.Combine( dataFolder.path, "Materials", "Common", "Red.highMaterial" );
 			Assert.Equal( real, VirtualFileSystem.GetRealPathByVirtual( "materials\\common\\red.highmaterial" ) );
 			Assert.Equal( real, VirtualFileSystem.GetRealPathByVirtual( "Materials/Common/Red.highMaterial" ) );
 			using( var reader = new StreamReader( VirtualFile.Open( "MATERIALS\\COMMON\\RED.HIGHMATERIAL" ) ) )
@@ -42,7 +39,7 @@ namespace Renderer.Tests
 			Assert.False( VirtualFile.Exists( "materials\\red.highmaterial" ) );
 
 			//a path that does not exist yet keeps the names that are missing as written
-			Assert.Equal( Path.Combine( directory, "Materials", "New", "Mesh.mesh" ),
+			Assert.Equal( Path.Combine( dataFolder.path, "Materials", "New", "Mesh.mesh" ),
 				VirtualFileSystem.GetRealPathByVirtual( "materials\\New\\Mesh.mesh" ) );
 
 			Assert.Equal( "Materials\\Common\\Red.highMaterial", VirtualFileSystem.GetVirtualPathByReal( real ) );
