@@ -2,16 +2,6 @@
 // their submeshes, and the entities (mesh objects) made from them.
 #include "world.h"
 
-// Resource names are looked up without regard to case, as managed code lower-cases them.
-static String16 Key( const String16& name )
-{
-	String16 key = name;
-	for( char16_t& c : key )
-		if( c >= u'A' && c <= u'Z' )
-			c = (char16_t)( c - u'A' + u'a' );
-	return key;
-}
-
 static Mesh* ME( void* holder ) { return ( (MeshHolder*)holder )->mesh.get(); }
 
 /////////////////////////////////////////////////////////////////////////////////////////////////

@@ -4,15 +4,6 @@
 #include "world.h"
 #include <cstdio>
 
-static String16 Key( const String16& name )
-{
-	String16 key = name;
-	for( char16_t& c : key )
-		if( c >= u'A' && c <= u'Z' )
-			c = (char16_t)( c - u'A' + u'a' );
-	return key;
-}
-
 static Mesh* ME( void* holder ) { return ( (MeshHolder*)holder )->mesh.get(); }
 
 /////////////////////////////////////////////////////////////////////////////////////////////////

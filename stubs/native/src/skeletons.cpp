@@ -5,15 +5,6 @@
 #include "world.h"
 #include <cstdio>
 
-static String16 Key( const String16& name )
-{
-	String16 key = name;
-	for( char16_t& c : key )
-		if( c >= u'A' && c <= u'Z' )
-			c = (char16_t)( c - u'A' + u'a' );
-	return key;
-}
-
 static Skeleton* SK( void* p ) { return (Skeleton*)p; }
 static Bone* BO( void* p ) { return (Bone*)p; }
 

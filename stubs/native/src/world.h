@@ -17,6 +17,15 @@ inline BOOLRET RB( bool v ) { return v ? 1 : 0; }
 typedef uint8_t B8;
 
 inline std::string ToString8( const char* s ) { return s ? std::string( s ) : std::string(); }
+// Resource names (meshes, skeletons) are looked up without regard to case, as managed code lower-cases them.
+inline String16 Key( const String16& name )
+{
+	String16 key = name;
+	for( char16_t& c : key )
+		if( c >= u'A' && c <= u'Z' )
+			c = (char16_t)( c - u'A' + u'a' );
+	return key;
+}
 String16 Utf8To16( const std::string& s );
 // Writes an error for managed code (a fresh UTF-16 copy), or NULL.
 inline void SetError( void** error, const String16& text ) { if( error ) *error = text.empty() ? nullptr : OutString( text ); }
