@@ -2,7 +2,6 @@
 // mesh to a file in the stand-in's own plain layout and loading it back, LOD levels, tangents, edge
 // lists, poses, mesh animations and bone assignments.
 #include "world.h"
-#include <cstdio>
 
 static Mesh* ME( void* holder ) { return ( (MeshHolder*)holder )->mesh.get(); }
 
@@ -684,13 +683,7 @@ EXPORT void* OgreMeshManager_load( void* rootPointer, const char16_t* name )
 
 EXPORT BOOLRET OgreMeshManager_saveToFile( void* root, void* holder, const char16_t* fileName, void** error )
 {
-	std::vector<uint8_t> data = WriteMeshFile( ME( holder ) );
-	FILE* file = fopen( Utf16To8( ToString16( fileName ) ).c_str(), "wb" );
-	bool written = file && fwrite( data.data(), 1, data.size(), file ) == data.size();
-	if( file && fclose( file ) != 0 )
-		written = false;
-	SetError( error, written ? String16() : u"Cannot write the file " + ToString16( fileName ) + u"." );
-	return RB( written );
+	return RB( WriteFile( fileName, WriteMeshFile( ME( holder ) ), error ) );
 }
 
 // The number of meshes and the bytes they hold.

@@ -2,6 +2,7 @@
 // scene managers and the managers; the log and its listeners; the archive factories through which
 // native resource loading reads files; the resource locations and the render queue groups.
 #include "world.h"
+#include <cstdio>
 
 Root::Root()
 {
@@ -216,6 +217,16 @@ bool Root::ReadResource( const String16& name, std::vector<uint8_t>& data )
 		return true;
 	}
 	return false;
+}
+
+bool WriteFile( const char16_t* fileName, const std::vector<uint8_t>& data, void** error )
+{
+	FILE* file = fopen( Utf16To8( ToString16( fileName ) ).c_str(), "wb" );
+	bool written = file && fwrite( data.data(), 1, data.size(), file ) == data.size();
+	if( file && fclose( file ) != 0 )
+		written = false;
+	SetError( error, written ? String16() : u"Cannot write the file " + ToString16( fileName ) + u"." );
+	return written;
 }
 
 // Lists the files the archive factories find for a pattern: each factory's find hands the names it

@@ -3,7 +3,6 @@
 // loading it back, and the skeleton instances and animation states of entities, which pose the
 // instance's bones from the enabled animations.
 #include "world.h"
-#include <cstdio>
 
 static Skeleton* SK( void* p ) { return (Skeleton*)p; }
 static Bone* BO( void* p ) { return (Bone*)p; }
@@ -397,13 +396,7 @@ static bool ReadSkeletonFile( Skeleton* skeleton, const std::vector<uint8_t>& da
 
 static bool SaveSkeleton( Skeleton* skeleton, const char16_t* fileName, void** error )
 {
-	std::vector<uint8_t> data = WriteSkeletonFile( skeleton );
-	FILE* file = fopen( Utf16To8( ToString16( fileName ) ).c_str(), "wb" );
-	bool written = file && fwrite( data.data(), 1, data.size(), file ) == data.size();
-	if( file && fclose( file ) != 0 )
-		written = false;
-	SetError( error, written ? String16() : u"Cannot write the file " + ToString16( fileName ) + u"." );
-	return written;
+	return WriteFile( fileName, WriteSkeletonFile( skeleton ), error );
 }
 
 // The skeleton of that name, read from its file through the archive factories if it is not known yet.

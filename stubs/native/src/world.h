@@ -29,6 +29,8 @@ inline String16 Key( const String16& name )
 String16 Utf8To16( const std::string& s );
 // Writes an error for managed code (a fresh UTF-16 copy), or NULL.
 inline void SetError( void** error, const String16& text ) { if( error ) *error = text.empty() ? nullptr : OutString( text ); }
+// Writes the bytes to a real file (a save to a path managed code names); false with an error if it cannot.
+bool WriteFile( const char16_t* fileName, const std::vector<uint8_t>& data, void** error );
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // math (Ogre conventions: quaternions w,x,y,z; row-major matrices; camera looks down -Z)
