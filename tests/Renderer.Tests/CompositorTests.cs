@@ -242,5 +242,24 @@ compositor Test/Missing
 			Assert.True( RendererWorld.Instance.RenderFrame() );
 			Assert.Empty( calls );
 		}
+
+		[Fact]
+		public void CompositorRendersItsPassesAgainAfterTheDirect3DDeviceIsRestored()
+		{
+			RendererWorld.Shutdown();
+			Assert.True( RendererWorld.Init( "RenderSystem_Direct3D9", dataFolder.Form.Handle, new Vec2i( 320, 240 ),
+				new TestRenderer.LowLevelMethods(), new TestRenderer.Timer() ) );
+			RenderWindow window = RendererWorld.Instance.RenderWindow;
+			CompositorInstance instance = window.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) ).AddCompositor( "Test/Tint" );
+			instance.Enabled = true;
+			window.WindowMovedOrResized( true );
+			Assert.False( instance.RealEnabled );
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.True( RenderSystem.Instance.RestoreDeviceAfterLost() );
+			calls.Clear();
+			Assert.True( RendererWorld.Instance.RenderFrame() );
+			Assert.True( instance.RealEnabled );
+			Assert.Contains( "Test/Tint render 3 local BaseWhite", calls );
+		}
 	}
 }

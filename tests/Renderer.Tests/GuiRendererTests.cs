@@ -213,6 +213,20 @@ namespace Renderer.Tests
 		}
 
 		[Fact]
+		public void AFrameCountsTheRendererAndTheBatchesItQueuesForTheCamera()
+		{
+			renderer.PushRenderBehindScene( true );
+			renderer.AddQuad( new Rect( .25f, .25f, .75f, .5f ), new ColorValue( 1, 0, 0 ) );
+			renderer.AddText( "Hi", new Vec2( .5f, .8f ) );
+			renderer.PopRenderBehindScene();
+			RenderFrame();
+
+			//the watermark is drawn over the scene, not queued
+			RenderStatisticsInfo.CameraInfo camera = LastFrame();
+			Assert.Equal( new[] { 1, 2, 3 }, new[] { camera.GuiRenderers, camera.GuiBatches, camera.Batches } );
+		}
+
+		[Fact]
 		public void AClipRectangleCutsAQuadAndItsTextureAndDropsAQuadOutsideIt()
 		{
 			Texture texture = TextureManager.Instance.Load( "Materials\\Common\\White.jpg" );

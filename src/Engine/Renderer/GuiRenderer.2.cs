@@ -1513,6 +1513,7 @@ namespace Engine.Renderer
 		{
 			RendererWorld.Instance.sceneManager.UpdateParticleSystemBounds();
 			CheckStacksAreEmpty();
+			RendererWorld.Instance.perFrameStatistics.CountGuiRenderer();
 
 			float distanceOffset = 0;
 			foreach( Item item in drawListItems )
@@ -1538,6 +1539,7 @@ namespace Engine.Renderer
 							queueGroup = (InternalRenderQueueGroupID)renderQueueGroupForNonScreenRendering;
 
 						GuiItemRenderable.addToCurrentRenderQueue( renderable, queueGroup );
+						RendererWorld.Instance.perFrameStatistics.CountGuiBatch();
 						distanceOffset -= 0.01f;
 					}
 				}

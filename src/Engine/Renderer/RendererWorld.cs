@@ -343,6 +343,16 @@ namespace Engine.Renderer
 		/// <returns>true on success; false if the native renderer reports an error.</returns>
 		public unsafe bool RenderFrame()
 		{
+			//compositors marked dirty while the device was lost or a viewport had no size come back
+			if( !renderSystem.IsDeviceLost() )
+			{
+				foreach( Viewport viewport in viewportByNativePointer.Values )
+				{
+					if( viewport.compositorsDirty )
+						viewport.UpdateCompositors();
+				}
+			}
+
 			previousFrameRenderTime = frameRenderTime;
 			frameRenderTime = timerManager.GetEngineTime();
 			frameRenderTimeStep = frameRenderTime - previousFrameRenderTime;
