@@ -69,7 +69,16 @@ namespace Renderer.Tests
 		{
 			Mesh mesh = MakeSquare( "Square" );
 			mesh.CreatePose( 0, "Raised" ).AddVertex( 1, new Vec3( 0, 0, 0.5f ) );
-			mesh.CreateAnimation( "Wave", 2 );
+			Animation wave = mesh.CreateAnimation( "Wave", 2 );
+			VertexAnimationTrack poses = wave.CreateVertexTrack( 0, VertexAnimationType.Pose );
+			for( int n = 0; n < 3; n++ )
+				poses.CreateVertexPoseKeyFrame( n * 0.5f ).AddPoseReference( 0, 1 );
+			poses.CreateVertexPoseKeyFrame( 2 ).AddPoseReference( 0, 0.5f );
+			float[] raised = { 0, 0, 1, 1, 0, 1, 1, 1, 1 };
+			HardwareVertexBuffer morphBuffer = HardwareBufferManager.Instance.CreateVertexBuffer( 12, 3, HardwareBuffer.Usage.Static );
+			Marshal.Copy( raised, 0, morphBuffer.Lock( HardwareBuffer.LockOptions.Discard ), raised.Length );
+			morphBuffer.Unlock();
+			wave.CreateVertexTrack( 2, mesh.SubMeshes[ 1 ].VertexData, VertexAnimationType.Morph ).CreateVertexMorphKeyFrame( 1 ).SetVertexBuffer( morphBuffer );
 
 			Vec3[] positions;
 			int[] indices;
@@ -94,7 +103,22 @@ namespace Renderer.Tests
 			Assert.Equal( mesh.Bounds, loaded.Bounds );
 			Assert.Equal( 1.5f, loaded.BoundingSphereRadius );
 			Assert.Equal( new Vec3( 0, 0, 0.5f ), loaded.GetPose( "Raised" ).GetVertexOffset( 1 ) );
-			Assert.Equal( 2, loaded.GetAnimation( "Wave" ).Length );
+			Animation loadedWave = loaded.GetAnimation( "Wave" );
+			Assert.Equal( 2, loadedWave.Length );
+			Assert.Equal( new[] { 0, 2 }, loadedWave.VertexTracks.Select( t => t.Handle ) );
+			Assert.Equal( new[] { VertexAnimationType.Pose, VertexAnimationType.Morph }, loadedWave.VertexTracks.Select( t => t.AnimationType ).ToArray() );
+			VertexAnimationTrack loadedPoses = loadedWave.VertexTracks.First();
+			Assert.Equal( new[] { 0, 0.5f, 1, 2 }, Enumerable.Range( 0, 4 ).Select( i => loadedPoses.GetKeyFrame( i ).Time ) );
+			//the first three keys keep the same pose reference and the last its other influence: optimising drops one key
+			loadedPoses.Optimize();
+			Assert.Equal( 3, loadedPoses.GetKeyFramesCount() );
+			VertexMorphKeyFrame loadedMorph = loadedWave.VertexTracks.Last().GetKeyFrame( 0 );
+			Assert.Equal( 1, loadedMorph.Time );
+			HardwareVertexBuffer loadedBuffer = loadedMorph.GetVertexBuffer();
+			float[] loadedRaised = new float[ raised.Length ];
+			Marshal.Copy( loadedBuffer.Lock( HardwareBuffer.LockOptions.ReadOnly ), loadedRaised, 0, loadedRaised.Length );
+			loadedBuffer.Unlock();
+			Assert.Equal( raised, loadedRaised );
 			Assert.Same( loaded, MeshManager.Instance.Load( "Saved.mesh" ) );
 		}
 

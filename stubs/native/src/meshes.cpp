@@ -500,6 +500,19 @@ struct MeshReader
 	}
 };
 
+// The vertex data's place in the mesh: 0 the shared vertices, else the submesh index + 1; -1 none of them.
+static int VertexDataIndex( const Mesh* mesh, const VertexData* data )
+{
+	if( !data )
+		return -1;
+	if( data == mesh->sharedVertexData )
+		return 0;
+	for( size_t i = 0; i < mesh->subMeshes.size(); i++ )
+		if( data == mesh->subMeshes[ i ]->vertexData )
+			return (int)i + 1;
+	return -1;
+}
+
 static std::vector<uint8_t> WriteMeshFile( const Mesh* mesh )
 {
 	MeshWriter w;
@@ -552,6 +565,36 @@ static std::vector<uint8_t> WriteMeshFile( const Mesh* mesh )
 	{
 		w.String( animation->name );
 		w.Float( animation->length );
+		w.Int( (int32_t)animation->vertexTracks.size() );
+		for( auto& pair : animation->vertexTracks )
+		{
+			const VertexAnimationTrack* track = pair.second.get();
+			w.Int( track->handle );
+			w.Int( track->animationType );
+			w.Int( VertexDataIndex( mesh, track->targetData ) );
+			w.Int( (int32_t)track->keyFrames.size() );
+			for( auto& key : track->keyFrames )
+			{
+				w.Float( key->time );
+				if( track->animationType == 2 )
+				{
+					auto& references = static_cast<const VertexPoseKeyFrame*>( key.get() )->poseReferences;
+					w.Int( (int32_t)references.size() );
+					for( auto& reference : references )
+					{
+						w.Int( reference.poseIndex );
+						w.Float( reference.influence );
+					}
+				}
+				else
+				{
+					const HardwareBufferPtr& buffer = static_cast<const VertexMorphKeyFrame*>( key.get() )->buffer;
+					w.Int( buffer != nullptr );
+					if( buffer )
+						w.Buffer( *buffer );
+				}
+			}
+		}
 	}
 	return w.out;
 }
@@ -620,13 +663,41 @@ static bool ReadMeshFile( Mesh* mesh, const std::vector<uint8_t>& data )
 			pose->offsets[ index ] = r.Vector();
 		}
 	}
-	int animations = r.Count( 8 );
+	int animations = r.Count( 12 );
 	for( int i = 0; i < animations; i++ )
 	{
 		Animation* animation = new Animation();
 		animation->name = r.String();
 		animation->length = r.Float();
 		m->animations.emplace_back( animation );
+		int tracks = r.Count( 16 );
+		for( int j = 0; j < tracks; j++ )
+		{
+			int handle = r.Int();
+			VertexAnimationTrack* track = new VertexAnimationTrack( animation, handle, r.Int() );
+			animation->vertexTracks[ handle ].reset( track );
+			int target = r.Int();
+			if( target == 0 )
+				track->targetData = m->sharedVertexData;
+			else if( target > 0 && target <= (int)m->subMeshes.size() )
+				track->targetData = m->subMeshes[ target - 1 ]->vertexData;
+			int keys = r.Count( 8 );
+			for( int k = 0; k < keys; k++ )
+			{
+				KeyFrame* key = track->CreateKeyFrame( r.Float() );
+				if( track->animationType == 2 )
+				{
+					int references = r.Count( 8 );
+					for( int n = 0; n < references; n++ )
+					{
+						int poseIndex = r.Int();
+						static_cast<VertexPoseKeyFrame*>( key )->poseReferences.push_back( { poseIndex, r.Float() } );
+					}
+				}
+				else if( r.Int() )
+					static_cast<VertexMorphKeyFrame*>( key )->buffer = r.Buffer();
+			}
+		}
 	}
 	if( r.failed || r.position != data.size() )
 		return false;
