@@ -12,6 +12,7 @@ namespace Renderer.Tests
 {
 	//Compositors from a compositor script of a data folder made by the test, on the main viewport;
 	//their instance and parameter classes are the test's own, named in Definitions/Renderer.config.
+	//The folder's material script and a broken program script are parsed at the start.
 	[Collection( "Renderer" )]
 	public class CompositorTests : IDisposable
 	{
@@ -35,7 +36,6 @@ compositor Test/Glow
 			pass render_quad
 			{
 				material BaseWhiteNoLighting
-				input 0 scene
 				identifier 1
 			}
 		}
@@ -45,7 +45,7 @@ compositor Test/Glow
 			input previous
 			pass render_quad
 			{
-				material BaseWhite
+				material Test/Blend
 				input 0 blur
 				identifier 2
 			}
@@ -101,7 +101,7 @@ compositor Test/Missing
 			protected override void OnCreate() { Record( "create" ); }
 			protected override void OnDestroy() { Record( "destroy" ); }
 			protected override void OnCreateTexture( string definitionName, ref Vec2i size ) { Record( "texture " + definitionName + " " + size.X + "x" + size.Y ); }
-			//a pass with inputs has a material of its own, a copy named "c<number>/<material>"
+			//every quad pass has a material of its own, a copy named "c<number>/<material>"
 			static string Local( Material material ) { return Regex.Replace( material.Name, @"^c\d+/", "local " ); }
 
 			protected override void OnMaterialSetup( uint passId, Material material ) { Record( "setup " + passId + " " + Local( material ) ); }
@@ -125,16 +125,20 @@ compositor Test/Missing
 			public float Intensity { get; set; }
 		}
 
-		DataFolder dataFolder = new DataFolder( nameof( CompositorTests ), "Compositors" );
+		DataFolder dataFolder = new DataFolder( nameof( CompositorTests ), "Compositors", "Materials" );
 		Viewport viewport;
+		List<string> startLog;
 
 		public CompositorTests()
 		{
 			calls.Clear();
 			File.WriteAllText( Path.Combine( dataFolder.path, "Compositors", "Test.compositor" ), script );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Test.material" ),
+				"material Test/Blend\n{\n\ttechnique\n\t{\n\t\tpass\n\t\t{\n\t\t\tscene_blend add\n\t\t}\n\t}\n}\n" );
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Broken.program" ), "vertex_program Broken cg\n{\n" );
 			dataFolder.WriteRendererConfig( typeof( CompositorTests ).Assembly.Location, "compositorInstanceClassAssemblies" );
 
-			Assert.True( dataFolder.StartRenderer() );
+			startLog = LogCapture.Lines( () => Assert.True( dataFolder.StartRenderer() ) );
 			viewport = RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 		}
 
@@ -185,8 +189,11 @@ compositor Test/Missing
 			Assert.True( RendererWorld.Instance.RenderFrame() );
 			Assert.True( RendererWorld.Instance.RenderFrame() );
 			Assert.Equal( new[] { "create", "texture scene 320x240", "texture blur 160x128", "setup 1 local BaseWhiteNoLighting",
-				"setup 2 local BaseWhite", "render 1 local BaseWhiteNoLighting", "render 2 local BaseWhite", "render 2 local BaseWhite" },
+				"setup 2 local Test/Blend", "render 1 local BaseWhiteNoLighting", "render 2 local Test/Blend", "render 2 local Test/Blend" },
 				calls.Select( c => c.Substring( "Test/Glow ".Length ) ) );
+			//the listeners had copies: the materials the passes name stay in the manager
+			Assert.True( MaterialManager.Instance.Exists( "BaseWhiteNoLighting" ) );
+			Assert.True( MaterialManager.Instance.Exists( "Test/Blend" ) );
 
 			calls.Clear();
 			viewport.RemoveCompositor( "Test/Glow" );
@@ -201,6 +208,8 @@ compositor Test/Missing
 			CompositorManager manager = CompositorManager.Instance;
 			Assert.Null( manager.GetByName( "NoSuch" ) );
 			Assert.Null( viewport.AddCompositor( "NoSuch" ) );
+			//the broken program script was logged and the start went on
+			Assert.Contains( startLog, l => l.Contains( "Parsing file failed \"Materials\\Broken.program\"" ) );
 
 			//a quad pass whose material nobody has leaves the compositor without a supported technique
 			Assert.False( manager.GetByName( "Test/Missing" ).IsSupported() );

@@ -93,8 +93,7 @@ namespace Renderer.Tests
 			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Shiny.highMaterial" ),
 				"highLevelMaterial Shiny\n{\n\ttemplate = PickerTestMaterial\n}\n" );
 			Assert.True( dataFolder.StartRenderer() );
-			//the host loads its scripts
-			MaterialManager.Instance.ParseFile( "Materials/Rocks.material" );
+			//the host loads its particle scripts; the start parsed the material script
 			ParticleSystemManager.Instance.ParseFile( "Particles/Effects.particle" );
 
 			ResourceUtils.DoUITypeEditorEditValueDelegate = dialog.Show;

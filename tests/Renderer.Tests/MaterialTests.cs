@@ -68,10 +68,11 @@ namespace Renderer.Tests
 		[Fact]
 		public void ScriptMaterialIsClonedAndGivenAProgramWithAConstant()
 		{
-			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Stone.material" ), script );
 			File.WriteAllText( Path.Combine( dataFolder.path, "Tint.cg" ), programSource );
 			Start();
 
+			//a script the start did not parse
+			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Stone.material" ), script );
 			MaterialManager.Instance.ParseFile( "Materials/Stone.material" );
 			Material stone = MaterialManager.Instance.GetByName( "Test/Stone" );
 			Assert.Equal( "Materials\\Stone.material", stone.FileName );

@@ -659,14 +659,14 @@ struct CompositorChain
 	void Run();
 };
 
-// The material of a quad pass: one of its own, not kept by the material manager, for a pass that
-// has inputs (named "c<number>/<material>"), else the material the pass names. Null if there is no
-// such material.
+// The material of a quad pass, with or without inputs: a copy of the material the pass names, of its
+// own and not kept by the material manager (named "c<number>/<material>"). Null if there is no such
+// material.
 static std::shared_ptr<Material> PassMaterial( Root* root, const CompositionPass& pass )
 {
 	static size_t localMaterialCounter = 0;
 	std::shared_ptr<Material> material = root->GetMaterial( pass.materialName );
-	if( !material || pass.inputs.empty() )
+	if( !material )
 		return material;
 	String16 name = Utf8To16( "c" + std::to_string( localMaterialCounter++ ) + "/" ) + material->name;
 	return CloneMaterial( *material, name );

@@ -627,18 +627,48 @@ EXPORT void OgreMaterialManager_remove( void* root, const char16_t* name )
 	( (Root*)root )->materials.erase( ToString16( name ) );
 }
 
-EXPORT BOOLRET OgreMaterialManager_parseScript( void* rootPointer, const char16_t* resourceName, const uint8_t* data, int length,
-	void** error )
+// Parses a material script (materials and GPU program declarations); false with the error when it
+// cannot be read.
+static bool ParseMaterialScript( Root* root, const String16& fileName, const uint8_t* data, int length, String16& error )
 {
 	ScriptParser parser;
-	parser.root = (Root*)rootPointer;
-	parser.fileName = ToString16( resourceName );
+	parser.root = root;
+	parser.fileName = fileName;
 	parser.text.assign( (const char*)data, length > 0 ? length : 0 );
 	if( parser.text.compare( 0, 3, "\xef\xbb\xbf" ) == 0 )
 		parser.position = 3;
 	bool result = parser.Parse();
-	SetError( error, result ? String16() : parser.error );
+	error = parser.error;
+	return result;
+}
+
+EXPORT BOOLRET OgreMaterialManager_parseScript( void* rootPointer, const char16_t* resourceName, const uint8_t* data, int length,
+	void** error )
+{
+	String16 message;
+	bool result = ParseMaterialScript( (Root*)rootPointer, ToString16( resourceName ), data, length, message );
+	SetError( error, result ? String16() : message );
 	return RB( result );
+}
+
+// The GPU program scripts, then the material scripts of the resource locations, as the resource groups
+// are initialised. A script that fails is logged as MaterialManager.ParseFile logs it; the others are
+// parsed.
+void ParseMaterialScripts( Root* root )
+{
+	for( const char16_t* pattern : { u"*.program", u"*.material" } )
+	{
+		for( const String16& fileName : root->FindResources( pattern ) )
+		{
+			std::vector<uint8_t> data;
+			if( !root->ReadResource( fileName, data ) )
+				continue;
+			root->Log( u"Parsing script " + fileName );
+			String16 error;
+			if( !ParseMaterialScript( root, fileName, data.data(), (int)data.size(), error ) )
+				root->Log( u"MaterialManager: Parsing file failed \"" + fileName + u"\" (" + error + u").", 3 );
+		}
+	}
 }
 
 EXPORT void OgreMaterialManager_getMaterialsNotEmptyNameAndNotManuallyLoaded( void* root, void ( *callback )( const char16_t* name ) )

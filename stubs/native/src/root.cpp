@@ -256,6 +256,7 @@ EXPORT void OgreResourceGroupManager_initialiseAllResourceGroups( void* rootPoin
 	}
 	root->resourceGroupsInitialised = true;
 	root->Log( u"Initialising resource groups" );
+	ParseMaterialScripts( root );
 	ParseCompositorScripts( root );
 	SetError( error, String16() );
 }

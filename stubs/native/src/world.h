@@ -954,6 +954,8 @@ struct MaterialHolder
 
 // A copy of a material under another name, with copies of its techniques and passes.
 std::shared_ptr<Material> CloneMaterial( const Material& source, const String16& name );
+// The program and material scripts, parsed when the resource groups are initialised.
+void ParseMaterialScripts( Root* root );
 
 int VertexElementTypeSize( int type );
 int IndexSize( int indexType );
