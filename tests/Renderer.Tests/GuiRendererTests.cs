@@ -26,7 +26,7 @@ namespace Renderer.Tests
 
 		public GuiRendererTests()
 		{
-			CopyDirectory( FindExampleData(), dataFolder.path );
+			dataFolder.CopyExampleData();
 			Assert.True( dataFolder.StartRenderer( timer ) );
 			viewport = RendererWorld.Instance.RenderWindow.AddViewport( SceneManager.Instance.CreateCamera( "Camera" ) );
 			renderer = new GuiRenderer( viewport );
@@ -35,26 +35,6 @@ namespace Renderer.Tests
 		public void Dispose()
 		{
 			dataFolder.Dispose();
-		}
-
-		static string FindExampleData()
-		{
-			for( DirectoryInfo d = new DirectoryInfo( AppDomain.CurrentDomain.BaseDirectory ); d != null; d = d.Parent )
-			{
-				string path = Path.Combine( d.FullName, "example", "Data" );
-				if( Directory.Exists( path ) )
-					return path;
-			}
-			throw new DirectoryNotFoundException( "example/Data" );
-		}
-
-		static void CopyDirectory( string source, string destination )
-		{
-			Directory.CreateDirectory( destination );
-			foreach( string file in Directory.GetFiles( source ) )
-				File.Copy( file, Path.Combine( destination, Path.GetFileName( file ) ) );
-			foreach( string child in Directory.GetDirectories( source ) )
-				CopyDirectory( child, Path.Combine( destination, Path.GetFileName( child ) ) );
 		}
 
 		void RenderFrame()

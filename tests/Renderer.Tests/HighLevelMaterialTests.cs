@@ -12,18 +12,13 @@ namespace Renderer.Tests
 	[Collection( "Renderer" )]
 	public class HighLevelMaterialTests : IDisposable
 	{
-		//the shader the stencil shadows material builds its programs from
-		const string shadowShader =
-			"void main_vp( float4 position : POSITION, uniform float4x4 worldViewProjMatrix,\n" +
-			"\tuniform float4 lightPositionObjectSpace, out float4 oPosition : POSITION ) { oPosition = position; }\n" +
-			"float4 main_fp( uniform float4x4 worldViewProjMatrix ) : COLOR { return 0; }\n";
-
 		DataFolder dataFolder = new DataFolder( nameof( HighLevelMaterialTests ), Path.Combine( "Materials", "Common" ) );
 
 		public HighLevelMaterialTests()
 		{
 			dataFolder.WriteRendererConfig( "Renderer.dll", "highLevelMaterialClassAssemblies" );
-			File.WriteAllText( Path.Combine( dataFolder.path, "Materials", "Common", "StencilShadows.cg_hlsl" ), shadowShader );
+			//the shader the stencil shadows material builds its programs from
+			dataFolder.CopyExampleData( Path.Combine( "Materials", "Common", "StencilShadows.cg_hlsl" ) );
 		}
 
 		public void Dispose()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Engine.MathEx;
 using Engine.Renderer;
@@ -498,6 +499,79 @@ namespace Renderer.Tests
 				Assert.Empty( host.asked );
 				Assert.Equal( 0, LastFrameLights() );
 			}, host );
+		}
+
+		//the stand-in's look at the stencil shadow casters found for a light for the last camera it rendered
+		[DllImport( "OgreMain" )]
+		static extern unsafe int StandIn_SceneManager_getShadowCasters( void* sceneManager, void* light, [Out] IntPtr[] casters, int size );
+
+		//a host that lights with the scene's visible lights and takes each shadow camera as it is
+		class ShadowHost : LightingHost
+		{
+			public List<RenderLight> shadowCameraSetups = new List<RenderLight>();
+
+			public override void OnGetShadowmapCameraSetup( Camera mainCamera, RenderLight light, int directionalLightPSSMTextureIndex,
+				int pointLightFaceIndex, Camera lightCamera, ref bool skipThisShadowmap )
+			{
+				shadowCameraSetups.Add( light );
+			}
+		}
+
+		[Fact]
+		public unsafe void ShadowsAreFoundForTheLightsAndPassesHearTheObjectsDrawnWithThem()
+		{
+			ShadowHost host = new ShadowHost();
+			using( DataFolder dataFolder = new DataFolder( nameof( SceneTests ) ) )
+			{
+				//the stencil shadow materials' shader and templates
+				dataFolder.CopyExampleData();
+				WithScene( delegate( Camera camera )
+				{
+					SceneManager scene = SceneManager.Instance;
+					SceneNode[] nodes = { CreateBoxNode( Vec3.Zero ), CreateBoxNode( new Vec3( 3, 0, 0 ) ), CreateBoxNode( new Vec3( -3, 0, 0 ) ) };
+					nodes[ 2 ].MovableObjects[ 0 ].CastShadows = false;
+					RenderLight light = scene.CreateLight();
+					light.Type = RenderLightType.Spot;
+
+					//stencil shadows: the host finds the light's casters, the stand-in keeps those that cast shadows
+					List<RenderLight> asked = new List<RenderLight>();
+					scene._FindStencilShadowCastersForLight = delegate( RenderLight l, Camera c, List<SceneNode> outSceneNodes, List<StaticMeshObject> outStaticMeshObjects )
+					{
+						asked.Add( l );
+						outSceneNodes.AddRange( nodes );
+					};
+					scene.ShadowTechnique = ShadowTechniques.Stencil;
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Equal( new[] { light }, asked );
+					IntPtr[] casters = new IntPtr[ 4 ];
+					Assert.Equal( 2, StandIn_SceneManager_getShadowCasters( SceneManager.nativeSceneManager, light.nativeLight, casters, casters.Length ) );
+					Assert.Equal( nodes.Take( 2 ).Select( n => (IntPtr)n.MovableObjects[ 0 ].nativeHandle ), casters.Take( 2 ) );
+					Assert.Empty( host.shadowCameraSetups );
+
+					//shadow maps: one shadow camera for the spot light, which draws the casters alone
+					scene.ShadowTechnique = ShadowTechniques.ShadowmapMedium;
+					asked.Clear();
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Empty( asked );
+					Assert.Equal( new[] { light }, host.shadowCameraSetups );
+					int triangles, batches, lights;
+					IList<RenderStatisticsInfo.CameraInfo> cameras;
+					RendererWorld.Instance.perFrameStatistics.GetLastFrameStatistics( out triangles, out batches, out lights, out cameras );
+					RenderStatisticsInfo.CameraInfo shadowMap = Assert.Single( cameras, c => c.CameraPurpose == Camera.Purposes.ShadowMap );
+					Assert.Equal( 2, shadowMap.SceneNodes );
+					Assert.Equal( 24, shadowMap.Triangles );
+					Assert.Equal( 36, Assert.Single( cameras, c => c.CameraName == "MainCamera" ).Triangles );
+
+					//the handler of a pass hears where the object drawn with it is
+					Material material = MaterialManager.Instance.Create( "Test/Listened" );
+					Pass listened = material.CreateTechnique().CreatePass();
+					( (MeshObject)nodes[ 1 ].MovableObjects[ 0 ] ).SubObjects[ 0 ].MaterialName = material.Name;
+					List<Vec3> heard = new List<Vec3>();
+					listened.RenderObjectPass += ( pass, position ) => heard.Add( position );
+					Assert.True( RendererWorld.Instance.RenderFrame() );
+					Assert.Equal( new[] { new Vec3( 3, 0, 0 ) }, heard );
+				}, host );
+			}
 		}
 
 		static int LastFrameLights()

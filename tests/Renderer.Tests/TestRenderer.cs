@@ -94,6 +94,33 @@ namespace Renderer.Tests
 			return TestRenderer.Start( form, new Vec2i( 320, 240 ), timer ?? new TestRenderer.Timer() );
 		}
 
+		//copies a file or folder of the example's data folder, all of it by default, to the same place in this one
+		public void CopyExampleData( string name = "" )
+		{
+			for( DirectoryInfo d = new DirectoryInfo( AppDomain.CurrentDomain.BaseDirectory ); d != null; d = d.Parent )
+			{
+				string exampleData = Path.Combine( d.FullName, "example", "Data" );
+				if( Directory.Exists( exampleData ) )
+				{
+					CopyPath( Path.Combine( exampleData, name ), Path.Combine( path, name ) );
+					return;
+				}
+			}
+			throw new DirectoryNotFoundException( "example/Data" );
+		}
+
+		static void CopyPath( string source, string destination )
+		{
+			if( File.Exists( source ) )
+			{
+				File.Copy( source, destination );
+				return;
+			}
+			Directory.CreateDirectory( destination );
+			foreach( string entry in Directory.GetFileSystemEntries( source ) )
+				CopyPath( entry, Path.Combine( destination, Path.GetFileName( entry ) ) );
+		}
+
 		//Definitions/Renderer.config naming the assembly file in each of the lists
 		public void WriteRendererConfig( string assemblyFile, params string[] lists )
 		{

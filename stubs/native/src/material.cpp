@@ -711,11 +711,10 @@ EXPORT void OgreMaterialPtr_touch( void* holder )
 		OgreMaterialPtr_load( holder );
 }
 
-// The first supported technique of the default scheme, else the first supported one.
-EXPORT void* OgreMaterialPtr_getBestTechnique( void* holder )
+Technique* BestTechnique( Material& material )
 {
 	Technique* best = nullptr;
-	for( auto& technique : M( holder )->techniques )
+	for( auto& technique : material.techniques )
 	{
 		if( !IsSupported( technique.get() ) )
 			continue;
@@ -725,6 +724,11 @@ EXPORT void* OgreMaterialPtr_getBestTechnique( void* holder )
 			best = technique.get();
 	}
 	return best;
+}
+
+EXPORT void* OgreMaterialPtr_getBestTechnique( void* holder )
+{
+	return BestTechnique( *M( holder ) );
 }
 
 EXPORT BOOLRET OgreMaterialPtr_isTransparent( void* holder )

@@ -177,6 +177,19 @@ bool Entity::HasPassWithEnabledLighting() const
 	return false;
 }
 
+// Each subentity is drawn with the passes of its material's best technique.
+void Entity::AddPasses( std::vector<Pass*>& passes ) const
+{
+	for( auto& subEntity : subEntities )
+	{
+		std::shared_ptr<Material> material = mesh->root->GetMaterial( subEntity->materialName );
+		Technique* technique = material ? BestTechnique( *material ) : nullptr;
+		if( technique )
+			for( auto& pass : technique->passes )
+				passes.push_back( pass.get() );
+	}
+}
+
 EXPORT void* MyOgreSceneManager_createEntity( void* sceneManagerPointer, const char16_t* meshName, void** error )
 {
 	SceneManager* sceneManager = (SceneManager*)sceneManagerPointer;

@@ -54,9 +54,13 @@ EXPORT BOOLRET OgreMovableObject_addToCurrentRenderQueue( void* objectPointer, v
 	if( !object->visible || !object->creator )
 		return RB( false );
 	object->UpdateForRendering();
-	unsigned int triangles = 0, batches = 0;
-	object->CountRendered( triangles, batches );
-	object->creator->Queue( object->renderQueueGroup, triangles, batches );
+	QueuedRenderable queued;
+	queued.group = object->renderQueueGroup;
+	queued.triangles = queued.batches = 0;
+	object->CountRendered( queued.triangles, queued.batches );
+	object->AddPasses( queued.passes );
+	queued.position = object->ParentTransform().TransformPoint( { 0, 0, 0 } );
+	object->creator->Queue( queued );
 	return RB( true );
 }
 

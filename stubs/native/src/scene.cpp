@@ -1,7 +1,9 @@
 // Stand-in for the native renderer: the scene manager, which owns the cameras, lights, entities and
 // scene nodes, and the frame driver, which walks the render targets and calls the scene manager's
 // managed callbacks in the order the native renderer does. Nothing is drawn; the objects queued
-// for each camera are counted for the statistics.
+// for each camera are counted for the statistics, and the passes they are drawn with tell their
+// render-object-pass events. The shadows of a camera's lights are found before its objects are
+// queued: the casters for stencil shadows, a shadow camera of casters for each shadow map.
 #include "world.h"
 
 SceneManager::~SceneManager()
@@ -21,11 +23,6 @@ SceneManager::~SceneManager()
 				viewport->camera = nullptr;
 }
 
-void SceneManager::Queue( int group, unsigned int triangles, unsigned int batches )
-{
-	renderQueue.push_back( { group, triangles, batches } );
-}
-
 // Renders the scene seen by the viewport's camera (3.1 of the native renderer's frame).
 void SceneManager::RenderViewport( Viewport* viewport )
 {
@@ -42,8 +39,10 @@ void SceneManager::RenderViewport( Viewport* viewport )
 
 	renderQueue.clear();
 	lightsAffectingFrustum.clear();
+	lightsAllowedShadows.clear();
 	if( callbacks.findLightsAffectingFrustum )
 		callbacks.findLightsAffectingFrustum( camera );
+	RenderShadows( camera );
 	if( callbacks.prepareRenderQueue )
 		callbacks.prepareRenderQueue();
 	if( callbacks.findVisibleObjects )
@@ -83,13 +82,24 @@ void SceneManager::RenderViewport( Viewport* viewport )
 			repeat = false;
 			for( RenderQueueListener* listener : std::vector<RenderQueueListener*>( renderQueueListeners ) )
 				listener->ended( listener->handle, invocation.first, invocation.second.c_str(), &repeat );
-			//the group's objects, with what listeners drew at once in it
-			for( const QueuedRenderable& renderable : renderQueue )
+			//the group's objects, with what listeners drew at once in it; each pass with a
+			//render-object-pass event is the current render pass while the event is told
+			for( size_t n = 0; n < renderQueue.size(); n++ )
 			{
-				if( renderable.group == invocation.first )
+				const QueuedRenderable renderable = renderQueue[ n ];
+				if( renderable.group != invocation.first )
+					continue;
+				triangles += renderable.triangles;
+				batches += renderable.batches;
+				for( Pass* pass : renderable.passes )
 				{
-					triangles += renderable.triangles;
-					batches += renderable.batches;
+					if( pass->renderObjectPassEventCounter > 0 && callbacks.doRenderObjectPassEvent )
+					{
+						currentRenderPass = pass;
+						Vec3 position = renderable.position;
+						callbacks.doRenderObjectPassEvent( &position );
+						currentRenderPass = nullptr;
+					}
 				}
 			}
 		}
@@ -105,6 +115,64 @@ void SceneManager::RenderViewport( Viewport* viewport )
 
 	currentViewport = nullptr;
 	root->currentViewport = nullptr;
+}
+
+// The shadows of the lights affecting the camera's frustum that were added with shadows allowed
+// and cast them. Stencil techniques ask the managed side for each light's casters. Texture
+// techniques render a shadow camera of casters only for each pass of each light (the split count
+// for a directional light, six faces for a point light, one for a spot light), up to the texture
+// count of the light's type.
+void SceneManager::RenderShadows( Camera* camera )
+{
+	shadowCasters.clear();
+	bool stencil = ( shadowTechnique & 0x10 ) != 0, texture = ( shadowTechnique & 0x20 ) != 0;
+	int lightsOfType[ 3 ] = { 0, 0, 0 };
+	for( void* lightPointer : std::vector<void*>( lightsAffectingFrustum ) )
+	{
+		Light* light = static_cast<Light*>( (MovableObject*)lightPointer );
+		if( !lightsAllowedShadows.count( lightPointer ) || !light->castShadows )
+			continue;
+		if( stencil && callbacks.findShadowCastersForLight )
+		{
+			shadowCasterLight = lightPointer;
+			callbacks.findShadowCastersForLight( lightPointer, camera );
+			shadowCasterLight = nullptr;
+		}
+		if( !texture )
+			continue;
+		int maxCount, splitCount;
+		GetShadowTextureCounts( this, light->type, maxCount, splitCount );
+		if( lightsOfType[ light->type ]++ >= maxCount )
+			continue;
+		int passes = light->type == 1 ? std::max( splitCount, 1 ) : light->type == 0 ? 6 : 1;
+		for( int pass = 0; pass < passes; pass++ )
+		{
+			Camera* shadowCamera = new Camera();
+			shadowCamera->creator = this;
+			shadowCamera->name = light->name + u"/ShadowCamera" + Utf8To16( std::to_string( pass ) );
+			void* shadowCameraPointer = static_cast<MovableObject*>( shadowCamera );
+			bool skip = false;
+			if( callbacks.getShadowmapCameraSetup )
+				callbacks.getShadowmapCameraSetup( camera, lightPointer, shadowCameraPointer, pass, &skip );
+			if( !skip )
+			{
+				if( callbacks.beginCameraStatisticsCounting )
+					callbacks.beginCameraStatisticsCounting( shadowCameraPointer, 2 /*shadow map*/, nullptr, nullptr );
+				if( callbacks.findVisibleObjects )
+					callbacks.findVisibleObjects( shadowCameraPointer, true );
+				unsigned int triangles = 0, batches = 0;
+				for( const QueuedRenderable& renderable : renderQueue )
+				{
+					triangles += renderable.triangles;
+					batches += renderable.batches;
+				}
+				renderQueue.clear();
+				if( callbacks.endCameraStatisticsCounting )
+					callbacks.endCameraStatisticsCounting( (int)triangles, (int)batches, 0 );
+			}
+			delete shadowCamera;
+		}
+	}
 }
 
 static void UpdateTarget( RenderTarget* target )
@@ -296,9 +364,12 @@ EXPORT void MyOgreSceneManager_destroySceneNode( void* sceneManagerPointer, void
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // per camera render
 
-EXPORT void MyOgreSceneManager_findLightsAffectingFrustum_addLight( void* sceneManager, void* light, B8 castShadows )
+EXPORT void MyOgreSceneManager_findLightsAffectingFrustum_addLight( void* sceneManagerPointer, void* light, B8 castShadows )
 {
-	( (SceneManager*)sceneManager )->lightsAffectingFrustum.push_back( light );
+	SceneManager* sceneManager = (SceneManager*)sceneManagerPointer;
+	sceneManager->lightsAffectingFrustum.push_back( light );
+	if( castShadows )
+		sceneManager->lightsAllowedShadows.insert( light );
 }
 
 EXPORT int MyOgreSceneManager_getLightsAffectingFrustum_size( void* sceneManager )
@@ -310,6 +381,15 @@ EXPORT void* MyOgreSceneManager_getLightsAffectingFrustum_item( void* sceneManag
 {
 	auto& lights = ( (SceneManager*)sceneManager )->lightsAffectingFrustum;
 	return index >= 0 && index < (int)lights.size() ? lights[ index ] : nullptr;
+}
+
+// For tests: the stencil shadow casters found for a light for the last camera rendered, at most
+// size of them; returns their count.
+EXPORT int StandIn_SceneManager_getShadowCasters( void* sceneManager, void* light, void** casters, int size )
+{
+	std::vector<void*>& found = ( (SceneManager*)sceneManager )->shadowCasters[ light ];
+	std::copy_n( found.begin(), std::min( (int)found.size(), size ), casters );
+	return (int)found.size();
 }
 
 EXPORT void MyOgreSceneManager_notifyLightsDirty( void* sceneManager )

@@ -455,8 +455,19 @@ EXPORT void StaticMeshObjectRenderable_addToCurrentRenderQueue( void* renderable
 	Viewport* viewport = renderable->root->currentViewport;
 	if( !renderable->visible || !viewport || !viewport->camera || !viewport->camera->creator )
 		return;
-	unsigned int triangles = renderable->Triangles();
-	viewport->camera->creator->Queue( renderable->renderQueueGroup, triangles, triangles ? 1 : 0 );
+	QueuedRenderable queued;
+	queued.group = renderable->renderQueueGroup;
+	queued.triangles = renderable->Triangles();
+	queued.batches = queued.triangles ? 1 : 0;
+	//drawn with the passes of its forced technique, else of its material's best one
+	Technique* technique = (Technique*)renderable->forceTechnique;
+	if( !technique && renderable->material )
+		technique = BestTechnique( *( (MaterialHolder*)renderable->material )->material );
+	if( technique )
+		for( auto& pass : technique->passes )
+			queued.passes.push_back( pass.get() );
+	queued.position = renderable->position;
+	viewport->camera->creator->Queue( queued );
 }
 
 EXPORT void StaticMeshObjectRenderable_SetMaterial( void* renderable, void* material ) { SM( renderable )->material = material; }
@@ -515,7 +526,7 @@ struct ShadowSettings
 		int directionalFormat, directionalSize, directionalCount, splitCount;
 		std::vector<float> splitDistances;
 		int spotFormat, spotSize, spotCount, pointFormat, pointSize, pointCount;
-	} textures = {};
+	} textures = { 26, 512, 1, 1, {}, 26, 512, 1, 26, 256, 1 }; //until set, those the managed scene manager starts with
 	bool texturesCreated = false;
 };
 
@@ -569,12 +580,21 @@ EXPORT void MyOgreSceneManager_destroyAdditionalMRTs( void* sceneManager )
 {
 }
 
-EXPORT void MyOgreSceneManager_findShadowCastersForLight_addMovableObject( void* sceneManager, void* object )
+void GetShadowTextureCounts( SceneManager* sceneManager, int lightType, int& maxCount, int& splitCount )
 {
-	( (SceneManager*)sceneManager )->shadowCasters.push_back( object );
+	auto& textures = shadowSettings[ sceneManager ].textures;
+	maxCount = lightType == 0 ? textures.pointCount : lightType == 1 ? textures.directionalCount : textures.spotCount;
+	splitCount = textures.splitCount;
 }
 
-EXPORT void MyOgreSceneManager_findShadowCastersForLight_addStaticMeshObject( void* sceneManager, void* renderable )
+EXPORT void MyOgreSceneManager_findShadowCastersForLight_addMovableObject( void* sceneManagerPointer, void* object )
 {
-	( (SceneManager*)sceneManager )->shadowCasters.push_back( renderable );
+	SceneManager* sceneManager = (SceneManager*)sceneManagerPointer;
+	sceneManager->shadowCasters[ sceneManager->shadowCasterLight ].push_back( object );
+}
+
+EXPORT void MyOgreSceneManager_findShadowCastersForLight_addStaticMeshObject( void* sceneManagerPointer, void* renderable )
+{
+	SceneManager* sceneManager = (SceneManager*)sceneManagerPointer;
+	sceneManager->shadowCasters[ sceneManager->shadowCasterLight ].push_back( renderable );
 }

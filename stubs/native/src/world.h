@@ -216,6 +216,8 @@ struct RenderQueueInvocationSequence
 
 struct Mesh;
 struct Material;
+struct Technique;
+struct Pass;
 struct Texture;
 struct MovableObject;
 struct Compositor;
@@ -335,6 +337,8 @@ struct MovableObject
 	virtual bool HasPassWithEnabledLighting() const { return false; }
 	//brings the object up to date for the frame it is queued in
 	virtual void UpdateForRendering() { }
+	//the passes the object is drawn with
+	virtual void AddPasses( std::vector<Pass*>& passes ) const { }
 	Mat4 ParentTransform() const;
 };
 
@@ -423,6 +427,9 @@ struct QueuedRenderable
 	VertexData* vertexData = nullptr;
 	int operationType = 0;
 	Mat4 transform = Mat4::Identity();
+	//the passes it is drawn with, whose render-object-pass events are told its world position
+	std::vector<Pass*> passes;
+	Vec3 position = { 0, 0, 0 };
 };
 
 struct RenderQueueListener
@@ -478,17 +485,23 @@ struct SceneManager
 
 	//per camera render
 	std::vector<void*> lightsAffectingFrustum;
-	std::vector<void*> shadowCasters;
+	std::set<void*> lightsAllowedShadows; //those of them added with shadows allowed
+	//the stencil shadow casters the managed side found by light, and the light it is asked for
+	std::map<void*, std::vector<void*>> shadowCasters;
+	void* shadowCasterLight = nullptr;
 	std::vector<QueuedRenderable> renderQueue;
 	Viewport* currentViewport = nullptr;
 	void* currentRenderPass = nullptr;
 	bool lightsDirty = false;
 
 	~SceneManager();
-	void Queue( int group, unsigned int triangles, unsigned int batches );
 	void Queue( const QueuedRenderable& renderable ) { renderQueue.push_back( renderable ); }
 	void RenderViewport( Viewport* viewport );
+	void RenderShadows( Camera* camera );
 };
+// The most lights of a type (point, directional, spot) that get shadow textures and the split
+// texture count of directional lights, as SetShadowTextureSettings set them (sceneobjects.cpp).
+void GetShadowTextureCounts( SceneManager* sceneManager, int lightType, int& maxCount, int& splitCount );
 
 /////////////////////////////////////////////////////////////////////////////////////////////////
 // geometry
@@ -726,6 +739,7 @@ struct Entity : MovableObject
 	void CountRendered( unsigned int& triangles, unsigned int& batches ) const override;
 	bool HasPassWithEnabledLighting() const override;
 	void UpdateForRendering() override;
+	void AddPasses( std::vector<Pass*>& passes ) const override;
 };
 
 // Moves the vertices of a posed entity by its bones into its own vertex data (skinning.cpp).
@@ -945,6 +959,10 @@ struct Material
 	bool receiveShadows = true;
 	String16 shadowTextureCasterMaterials[ 3 ];
 };
+
+// The technique a material is drawn with: the first supported one of the default scheme, else the
+// first supported one.
+Technique* BestTechnique( Material& material );
 
 // A MaterialPtr handle: managed code deletes each one it is given.
 struct MaterialHolder
