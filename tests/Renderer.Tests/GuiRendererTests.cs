@@ -193,17 +193,18 @@ namespace Renderer.Tests
 		}
 
 		[Fact]
-		public void AFrameCountsTheRendererAndTheBatchesItQueuesForTheCamera()
+		public void AFrameCountsTheRendererAndTheBatchesItDrawsForTheCamera()
 		{
 			renderer.PushRenderBehindScene( true );
 			renderer.AddQuad( new Rect( .25f, .25f, .75f, .5f ), new ColorValue( 1, 0, 0 ) );
 			renderer.AddText( "Hi", new Vec2( .5f, .8f ) );
 			renderer.PopRenderBehindScene();
+			renderer.AddQuad( new Rect( .1f, .1f, .2f, .2f ), new ColorValue( 0, 1, 0 ) );
 			RenderFrame();
 
-			//the watermark is drawn over the scene, not queued
+			//two queued behind the scene, the quad and the watermark drawn over it
 			RenderStatisticsInfo.CameraInfo camera = LastFrame();
-			Assert.Equal( new[] { 1, 2, 3 }, new[] { camera.GuiRenderers, camera.GuiBatches, camera.Batches } );
+			Assert.Equal( new[] { 1, 4, 4 }, new[] { camera.GuiRenderers, camera.GuiBatches, camera.Batches } );
 		}
 
 		[Fact]

@@ -2310,6 +2310,7 @@ namespace Engine.Renderer
 							}
 
 							GuiItemRenderable.RenderSystem_Render( r, (void*)currentViewport.nativeViewport, first );
+							RendererWorld.Instance.perFrameStatistics.CountGuiBatch();
 
 							if( item == watermarkItem )
 							{
