@@ -243,6 +243,11 @@ namespace Renderer.Tests
 				Assert.Equal( 0.5f, screen.X, 4 );
 				Assert.Equal( 0.5f, screen.Y, 4 );
 				Assert.False( camera.ProjectToScreenCoordinates( camera.Position - direction * 50, out screen ) );
+
+				//a target straight along the fixed up axis turns the camera to the side of where it stands
+				camera.LookAt( camera.Position + camera.FixedUp * 6 );
+				Vec3 side = new Vec3( camera.FixedUp.Y, camera.FixedUp.X, camera.FixedUp.Z );
+				Assert.True( camera.Direction.Equals( side, 0.0001f ), camera.Direction.ToString() );
 			} );
 		}
 

@@ -193,7 +193,7 @@ namespace Engine.Renderer
 				f = fixedUp;
 			f.Normalize();
 			if( f.Equals( fixedUp, .001f ) )
-				target = new Vec3( fixedUp.Y, fixedUp.X, fixedUp.Z );
+				target = Position + new Vec3( fixedUp.Y, fixedUp.X, fixedUp.Z );
 
 			NativeCamera.lookAt( (void*)nativeCamera, ref target );
 		}
