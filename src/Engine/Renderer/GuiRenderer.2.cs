@@ -731,6 +731,7 @@ namespace Engine.Renderer
 					wordsWidth = 0;
 					currentWordBuilder.Length = 0;
 					currentWordWidth = 0;
+					continue;
 				}
 
 				float characterWidth = actualFont.GetCharacterWidth( this, c );

@@ -1870,6 +1870,7 @@ namespace Engine.Renderer
 
 					wordBuilder.Length = 0;
 					wordWidth = 0;
+					continue;
 				}
 
 				// When the next character would reach the rectangle width, the line built so far
