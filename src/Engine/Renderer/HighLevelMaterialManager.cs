@@ -272,7 +272,10 @@ namespace Engine.Renderer
 			}
 
 			if( !material.PostCreate() )
+			{
+				material.Dispose();
 				return null;
+			}
 			// Tags the plain material with the file it came from; materials made by CreateMaterial
 			// or Clone do not get this tag.
 			material.BaseMaterial._OwnerHighLevelMaterialFileName = path;
