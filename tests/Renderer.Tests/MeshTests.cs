@@ -120,6 +120,11 @@ namespace Renderer.Tests
 			loadedBuffer.Unlock();
 			Assert.Equal( raised, loadedRaised );
 			Assert.Same( loaded, MeshManager.Instance.Load( "Saved.mesh" ) );
+
+			//a short index list that reaches past 16 bits keeps its values
+			int[] far = { 0, 70000, 1 };
+			Assert.Equal( far, IndexData.CreateFromArray( far, 0, 3, false ).GetIndices() );
+			Assert.Equal( far, IndexData.CreateFromList( far.ToList(), false ).GetIndices() );
 		}
 
 		[Fact]

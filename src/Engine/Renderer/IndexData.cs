@@ -230,7 +230,11 @@ namespace Engine.Renderer
 
 			//create index buffer
 			HardwareIndexBuffer.IndexType type;
-			if( indices.Count < 0xffff )
+			int maxIndex = 0;
+			foreach( int index in indices )
+				if( index > maxIndex )
+					maxIndex = index;
+			if( indices.Count < 0xffff && maxIndex < 0xffff )
 				type = HardwareIndexBuffer.IndexType._16Bit;
 			else
 				type = HardwareIndexBuffer.IndexType._32Bit;
@@ -276,7 +280,11 @@ namespace Engine.Renderer
 
 			//create index buffer
 			HardwareIndexBuffer.IndexType type;
-			if( length < 0xffff )
+			int maxIndex = 0;
+			for( int index = 0; index < length; index++ )
+				if( indices[ index ] > maxIndex )
+					maxIndex = indices[ index ];
+			if( length < 0xffff && maxIndex < 0xffff )
 				type = HardwareIndexBuffer.IndexType._16Bit;
 			else
 				type = HardwareIndexBuffer.IndexType._32Bit;
