@@ -933,7 +933,7 @@ namespace Engine.Renderer
 					Mesh mesh = MeshManager.Instance.Load( lod.ManualName );
 					if( mesh == null )
 						return 0;
-					return mesh.GetIndicesCount( lodIndex );
+					return mesh.GetIndicesCount( 0 );
 				}
 
 				//zero LOD
