@@ -1387,7 +1387,7 @@ namespace Engine.Renderer
 			LodUsage lod = lods[ lodIndex ];
 
 			// For manual LODs, the count comes from the separate LOD mesh loaded through
-			// MeshManager and queried with the same lodIndex; the result is 0 if that mesh can't
+			// MeshManager and queried at level 0 for its full count; the result is 0 if that mesh can't
 			// be loaded.
 			if( IsLodManual() )
 			{
@@ -1406,7 +1406,7 @@ namespace Engine.Renderer
 					Mesh mesh = MeshManager.Instance.Load( lod.GetManualNameFullPath() );
 					if( mesh == null )
 						return 0;
-					return mesh.GetIndicesCount( lodIndex );
+					return mesh.GetIndicesCount( 0 );
 				}
 			}
 			else
