@@ -261,7 +261,7 @@ namespace Engine.Renderer
 
 			foreach( Type type in assembly.GetTypes() )
 			{
-				if( type != baseType && baseType.IsAssignableFrom( type ) )
+				if( type != baseType && !type.IsAbstract && baseType.IsAssignableFrom( type ) )
 					RegisterModelImportLoader( type );
 			}
 		}

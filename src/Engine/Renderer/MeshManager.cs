@@ -331,9 +331,9 @@ namespace Engine.Renderer
 
                 foreach( Type type in types )
                 {
-                    // The base loader type itself is skipped; every other type in these assemblies
-                    // that is assignable to it gets registered.
-                    if( type == type2 )
+                    // The base loader type itself and abstract types are skipped; every other type in
+                    // these assemblies that is assignable to it gets registered.
+                    if( type == type2 || type.IsAbstract )
                         continue;
 
                     if( type2.IsAssignableFrom( type ) )
