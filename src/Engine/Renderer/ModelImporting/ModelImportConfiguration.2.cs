@@ -825,7 +825,7 @@ namespace Engine.Renderer.ModelImporting
 				for( int i = 0; i < positionKeys.Length; i++ )
 				{
 					if( from < positionKeys[ i ].Time && positionKeys[ i ].Time < to )
-						times.Add( positionKeys[ i ].Time, 0 );
+						times[ positionKeys[ i ].Time ] = 0;
 				}
 
 				// rotation
@@ -1772,6 +1772,7 @@ namespace Engine.Renderer.ModelImporting
 		public bool LoadFromTextBlock( TextBlock block )
 		{
 			RemoveAllObjects();
+			renameMaterials.Clear();
 
 			if( block.IsAttributeExist( "sourceFile" ) )
 				rootfile = block.GetAttribute( "sourceFile" );
@@ -2294,6 +2295,18 @@ namespace Engine.Renderer.ModelImporting
 								imageData[ index2 + 2 ] = b;
 								imageData[ index2 + 3 ] = a;
 							}
+						}
+					}
+					else
+					{
+						// R8G8B8A8 is packed from the high bits down, so its bytes run alpha, blue,
+						// green, red.
+						for( int index = 0; index < imageData.Length; index += 4 )
+						{
+							imageData[ index + 0 ] = platformImageData[ index + 3 ];
+							imageData[ index + 1 ] = platformImageData[ index + 2 ];
+							imageData[ index + 2 ] = platformImageData[ index + 1 ];
+							imageData[ index + 3 ] = platformImageData[ index + 0 ];
 						}
 					}
 
