@@ -813,6 +813,17 @@ namespace Engine.Renderer.ModelImporting
 				// The DDS generator takes four bytes per pixel in red, green, blue, alpha order,
 				// so a 4 by 2 image needs 32 bytes.
 				byte[] rgbaData = new byte[ size.X * size.Y * 4 ];
+				// R8G8B8A8 is packed from the high bits down, so its bytes run alpha, blue, green, red.
+				if( format == PixelFormat.R8G8B8A8 )
+				{
+					for( int index = 0; index < rgbaData.Length; index += 4 )
+					{
+						rgbaData[ index ] = imageData[ index + 3 ];
+						rgbaData[ index + 1 ] = imageData[ index + 2 ];
+						rgbaData[ index + 2 ] = imageData[ index + 1 ];
+						rgbaData[ index + 3 ] = imageData[ index ];
+					}
+				}
 				if( format != PixelFormat.R8G8B8A8 )
 				{
 					for( int y = 0; y < size.Y; y++ )
