@@ -215,7 +215,14 @@ namespace Engine.Renderer
 				{
 					int length = (int)stream.Length;
 					byte[] data = new byte[ length ];
-					stream.Read( data, 0, length );
+					int offset = 0;
+					while( offset < length )
+					{
+						int count = stream.Read( data, offset, length - offset );
+						if( count <= 0 )
+							break;
+						offset += count;
+					}
 
 					fixed ( byte* dataPointer = data )
 					{
