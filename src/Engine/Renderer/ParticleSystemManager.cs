@@ -248,7 +248,14 @@ namespace Engine.Renderer
 					// read it by pointer for the length of the call.
 					int bytes = (int)stream.Length;
 					byte[] data = new byte[ bytes ];
-					stream.Read( data, 0, bytes );
+					int offset = 0;
+					while( offset < bytes )
+					{
+						int read = stream.Read( data, offset, bytes - offset );
+						if( read <= 0 )
+							break;
+						offset += read;
+					}
 					fixed ( byte* pData = data )
 					{
 						IntPtr error;
