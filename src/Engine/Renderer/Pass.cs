@@ -128,7 +128,7 @@ namespace Engine.Renderer
 					if( parameters != null )
 					{
 						fragmentProgramParameters = new GpuProgramParameters( parameters );
-						fragmentProgramParameters.IsVertexProgramParameters = true;
+						fragmentProgramParameters.IsVertexProgramParameters = false;
 					}
 				}
 				return fragmentProgramParameters;
