@@ -607,7 +607,7 @@ namespace Engine.Renderer
 			if( Instance.enableFor3DSceneRendering && !onlyShadowCasters )
 				camera.debugGeometry.AddRenderablesToRenderQueue();
 
-			camera.isShadowMapCamera = true;
+			camera.isShadowMapCamera = camera.Purpose == Camera.Purposes.ShadowMap;
 
 			if( deleteCameraAtEnd )
 				camera.Dispose();
