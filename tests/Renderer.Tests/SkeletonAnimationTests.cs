@@ -205,7 +205,9 @@ namespace Renderer.Tests
 			source.CreateAnimation( "Wag", 1 ).CreateNodeTrack( tail.Handle, tail ).CreateNodeKeyFrame( 0 );
 
 			string error;
+			Assert.Single( target.Animations );
 			Assert.True( target.MergeSkeletonAnimations( source, out error ), error );
+			Assert.Equal( new[] { "Nod", "Wag" }, target.Animations.Select( a => a.Name ) );
 			Assert.True( SkeletonManager.Instance.SaveToFile( target, Path.Combine( dataFolder.path, "Merged.skeleton" ) ) );
 			Skeleton merged = SkeletonManager.Instance.Load( "Merged.skeleton" );
 			Assert.Equal( new[] { "Hips", "Head", "Tail" }, merged.Bones.Select( b => b.Name ) );

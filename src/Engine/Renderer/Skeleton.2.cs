@@ -325,6 +325,8 @@ IntPtr error;
 			bool ok = OgreInterop2.SkeletonInterop.mergeSkeletonAnimations( NativePointerSkeleton, source.NativePointerSkeleton,
 				out errorString );
 			error = OgreInterop2.NativeBridge.ReadOutString( errorString );
+			animations = null;
+			animationsReadOnly = null;
 			return ok;
 		}
 	}
