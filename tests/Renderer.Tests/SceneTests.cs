@@ -326,6 +326,12 @@ namespace Renderer.Tests
 				List<StaticMeshObject> statics = new List<StaticMeshObject>();
 				scene.GetStaticMeshObjects( new Sphere( new Vec3( 0, 0, -5 ), 0.5f ), s => statics.Add( s ) );
 				Assert.Equal( new[] { staticBox }, statics );
+				//culling turned off and on again gives the box back to the scene graph
+				staticBox.AllowSceneManagementCulling = false;
+				staticBox.AllowSceneManagementCulling = true;
+				statics.Clear();
+				scene.GetStaticMeshObjects( new Sphere( new Vec3( 0, 0, -5 ), 0.5f ), s => statics.Add( s ) );
+				Assert.Equal( new[] { staticBox }, statics );
 
 				//2 billboards, 3 trail segments and the static box in front of the camera
 				Assert.Equal( 2 * 2 + 3 * 2 + 12, LastFrameTriangles() );

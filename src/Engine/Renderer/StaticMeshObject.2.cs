@@ -361,7 +361,12 @@ namespace Engine.Renderer
                 allowSceneManagementCulling = value;
 
                 if( allowSceneManagementCulling )
+                {
                     SceneManager.Instance.noCullingStaticMeshObjectSet.Remove( this );
+
+                    if( !sceneData.IsPushed )
+                        SceneManager.Instance._SceneGraph.AddObject( this, Bounds );
+                }
                 else
                 {
                     SceneManager.Instance.noCullingStaticMeshObjectSet.Add( this );
