@@ -121,6 +121,7 @@ namespace Engine.Renderer
 
 			if( !logic.IsSupported() )
 			{
+				OgreInterop.CompositorManagerInterop.removeCompositor( (void*)RendererWorld.NativeRoot, nativeViewport, name );
 				//failed to support compositor, add to the list
 				CompositorManager.Instance.compositorNameMap.Add( name, name );
 				return null;

@@ -204,11 +204,13 @@ namespace Engine.Renderer
 			}
 
 			// The native instance is added before the support check. If the compositor is not
-			// supported, its name is recorded in _failedCompositors and null is returned.
+			// supported, the native instance is removed again, its name is recorded in
+			// _failedCompositors and null is returned.
 			C.CT* tempInstance = ( C.CT* )C.CX.addCompositor( ( void* )RendererWorld.NativePtr, ( void* )__native, name, realPos );
 
 			if( !compositor.IsSupported() )
 			{
+				C.CX.removeCompositor( ( void* )RendererWorld.NativePtr, ( void* )__native, name );
 				CompositorManager.Instance._failedCompositors.Add( name, name );
 				return null;
 			}
