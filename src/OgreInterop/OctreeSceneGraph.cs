@@ -973,13 +973,20 @@ namespace OgreInterop
 			return value;
 		}
 
+		static float AlignPreviousValue( float sourceValue, float step )
+		{
+			float value = (float)Math.Floor( sourceValue / step ) * step;
+			value -= step * .5f;
+			return value;
+		}
+
 		void CalculateTreeParameters( Bounds bounds )
 		{
 			Vec3 nodeSize = minimalNodeSize;
 
 			while( true )
 			{
-				Vec3 min = new Vec3( AlignValue( bounds.Minimum.X, nodeSize.X ), AlignValue( bounds.Minimum.Y, nodeSize.Y ), AlignValue( bounds.Minimum.Z, nodeSize.Z ) );
+				Vec3 min = new Vec3( AlignPreviousValue( bounds.Minimum.X, nodeSize.X ), AlignPreviousValue( bounds.Minimum.Y, nodeSize.Y ), AlignPreviousValue( bounds.Minimum.Z, nodeSize.Z ) );
 				Vec3 max = new Vec3( AlignValue( bounds.Maximum.X + nodeSize.X, nodeSize.X ), AlignValue( bounds.Maximum.Y + nodeSize.Y, nodeSize.Y ), AlignValue( bounds.Maximum.Z + nodeSize.Z, nodeSize.Z ) );
 
 				Bounds size = new Bounds( min, max );

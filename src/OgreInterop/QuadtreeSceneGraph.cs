@@ -888,6 +888,15 @@ namespace OgreInterop
 
 		///////////////////////////////////////////
 
+		static float GetPreviousHalfSpacedValue( float value, float nodeSize )
+		{
+			float result = (float)Math.Floor( value / nodeSize ) * nodeSize;
+			result -= nodeSize * .5f;
+			return result;
+		}
+
+		///////////////////////////////////////////
+
 		void CalculateTreeBounds( Bounds totalBounds )
 		{
 			Vec2 nodeSize = minimalNodeSize;
@@ -895,8 +904,8 @@ namespace OgreInterop
 			while( true )
 			{
 				Vec2 minimum = new Vec2(
-					GetNextHalfSpacedValue( totalBounds.Minimum.X, nodeSize.X ),
-					GetNextHalfSpacedValue( totalBounds.Minimum.Y, nodeSize.Y ) );
+					GetPreviousHalfSpacedValue( totalBounds.Minimum.X, nodeSize.X ),
+					GetPreviousHalfSpacedValue( totalBounds.Minimum.Y, nodeSize.Y ) );
 				Vec2 maximum = new Vec2(
 					GetNextHalfSpacedValue( totalBounds.Maximum.X + nodeSize.X, nodeSize.X ),
 					GetNextHalfSpacedValue( totalBounds.Maximum.Y + nodeSize.Y, nodeSize.Y ) );
