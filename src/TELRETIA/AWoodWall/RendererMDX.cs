@@ -128,7 +128,7 @@ namespace TELRETIA.AWoodWall
                                       new PresentParameters[] { _DxPresentParams }); 
             }
             
-            _DxDevice.RenderState.CullMode = Cull.Clockwise;
+            _DxDevice.RenderState.CullMode = Culling ? Cull.Clockwise : Cull.None;
             _DxDevice.RenderState.ZBufferEnable = true;
             _DxDevice.RenderState.ZBufferFunction = Compare.LessEqual;
             _DxDevice.RenderState.ZBufferWriteEnable = true;
@@ -343,7 +343,7 @@ namespace TELRETIA.AWoodWall
             {
                 _DxDevice.RenderState.ZBufferWriteEnable = true;
                 _DxDevice.RenderState.ZBufferFunction = Compare.LessEqual;
-                _DxDevice.RenderState.CullMode = Cull.Clockwise;
+                _DxDevice.RenderState.CullMode = Culling ? Cull.Clockwise : Cull.None;
             }
             
         }
