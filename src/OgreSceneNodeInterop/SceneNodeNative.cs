@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace E3hlGQFdi5XpZMXndYu
+namespace OgreSceneNodeInterop
 {
     internal unsafe struct SceneNodeNative
     {

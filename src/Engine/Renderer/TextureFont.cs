@@ -1,4 +1,4 @@
-namespace Vu0hcKlWMYl4JgMe75
+namespace Engine.Renderer
 {
 	using Engine;
 	using Engine.Utils;

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Engine.Renderer;
 
-namespace mhfs1wOsqhLcpAIp3MS
+namespace OgrePixelBoxInterop
 {
 	internal struct PixelBoxInterop
 	{
