@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using Engine.Renderer;
 using Engine.MathEx;
 
-namespace n
+namespace Engine.Renderer
 {
 	sealed class DebugGeometryImpl : Engine.Utils.DebugGeometry
 	{
@@ -75,7 +75,7 @@ namespace n
 			public static extern unsafe void DebugGeometryRenderable_SetSquaredViewDepth( void* obj, float depth );
 
 			[DllImport( "OgreNativeWrapper.dll", EntryPoint = "DebugGeometryRenderable_SetRenderOperationAndTransform", CallingConvention = CallingConvention.Cdecl )]
-			public static extern unsafe void DebugGeometryRenderable_SetRenderOperationAndTransform( void* objPtr, RenderOperationType renderOperationType, ref nhAaBPHF5cXs8YjQgmL.husNSQH2TOCAe7YGX7G mat );
+			public static extern unsafe void DebugGeometryRenderable_SetRenderOperationAndTransform( void* objPtr, RenderOperationType renderOperationType, ref OgreMatrix4 mat );
 
 			[DllImport( "OgreNativeWrapper.dll", EntryPoint = "DebugGeometryRenderable_addToCurrentRenderQueue", CallingConvention = CallingConvention.Cdecl )]
 			public static extern unsafe void DebugGeometryRenderable_addToCurrentRenderQueue( void* obj, void* queue, RenderQueueGroupID renderQueueGroup );
@@ -503,7 +503,7 @@ namespace n
 
 				squaredViewDepth -= 0.001f;
 
-				NativeRenderable.DebugGeometryRenderable_addToCurrentRenderQueue( p, (void*)queue.P4N8fADyx, RenderQueueGroupID.Queue9 );
+				NativeRenderable.DebugGeometryRenderable_addToCurrentRenderQueue( p, (void*)queue.NativeObject, RenderQueueGroupID.Queue9 );
 			}
 
 			RecycleBatches();
@@ -706,7 +706,7 @@ namespace n
 				p.SetFogOverride( FogMode.None, new ColorValue( 0, 0, 0 ), 0, 0, 0 );
 
 				//native renderable
-				obj.NativeHandle = (NativeRenderable*)NativeRenderable.DebugGeometryRenderable_New( (void*)obj.Vertices.aB7HLBHho, (void*)obj.BatchMaterial.LLm8L2vlM );
+				obj.NativeHandle = (NativeRenderable*)NativeRenderable.DebugGeometryRenderable_New( (void*)obj.Vertices.nativeHandle, (void*)obj.BatchMaterial.nativeMaterial );
 
 				renderables2Pool.Push( obj );
 			}
@@ -725,7 +725,7 @@ namespace n
 			{
 			case DrawRequest.RequestKind.Lines:
 				{
-					var identity = nhAaBPHF5cXs8YjQgmL.husNSQH2TOCAe7YGX7G.BqhcmARZr;
+					var identity = OgreMatrix4.Identity;
 					NativeRenderable.DebugGeometryRenderable_SetRenderOperationAndTransform( batch.NativeHandle, RenderOperationType.LineList, ref identity );
 
 					pass.CullingMode = CullingMode.None;
@@ -735,8 +735,8 @@ namespace n
 
 			case DrawRequest.RequestKind.Triangles:
 				{
-					nhAaBPHF5cXs8YjQgmL.husNSQH2TOCAe7YGX7G transform;
-					nhAaBPHF5cXs8YjQgmL.husNSQH2TOCAe7YGX7G.mv( ref request.Transform, out transform );
+					OgreMatrix4 transform;
+					OgreMatrix4.Convert( ref request.Transform, out transform );
 					NativeRenderable.DebugGeometryRenderable_SetRenderOperationAndTransform( batch.NativeHandle, RenderOperationType.TriangleList, ref transform );
 
 					pass.CullingMode = request.Culled ? CullingMode.Clockwise : CullingMode.None;
