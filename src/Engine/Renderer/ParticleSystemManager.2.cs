@@ -215,14 +215,7 @@ namespace Engine.Renderer
 				{
 					int length = (int)stream.Length;
 					byte[] data = new byte[ length ];
-					int offset = 0;
-					while( offset < length )
-					{
-						int count = stream.Read( data, offset, length - offset );
-						if( count <= 0 )
-							break;
-						offset += count;
-					}
+					RendererWorld.ReadToEnd( stream, data, length );
 
 					fixed ( byte* dataPointer = data )
 					{

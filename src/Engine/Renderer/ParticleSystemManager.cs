@@ -248,14 +248,7 @@ namespace Engine.Renderer
 					// read it by pointer for the length of the call.
 					int bytes = (int)stream.Length;
 					byte[] data = new byte[ bytes ];
-					int offset = 0;
-					while( offset < bytes )
-					{
-						int read = stream.Read( data, offset, bytes - offset );
-						if( read <= 0 )
-							break;
-						offset += read;
-					}
+					RendererWorld.ReadToEnd( stream, data, bytes );
 					fixed ( byte* pData = data )
 					{
 						IntPtr error;

@@ -501,17 +501,26 @@ namespace Engine.Renderer
 
 		unsafe int ArchiveRead( void* stream, void* buf, int count )
 		{
-			Stream file = archiveStreams[ (IntPtr)stream ];
 			byte[] buffer = new byte[ count ];
+			int read = ReadToEnd( archiveStreams[ (IntPtr)stream ], buffer, count );
+			Marshal.Copy( buffer, 0, (IntPtr)buf, read );
+			return read;
+		}
+
+		/// <summary>
+		/// Reads up to <paramref name="count"/> bytes into the buffer, stopping early only at the end
+		/// of the stream, and returns how many were read.
+		/// </summary>
+		internal static int ReadToEnd( Stream stream, byte[] buffer, int count )
+		{
 			int read = 0;
 			while( read < count )
 			{
-				int n = file.Read( buffer, read, count - read );
+				int n = stream.Read( buffer, read, count - read );
 				if( n <= 0 )
 					break;
 				read += n;
 			}
-			Marshal.Copy( buffer, 0, (IntPtr)buf, read );
 			return read;
 		}
 
